@@ -1,0 +1,8 @@
+namespace HelpStandardizationBrick
+{
+    internal enum FallbackType
+    {
+        HelpId = 0,
+        HelpIndex = 1,
+    }
+}

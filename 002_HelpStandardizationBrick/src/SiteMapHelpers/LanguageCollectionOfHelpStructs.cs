@@ -1,0 +1,11 @@
+using System.Collections.ObjectModel;
+
+namespace HelpStandardizationBrick.SiteMapHelpers
+{
+    internal struct LanguageCollectionOfHelpStructs
+    {
+        public string Language { get; set; }
+
+        public ObservableCollection<HelpStructItem> HelpStruct { get; set; }
+    }
+}

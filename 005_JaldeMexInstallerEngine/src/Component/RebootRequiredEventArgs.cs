@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using JaldeMex.Installer.Data.Structures;
+
+namespace JaldeMex.Installer.Engine.Component
+{
+    public class RebootRequiredEventArgs : EventArgs
+    {
+        public RebootRequiredEventArgs(IReadOnlyCollection<IComponentInfo> rebootRequiredComponents)
+        {
+            RebootRequiredComponents = rebootRequiredComponents;
+        }
+
+        public IReadOnlyCollection<IComponentInfo> RebootRequiredComponents { get; }
+    }
+}

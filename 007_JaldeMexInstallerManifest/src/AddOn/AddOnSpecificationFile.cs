@@ -1,0 +1,6 @@
+namespace JaldeMex.Installer.Manifest.AddOn
+{
+    public class AddOnSpecificationFile : ElementWithFile
+    {
+    }
+}

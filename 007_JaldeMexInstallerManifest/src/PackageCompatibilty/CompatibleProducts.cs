@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace JaldeMex.Installer.Manifest.PackageCompatibilty
+{
+	public class CompatibleProducts : List<CompatibleProduct>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using System.Xml.Serialization;
+
+namespace JaldeMex.Installer.Manifest.Prerequisites
+{
+    public class Prerequisite
+    {
+         [XmlAttribute("Name")]
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace JaldeMex.Installer.Manifest.ProductComponentList
+{
+    public class Component
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+
+namespace JaldeMex.Installer.Manifest.ProductVersionList
+{
+  public class MachineExpertInstallerVersion : ElementWithMinVersion { }
+}

@@ -1,0 +1,14 @@
+namespace JaldeMex.Installer.Manifest.SecoPackage
+{
+    public enum DiscSpaceLocationType
+    {
+        SystemDir,
+        InstallDir,
+        ComAppDir,
+        ComUserDir,
+        ProgramFilesDir,
+        OnlineHelpDir,
+        AdditionalComponentsDrive,
+        TempDownloadCache,
+    }
+}

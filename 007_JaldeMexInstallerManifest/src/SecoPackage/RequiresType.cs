@@ -1,0 +1,9 @@
+namespace JaldeMex.Installer.Manifest.SecoPackage
+{
+    public enum RequiresType
+    {
+        unknown,
+        any,
+        all,
+    }
+}

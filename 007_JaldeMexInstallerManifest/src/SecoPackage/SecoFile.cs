@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+
+namespace JaldeMex.Installer.Manifest.SecoPackage
+{
+  public class SecoFile : ElementWithFileAndChecksum { }
+}

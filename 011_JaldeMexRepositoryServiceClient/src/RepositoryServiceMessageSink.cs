@@ -1,0 +1,9 @@
+using Seco.Common.RemotingTypes;
+
+
+namespace JaldeMex.RepositoryService.Client
+{
+    internal sealed class RepositoryServiceMessageSink : RepositoryServiceServerMessageSink
+    {
+    }
+}

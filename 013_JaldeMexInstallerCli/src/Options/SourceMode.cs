@@ -1,0 +1,7 @@
+namespace JaldeMex.Installer.Cli.Options
+{
+    public enum SourceMode
+    {
+        Online
+    }
+}

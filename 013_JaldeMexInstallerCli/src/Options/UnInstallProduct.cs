@@ -1,0 +1,20 @@
+using JaldeMex.Installer.Utilities.CommandLineParser;
+
+namespace JaldeMex.Installer.Cli.Options
+{
+    [Verb("UnInstall-Product", HelpText = "Uninstall full Product with or without Shared Components")]
+    public class UnInstallProduct : OptionsHelper, IUninstallDetails
+    {
+        [Option("productId", Required = true, HelpText = "Id of the product, list of Ids is available by commands Get-AvailableProducts and Get-InstalledProductList")]
+        public string ProductId { get; set; }
+
+        [Option("productVersion", Required = true, HelpText = "Version of the product, list of versions is available by commands Get-AvailableVersions and Get-InstalledProductList (example : 1.0.0.0)")]
+        public string Version { get; set; }
+
+        [Option("removeSharedComponents", Required = false, Default = false, HelpText = "Option to remove Shared Components like ControllerAssistant, Vijeo")]
+        public bool RemoveSharedComponents { get; set; }
+
+        [Option("ignorePendingActions", Required = false, Default = false, HelpText = "Ignore and delete Pending Actions of former executions.")]
+        public bool IgnorePendingActions { get; set; }
+    }
+}
