@@ -188,7 +188,7 @@ namespace JaldeMex.Installer.Engine.Component
             else
 			{
 				MsiError msiError = _installComponentHandler.Install(selectedProduct, component);
-				if (_retryInstallation || (msiError != MsiError.Success && msiError != MsiError.SucessRebootInitiated))
+				if (_retryInstallation || (msiError != MsiError.MsiErrorSuccess && msiError != MsiError.SucessRebootInitiated))
 				{
 					UpdateLog.Error("Retrying installation process: " + component.Name);
 					Utility.DeleteDirectory(component.UnpackedDirectoryPath);
@@ -207,7 +207,7 @@ namespace JaldeMex.Installer.Engine.Component
 				component.IsRebootRequired = (msiError == MsiError.SucessRebootInitiated);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:
@@ -226,7 +226,7 @@ namespace JaldeMex.Installer.Engine.Component
 				MsiError msiError = _installComponentHandler.Repair(component);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:
@@ -238,7 +238,7 @@ namespace JaldeMex.Installer.Engine.Component
 						_retryInstallationCount = 0;
 						break;
 				}
-				if (msiError != MsiError.Success && msiError != MsiError.SucessRebootInitiated)
+				if (msiError != MsiError.MsiErrorSuccess && msiError != MsiError.SucessRebootInitiated)
 				{
 					UpdateLog.Error("Repair windows installer component failed with result " + msiError.ToString());
 					throw new MsiInstallerException(msiError);
@@ -641,7 +641,7 @@ namespace JaldeMex.Installer.Engine.Component
 				component.IsRebootRequired = (msiError == MsiError.SucessRebootInitiated);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:

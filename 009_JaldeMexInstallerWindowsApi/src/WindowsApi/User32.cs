@@ -63,7 +63,17 @@ namespace JaldeMex.Installer.WindowsApi.WindowsApi
 			/// <summary>
 			/// Message box timed out
 			/// </summary>
-			Timeout = 32000
+			Timeout = 32000,
+
+			/// <summary>
+			/// No button was handled; as the result of an installer UI handler, the installer takes no action
+			/// </summary>
+			NoResult = 0,
+
+			/// <summary>
+			/// The message was ignored; as the result of an installer UI handler, the installer ignores it
+			/// </summary>
+			Ignored = -1
 		}
 
 		/// <summary>
