@@ -46,7 +46,7 @@ namespace JaldeMex.Installer.Utilities.CommandLineParser
         /// <param name="args">The arguments.</param>
         /// <param name="supportedTypes">All supported types.</param>
         /// <returns></returns>
-        public static object ParseArguments(IReadOnlyList<string> args, Type[] supportedTypes)
+        public static object ParseArguments(IReadOnlyList<string> args, params Type[] supportedTypes)
         {
             // default to help command line, when no parameter provided.
             if (args.Count == 0)
