@@ -532,7 +532,7 @@ namespace JaldeMex.Installer.ViewModels
                 }
 
                 EnableNextBtn = _facade.IsExecutionPossible() || AddOnTreeNodesNew.Count(x => _facade.IsComponentCdsPackage(x.Label) && (x.IsInstall || x.IsUninstall)) > 0;
-                _popUp.Info(AddOnStrings.AddonFileDeleted, MessageBoxOption.OK);
+                _popUp.Info(AddOnStrings.AddonFileDeleted, MessageBoxOption.Ok);
 
                 CreateTreeView();
                 UpdateTreeNodeStatus();
@@ -647,7 +647,7 @@ namespace JaldeMex.Installer.ViewModels
                 catch (Exception ex)
                 {
                     UpdateLog.Error(ex.ToString());
-                    _popUp.Error(AddOnStrings.ImportWasNotSuccessful + " " + ex.Message, MessageBoxOption.OK);
+                    _popUp.Error(AddOnStrings.ImportWasNotSuccessful + " " + ex.Message, MessageBoxOption.Ok);
                 }
             }
             else
@@ -669,7 +669,7 @@ namespace JaldeMex.Installer.ViewModels
 
             if (!string.IsNullOrEmpty(errMessage))
             {
-                _popUp.Info(errMessage, MessageBoxOption.OK);
+                _popUp.Info(errMessage, MessageBoxOption.Ok);
             }
             else
             {
@@ -813,7 +813,7 @@ namespace JaldeMex.Installer.ViewModels
                     }
                     else
                     {
-                        _popUp.Info("There are no Release notes for this AddOn.", MessageBoxOption.OK);
+                        _popUp.Info("There are no Release notes for this AddOn.", MessageBoxOption.Ok);
                     }
                 }
             }
@@ -897,7 +897,7 @@ namespace JaldeMex.Installer.ViewModels
                         catch (Exception ex)
                         {
                             UpdateLog.Error(ex.ToString());
-                            _popUp.Error(SharedStrings.InstallationWasNotSuccessful + " " + ex.Message, MessageBoxOption.OK);
+                            _popUp.Error(SharedStrings.InstallationWasNotSuccessful + " " + ex.Message, MessageBoxOption.Ok);
                             StateService.SwitchState<RecoveryComponentViewModel>();
                         }
                     }
@@ -912,7 +912,7 @@ namespace JaldeMex.Installer.ViewModels
                         catch (Exception ex)
                         {
                             UpdateLog.Error(ex.ToString());
-                            _popUp.Error(SharedStrings.InstallationWasNotSuccessful + " " + ex.Message, MessageBoxOption.OK);
+                            _popUp.Error(SharedStrings.InstallationWasNotSuccessful + " " + ex.Message, MessageBoxOption.Ok);
                             StateService.SwitchState<RecoveryComponentViewModel>();
                         }
                     }

@@ -169,7 +169,7 @@ namespace JaldeMex.Installer.ViewModels
 
                 await Task.Factory.StartNew(() =>
                 {
-                    _facade.SetSelectedSource(SourceMode.OnlineAndPackageRepository);
+                    _facade.SetSelectedSource(SourceMode.Online);
                 });
 
                 ProductList = new ObservableCollection<ProductInfoDto>(_facade.GetAvailableProducts());

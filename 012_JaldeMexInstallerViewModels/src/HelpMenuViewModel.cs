@@ -357,7 +357,7 @@ namespace JaldeMex.Installer.ViewModels
             popupModel.DialogTitle = SharedStrings.EnterLocalOfferCode;
 
             var result = WindowPoPUpService.Service.OpenDialog(popupModel);
-            if (result == MessageBoxResult.Cancel || result == MessageBoxResult.Failure)
+            if (result == MessageBoxResult.Cancel || result == MessageBoxResult.None)
             {
                 return;
             }

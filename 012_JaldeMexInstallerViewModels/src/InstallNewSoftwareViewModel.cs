@@ -436,7 +436,7 @@ namespace JaldeMex.Installer.ViewModels
                             _facade.SetSelectedSource(SelectedSource.Name);
                             break;
 
-                        case SourceMode.OfflineMedium:
+                        case SourceMode.BrowseFromLocalOrNetworkFolder:
                             var localRepositoryPath = GetAndVerifyOfflineSourcePath();
 
                             if (string.IsNullOrEmpty(localRepositoryPath))
@@ -522,7 +522,7 @@ namespace JaldeMex.Installer.ViewModels
 
         internal void ChangeInstallationPath()
         {
-            SelectedSource = new Source(InstallProductStrings.BrowseFromLocalOrNetworkFolder, SourceMode.OfflineMedium);
+            SelectedSource = new Source(InstallProductStrings.BrowseFromLocalOrNetworkFolder, SourceMode.BrowseFromLocalOrNetworkFolder);
         }
 
         public async Task ReleaseNotes()
@@ -689,7 +689,7 @@ namespace JaldeMex.Installer.ViewModels
                     return;
                 }
 
-                if (SelectedSource.SourceModeType == SourceMode.OfflineMedium &&
+                if (SelectedSource.SourceModeType == SourceMode.BrowseFromLocalOrNetworkFolder &&
                     !_facade.CheckVersionAvailabilityAtSelectedSource())
                 {
                     _popUp.Error(InstallProductStrings.WarningMessageForOfflineMedium);

@@ -174,7 +174,7 @@ namespace JaldeMex.Installer.ViewModels
 				State = Ioc.Default.GetService<RecoveryComponentViewModel>();
 				return;
 			}
-			if (string.IsNullOrEmpty(obj.Source) || obj.Source == SourceMode.Remote.ToString())
+			if (string.IsNullOrEmpty(obj.Source) || obj.Source == SourceMode.Online.ToString())
 			{
 				try
 				{

@@ -90,8 +90,8 @@ namespace JaldeMex.Installer.ViewModels
 
                     switch (value.SourceModeType)
                     {
-                        case SourceMode.LocalCDriveInstallerPath:
-                        case SourceMode.ProductListPath:
+                        case SourceMode.Online:
+                        case SourceMode.LocalRepository:
                             ShowOfflineMediumSelectedPath = false;
                             _selectedSource = value;
                             break;
@@ -256,7 +256,7 @@ namespace JaldeMex.Installer.ViewModels
                 }
                 catch (SignatureOrChecksumException)
                 {
-                    bool flag = _popUp.Warning(HelpMenuStrings.SpecificationFile + SharedStrings.ComponentDoesNotContainValidSignatureAskUserToContinue, MessageBoxOption.WithYesNoButton) == MessageBoxResult.Yes;
+                    bool flag = _popUp.Warning(HelpMenuStrings.SpecificationFile + SharedStrings.ComponentDoesNotContainValidSignatureAskUserToContinue, MessageBoxOption.YesNo) == MessageBoxResult.Yes;
                     EnableNextBtn = flag;
                     if (flag)
                         UpdateLog.Info("User accepted wrong signature of specification file :" + SelectedVersion.Label);
@@ -367,14 +367,14 @@ namespace JaldeMex.Installer.ViewModels
                 }
                 catch (SignatureOrChecksumException)
                 {
-                    bool flag = _popUp.Warning(HelpMenuStrings.SpecificationFile + SharedStrings.ComponentDoesNotContainValidSignatureAskUserToContinue, MessageBoxOption.WithYesNoButton) == MessageBoxResult.Yes;
+                    bool flag = _popUp.Warning(HelpMenuStrings.SpecificationFile + SharedStrings.ComponentDoesNotContainValidSignatureAskUserToContinue, MessageBoxOption.YesNo) == MessageBoxResult.Yes;
                     EnableNextBtn = flag;
                     if (flag)
                         UpdateLog.Info("User accepted wrong signature of specification file :" + SelectedVersion.Label);
                 }
                 catch (Exception exception)
                 {
-                    _popUp.Error(exception.Message, MessageBoxOption.WithYesButton);
+                    _popUp.Error(exception.Message, MessageBoxOption.Ok);
                 }
             });
             SourceList = new ObservableCollection<Source>(_facade.GetSourceListTypeSource());
@@ -467,9 +467,9 @@ namespace JaldeMex.Installer.ViewModels
                 switch (SelectedAction)
                 {
                     case "Customize Product":
-                        if (SelectedSource.SourceModeType != SourceMode.LocalCDriveInstallerPath)
+                        if (SelectedSource.SourceModeType != SourceMode.Online)
                         {
-                            string path = SelectedSource.SourceModeType == SourceMode.ProductListPath ? SelectedSource.Name : OfflineMediumSourcePath;
+                            string path = SelectedSource.SourceModeType == SourceMode.LocalRepository ? SelectedSource.Name : OfflineMediumSourcePath;
                             _facade.SetSelectedSource(path);
                             isSourceValid = _facade.CheckVersionAvailabilityAtSelectedSource();
                             if (!isSourceValid && !GetResponse())
@@ -487,7 +487,7 @@ namespace JaldeMex.Installer.ViewModels
                         {
                             try
                             {
-                                _facade.SetSelectedSource(SourceMode.LocalCDriveInstallerPath);
+                                _facade.SetSelectedSource(SourceMode.Online);
                             }
                             catch (Exception exception)
                             {
@@ -507,7 +507,7 @@ namespace JaldeMex.Installer.ViewModels
                             }
                             catch (FileNotFoundException)
                             {
-                                _popUp.Error(InstallProductStrings.VersionNotAvailable, MessageBoxOption.WithYesButton);
+                                _popUp.Error(InstallProductStrings.VersionNotAvailable, MessageBoxOption.Ok);
                                 IsBusy = false;
                                 EnableNextBtn = true;
                                 return;
@@ -522,9 +522,9 @@ namespace JaldeMex.Installer.ViewModels
                         UninstallProduct(SelectedVersion.Label);
                         break;
                     case "AddOn":
-                        if (SelectedSource.SourceModeType != SourceMode.LocalCDriveInstallerPath)
+                        if (SelectedSource.SourceModeType != SourceMode.Online)
                         {
-                            string path = SelectedSource.SourceModeType == SourceMode.ProductListPath ? SelectedSource.Name : OfflineMediumSourcePath;
+                            string path = SelectedSource.SourceModeType == SourceMode.LocalRepository ? SelectedSource.Name : OfflineMediumSourcePath;
                             _facade.SetSelectedSource(path);
                             isSourceValid = _facade.CheckVersionAvailabilityAtSelectedSource();
                             if (!isSourceValid && !GetResponse())
@@ -540,7 +540,7 @@ namespace JaldeMex.Installer.ViewModels
                         }
                         else
                         {
-                            _facade.SetSelectedSource(SourceMode.LocalCDriveInstallerPath);
+                            _facade.SetSelectedSource(SourceMode.Online);
                             if (!_facade.CheckVersionAvailabilityAtSelectedSource() && !GetResponse(InstallProductStrings.VersionDoesnotExistOnServer))
                             {
                                 IsBusy = false;
@@ -555,9 +555,9 @@ namespace JaldeMex.Installer.ViewModels
 
                         break;
                     case "Repair":
-                        if (SelectedSource.SourceModeType != SourceMode.LocalCDriveInstallerPath)
+                        if (SelectedSource.SourceModeType != SourceMode.Online)
                         {
-                            string path = SelectedSource.SourceModeType == SourceMode.ProductListPath ? SelectedSource.Name : OfflineMediumSourcePath;
+                            string path = SelectedSource.SourceModeType == SourceMode.LocalRepository ? SelectedSource.Name : OfflineMediumSourcePath;
                             _facade.SetSelectedSource(path);
                             isSourceValid = _facade.CheckVersionAvailabilityAtSelectedSource();
                             if (!isSourceValid && !GetResponse())
@@ -575,7 +575,7 @@ namespace JaldeMex.Installer.ViewModels
                         {
                             try
                             {
-                                _facade.SetSelectedSource(SourceMode.LocalCDriveInstallerPath);
+                                _facade.SetSelectedSource(SourceMode.Online);
                             }
                             catch (Exception exception)
                             {
@@ -584,7 +584,7 @@ namespace JaldeMex.Installer.ViewModels
 
                             if (!_facade.CheckVersionAvailabilityAtSelectedSource())
                             {
-                                _popUp.Error(InstallProductStrings.VersionNotAvailable, MessageBoxOption.WithYesButton);
+                                _popUp.Error(InstallProductStrings.VersionNotAvailable, MessageBoxOption.Ok);
                                 IsBusy = false;
                                 EnableNextBtn = true;
                                 return;
@@ -597,7 +597,7 @@ namespace JaldeMex.Installer.ViewModels
                             catch (Exception ex)
                             {
                                 UpdateLog.Error(ex.Message + Environment.NewLine + ex.StackTrace);
-                                _popUp.Error(InstallProductStrings.RepairFailed + " " + ex.Message, MessageBoxOption.WithYesButton);
+                                _popUp.Error(InstallProductStrings.RepairFailed + " " + ex.Message, MessageBoxOption.Ok);
                                 IsBusy = false;
                                 EnableNextBtn = true;
                                 return;
@@ -627,20 +627,20 @@ namespace JaldeMex.Installer.ViewModels
             catch (Exception ex)
             {
                 UpdateLog.Error(ex.Message + Environment.NewLine + ex.StackTrace);
-                _popUp.Error(InstallProductStrings.RepairFailed + " " + ex.Message, MessageBoxOption.WithYesButton);
+                _popUp.Error(InstallProductStrings.RepairFailed + " " + ex.Message, MessageBoxOption.Ok);
             }
         }
 
         internal void UninstallProduct(string productLabel)
         {
             string dialog = InstallProductStrings.UninstallCompleteProduct;
-            if (_popUp.Warning(dialog, MessageBoxOption.WithYesNoButton) == MessageBoxResult.Yes)
+            if (_popUp.Warning(dialog, MessageBoxOption.YesNo) == MessageBoxResult.Yes)
             {
                 List<string> sharedComponentUninstallList = _facade.IsSharedComponentSelectedForUninstallation(productLabel);
                 bool shouldUninstallSharedComponent = false;
                 if (sharedComponentUninstallList.Any())
                 {
-                    MessageBoxResult result = _popUp.Warning(HelpMenuStrings.SharedComponentUninstallation + Environment.NewLine + string.Join(Environment.NewLine, sharedComponentUninstallList), MessageBoxOption.WithYesNoCancelButton);
+                    MessageBoxResult result = _popUp.Warning(HelpMenuStrings.SharedComponentUninstallation + Environment.NewLine + string.Join(Environment.NewLine, sharedComponentUninstallList), MessageBoxOption.YesNoCancel);
                     if (result == MessageBoxResult.Yes)
                     {
                         shouldUninstallSharedComponent = true;
@@ -662,7 +662,7 @@ namespace JaldeMex.Installer.ViewModels
                 catch (Exception ex)
                 {
                     UpdateLog.Error(ex.Message + Environment.NewLine + ex.StackTrace);
-                    _popUp.Error(InstallProductStrings.UninstallationFailed + ex.Message, MessageBoxOption.WithOkButton);
+                    _popUp.Error(InstallProductStrings.UninstallationFailed + ex.Message, MessageBoxOption.Ok);
                 }
             }
             else
@@ -675,7 +675,7 @@ namespace JaldeMex.Installer.ViewModels
         internal bool GetResponse(string changeMessage = null)
         {
             string message = changeMessage is null ? InstallProductStrings.FolderDoesNotExist : changeMessage;
-            return _popUp.WarningWithButtonName(message, SharedStrings.Continue, InstallProductStrings.SelectOtherMedium, MessageBoxOption.WithYesNoButton);
+            return _popUp.WarningWithButtonName(message, SharedStrings.Continue, InstallProductStrings.SelectOtherMedium, MessageBoxOption.YesNo);
         }
 #pragma warning restore S3168
 

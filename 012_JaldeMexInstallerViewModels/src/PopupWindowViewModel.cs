@@ -301,7 +301,7 @@ namespace JaldeMex.Installer.ViewModels
 						DialogStatus?.Invoke(this, new DialogStatus(MessageBoxResult.Yes));
 					});
 					break;
-				case MessageBoxOption.ContinueCancelRetry:
+				case MessageBoxOption.CancelTryContinue:
 					RetryBtnVisibility = Visibility.Visible;
 					CancelBtnVisibility = Visibility.Visible;
 					OkBtnVisibility = Visibility.Visible;
@@ -323,7 +323,7 @@ namespace JaldeMex.Installer.ViewModels
 						DialogStatus?.Invoke(this, new DialogStatus(MessageBoxResult.Continue));
 					});
 					break;
-				case MessageBoxOption.AbortRetryIngnore:
+				case MessageBoxOption.AbortRetryIgnore:
 					RetryBtnVisibility = Visibility.Visible;
 					CancelBtnVisibility = Visibility.Visible;
 					OkBtnVisibility = Visibility.Visible;

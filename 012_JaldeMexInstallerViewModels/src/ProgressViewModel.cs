@@ -777,7 +777,7 @@ namespace JaldeMex.Installer.ViewModels
         internal void Facade_WrongChecksumOrSignatureEvent(object sender, WrongChecksumOrSignatureEventArgs e)
         {
             var message = e.ComponentName + SharedStrings.ComponentDoesNotContainValidSignatureAskUserToContinue;
-            e.IsSignatureIgnoredByUser = _popUp.Warning(message, MessageBoxOption.YesNo) == Utilities.MessageBoxResult.YES;
+            e.IsSignatureIgnoredByUser = _popUp.Warning(message, MessageBoxOption.YesNo) == Utilities.MessageBoxResult.Yes;
         }
 
         /// <summary>
@@ -890,7 +890,7 @@ namespace JaldeMex.Installer.ViewModels
             this.ProgressFinished = true;
             EnableNextBtn = true;
             this.RemainingInstallTimeLabel = string.Format(SharedStrings.TimeRemaining + ": {0}", "0min");
-            _popUp.Info(HelpMenuStrings.ProcessCompletedSuccessfully, MessageBoxOption.OKOnly);
+            _popUp.Info(HelpMenuStrings.ProcessCompletedSuccessfully, MessageBoxOption.Ok);
             ResetTaskBar();
         }
 
@@ -944,10 +944,10 @@ namespace JaldeMex.Installer.ViewModels
         {
             switch (eStatus)
             {
-                case Utilities.DownloadStatus.Completed:
+                case Utilities.DownloadStatus.Downloaded:
                     DownloadSpeed = 0;
                     return ProgressStrings.Downloaded;
-                case Utilities.DownloadStatus.InProgress:
+                case Utilities.DownloadStatus.Downloading:
                     return ProgressStrings.Downloading;
                 case Utilities.DownloadStatus.Paused:
                     return ProgressStrings.DownloadPaused;
@@ -1355,7 +1355,7 @@ namespace JaldeMex.Installer.ViewModels
         {
             CancelBtnStatusVisibility = Visibility.Visible;
 
-            if (_popUp.Warning(ProgressStrings.DoYouWantStopCurrentProcess, MessageBoxOption.YesNo) != Utilities.MessageBoxResult.YES)
+            if (_popUp.Warning(ProgressStrings.DoYouWantStopCurrentProcess, MessageBoxOption.YesNo) != Utilities.MessageBoxResult.Yes)
             {
                 return false;
             }

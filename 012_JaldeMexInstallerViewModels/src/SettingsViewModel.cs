@@ -65,7 +65,7 @@ namespace JaldeMex.Installer.ViewModels
 				var locModel = Microsoft.Toolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<LocViewModel>();
 				var popUpWindow = Microsoft.Toolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<PopupWindowViewModel>();
 				popUpWindow.UpdateState(locModel);
-				popUpWindow.UpdateView(MessageBoxOption.InputLocalOfferCode);
+				popUpWindow.UpdateView(MessageBoxOption.OkCancel);
 				popUpWindow.DialogTitle = SharedStrings.EnterLocalOfferCode;
 				var result = WindowPoPUpService.Service.OpenDialog(popUpWindow);
 				if (result == MessageBoxResult.Cancel || result == MessageBoxResult.None) return;

@@ -1097,9 +1097,9 @@ namespace JaldeMex.Installer.Engine.Component
                         ComponentFileResponse fileResponse;
                         switch (_versionHandler.SelectedSource.SourceModeType)
                         {
-                            case SourceMode.LocalDisc:
-                            case SourceMode.HybridWeb:
-                            case SourceMode.HybridDisc:
+                            case SourceMode.BrowseFromLocalOrNetworkFolder:
+                            case SourceMode.LocalRepository:
+                            case SourceMode.Drive:
                                 string path = GetComponentFilePath(component);
                                 if (string.IsNullOrEmpty(path))
                                 {
@@ -1211,19 +1211,19 @@ namespace JaldeMex.Installer.Engine.Component
 
             RaiseDownloadActionStartEvent(this,
                 new InstallerActionEventArgs(component.Name, componentIndex + 1, totalComponentsTowDownload,
-                    InstallerAction.Downloading, InstallerStatus.Paused));
+                    InstallerAction.Download, InstallerStatus.Paused));
 
             if (IsActionCancelled())
             {
                 RaiseDownloadActionStartEvent(this,
                     new InstallerActionEventArgs(component.Name, componentIndex + 1, totalComponentsTowDownload,
-                        InstallerAction.Downloading, InstallerStatus.Canceled));
+                        InstallerAction.Download, InstallerStatus.Canceled));
                 return new ComponentFileResponse(false, string.Empty,
                     new TaskCanceledException(Resources.ExecutionCancelled));
             }
             RaiseDownloadActionStartEvent(this,
                 new InstallerActionEventArgs(component.Name, componentIndex + 1, totalComponentsTowDownload,
-                    InstallerAction.Downloading, InstallerStatus.Running));
+                    InstallerAction.Download, InstallerStatus.Running));
 
             string appendPath;
 

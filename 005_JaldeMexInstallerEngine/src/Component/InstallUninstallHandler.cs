@@ -273,7 +273,7 @@ namespace JaldeMex.Installer.Engine.Component
 					_basicComponentHandler.Install(selectedVersion, component);
 				}
 			}
-			_databaseService.DeletePendingAction(component.Label, InstallerAction.Reinstall);
+			_databaseService.DeletePendingAction(component.Label, InstallerAction.Repair);
 		}
 
 		public void StartInstallation()
@@ -324,7 +324,7 @@ namespace JaldeMex.Installer.Engine.Component
 									UpdateLog.Error("Expected checksum of " + component.ComponentFileResponse?.Path + " is : " + component.Sha256 + "; actual checksum is: " + Signing.GetComponentChecksum(component.ComponentFileResponse?.Path));
 									if (!RaiseWrongChecksumOrSignatureEvent(this, new WrongChecksumOrSignatureEventArgs(component.Name)))
 									{
-										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.UserMode && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
+										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.Online && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
 										{
 											try
 											{
@@ -459,7 +459,7 @@ namespace JaldeMex.Installer.Engine.Component
 									UpdateLog.Error("Expected checksum of " + component.ComponentFileResponse?.Path + " is : " + component.Sha256 + "; actual checksum is: " + Signing.GetComponentChecksum(component.ComponentFileResponse?.Path));
 									if (!RaiseWrongChecksumOrSignatureEvent(this, new WrongChecksumOrSignatureEventArgs(component.Name)))
 									{
-										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.UserMode && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
+										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.Online && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
 										{
 											try
 											{

@@ -170,7 +170,7 @@ namespace JaldeMex.Installer.Engine.Download
         {
             if (sender is DownloadChannel channel && channel.IsLocalFileReadyToUse)
             {
-                RaiseProgressChangedEvent(channel, DownloadStatus.Finished);
+                RaiseProgressChangedEvent(channel, DownloadStatus.Downloaded);
             }
         }
 
@@ -228,7 +228,7 @@ namespace JaldeMex.Installer.Engine.Download
                 return;
             }
 
-            RaiseProgressChangedEvent(channel, DownloadStatus.Progressing);
+            RaiseProgressChangedEvent(channel, DownloadStatus.Downloading);
         }
 
         private void ConfigureServerUri(string serverPath)

@@ -88,7 +88,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
             // Switch between the OnlineMode and the offline mode
             HManagement.OfflineHelpManagement = false;
 
-            if (sourceMode == SourceMode.CloudMode)
+            if (sourceMode == SourceMode.Online)
             {
                 HConfig.OnlineMode = true;
                 HConfig.BaseWebUri = new Uri(helpSourcePath);

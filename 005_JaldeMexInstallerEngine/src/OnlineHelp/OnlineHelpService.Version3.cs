@@ -51,7 +51,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public HelpStandardizationV3(OnlineHelpService onlineHelpService, Uri baseFileUri, string product, string productVersion, bool enforceMetaDataUpdate = false, string lang = "en-US", string platform = "PROD")
         {
             // Built up the configuration of the instance
-            if (onlineHelpService.GetSourceMode() == SourceMode.CloudMode)
+            if (onlineHelpService.GetSourceMode() == SourceMode.Online)
                 HsB = new HelpStandardization(baseFileUri, product, productVersion, enforceMetaDataUpdate, lang,
                     FindFreePort(), platform);
             else
@@ -83,7 +83,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
             HsB.HelpProgressFinishedEventHandler += HManagementOnHelpProgressFinishedEventHandler;
 
             // Execution of the help in the online mode
-            if (onlineHelpService.GetSourceMode() == SourceMode.CloudMode)
+            if (onlineHelpService.GetSourceMode() == SourceMode.Online)
                 HsB.InstallLanguageSpecificHelp(languages);
 
             // Execution of the help in the offline mode
@@ -127,7 +127,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         /// <returns>size of the help in MB</returns>
         public double GetCompressedHelpSize()
         {
-            if (onlineHelpService.GetSourceMode() == SourceMode.CloudMode)
+            if (onlineHelpService.GetSourceMode() == SourceMode.Online)
                 return HsB.GetHelpSize();
             else
             {
@@ -143,7 +143,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         /// <returns>size of the particular online packages</returns>
         public double GetExpectedHelpSize(List<string> languages)
         {
-            if (onlineHelpService.GetSourceMode() == SourceMode.CloudMode)
+            if (onlineHelpService.GetSourceMode() == SourceMode.Online)
                 return HsB.GetHelpSize(languages);
             else
             {
@@ -158,7 +158,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         /// <returns>list of the languages that are available</returns>
         public List<string> GetAvailableHelpLanguages()
         {
-            if (onlineHelpService.GetSourceMode() == SourceMode.CloudMode)
+            if (onlineHelpService.GetSourceMode() == SourceMode.Online)
                 return HsB.GetAvailableHelpLanguages();
             else
             {

@@ -54,13 +54,15 @@ namespace JaldeMex.Installer.Utilities
     {
         Install,//Denotes the install action is performed by the user
 
-        UnInstall,//Denotes the uninstall action is performed by the user
+        Uninstall,//Denotes the uninstall action is performed by the user
 
-        Extraction,//Denotes the extract action is performed by the user
+        Extract,//Denotes the extract action is performed by the user
 
         Download,//Denotes the service packs installation by the user
 
-        Repair //Denotes the repair action performed by the user
+        Repair, //Denotes the repair action performed by the user
+
+        None //Denotes that no action is performed
     }
 
     /// <summary>
@@ -107,7 +109,17 @@ namespace JaldeMex.Installer.Utilities
         /// <summary>
         /// Indicates that no source mode is defined
         /// </summary>
-        None
+        None,
+
+        /// <summary>
+        /// When a local repository listed by its path (e.g. a product list path used before) is the source
+        /// </summary>
+        LocalRepository,
+
+        /// <summary>
+        /// When the whole content of the seco files is copied to the source directory
+        /// </summary>
+        Secos
     }
 
     /// <summary>
@@ -153,7 +165,7 @@ namespace JaldeMex.Installer.Utilities
         /// <summary>
         /// IntegrityCheck choice buttons will appear on messagebox
         /// </summary>
-        IntegrityCheck
+        OkCheckIntegrity
     }
 
 
@@ -162,8 +174,8 @@ namespace JaldeMex.Installer.Utilities
     /// </summary>
     public enum MsiProgressEventType
     {
-        InstallerMessage,
-        InstallerWarning,
-        InstallerError
+        Information,
+        Warning,
+        Error
     }
 }
