@@ -26,6 +26,8 @@ namespace JaldeMex.Platform.DigitalSignatures
 
         private Timer cyclicVerificationTimer;
 
+        private bool disposed;
+
         public DigitalSignaturesService(IEnumerable<string> publicKeysXml, IEnumerable<string> allowedKeysFiles, ClientEnvironmentInfo clientEnvironmentInfo, DigitalSignatureConfiguration configuration)
         {
             this.clientEnvironmentInfo = clientEnvironmentInfo ?? throw new ArgumentNullException(nameof(clientEnvironmentInfo));
@@ -201,6 +203,7 @@ namespace JaldeMex.Platform.DigitalSignatures
 
         public void Dispose()
         {
+            disposed = true;
             FinalizePendingVerifications();
         }
 
@@ -266,6 +269,11 @@ namespace JaldeMex.Platform.DigitalSignatures
 
         private void EmitInvalidResultsToEventLog()
         {
+            if (disposed)
+            {
+                return;
+            }
+
             try
             {
                 EventLog.WriteEntry(clientEnvironmentInfo.EventLogSourceName, GetReadableInformation(false), EventLogEntryType.Warning);
