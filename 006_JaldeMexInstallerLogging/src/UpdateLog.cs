@@ -16,7 +16,7 @@ namespace JaldeMex.Installer.Logging
         private static readonly ILog LogMsi = log4net.LogManager.GetLogger("Installer_MSI");
         private static readonly ILog LogSeco = log4net.LogManager.GetLogger("SECO");
         
-        private const string InstallerDirectoryPath = @"C:\ProgramData\JaldeMex\WebInstaller\";
+        private static readonly string InstallerDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JaldeMex", "WebInstaller") + Path.DirectorySeparatorChar;
         private const string LogFileName = "JaldeMexSoftwareInstaller.log";
         private const string MsiLogFileName = "JaldeMexSoftwareInstaller_Msi.log";
         private const string SecoLogFileName = "Seco.log";
