@@ -66,7 +66,7 @@ namespace JaldeMex.RepositoryService.Client
 		{
 			switch (itemToInstall.ArtifactType)
 			{
-				case ArtifactType.PlugInAssembly:
+				case ArtifactType.DeviceDescription:
 					cachesFileInfosToDelete.Add(
 						new FileInfo(
 							Path.Combine(
@@ -74,7 +74,7 @@ namespace JaldeMex.RepositoryService.Client
 								targetConfiguration.GetVersionDirectoryName(),
 								@"Devices/devicecache.xml")));
 					break;
-				case ArtifactType.LibraryAssembly:
+				case ArtifactType.Library:
 					cachesFileInfosToDelete.Add(
 						new FileInfo(
 							 Path.Combine(
@@ -82,7 +82,7 @@ namespace JaldeMex.RepositoryService.Client
 								targetConfiguration.GetVersionDirectoryName(),
 								@"Managed Libraries/cache")));
 					break;
-				case ArtifactType.OnlineHelp:
+				case ArtifactType.OnlineHelpFile:
 					var onlineHelpTarget = Path.GetDirectoryName(itemToInstall.LocalPath);
 					onlineHelpTarget = Path.GetFileName(onlineHelpTarget);
 					var pathLangXXX = Path.Combine(
@@ -121,7 +121,7 @@ namespace JaldeMex.RepositoryService.Client
 		{
 			switch (itemToUninstall.ArtifactType)
 			{
-                case ArtifactType.PlugInAssembly:
+                case ArtifactType.DeviceDescription:
 					cachesFileInfosToDelete.Add(
 						new FileInfo(
 							Path.Combine(
@@ -129,7 +129,7 @@ namespace JaldeMex.RepositoryService.Client
 								targetConfiguration.GetVersionDirectoryName(),
 								@"Devices/devicecache.xml")));
 					break;
-				case ArtifactType.LibraryAssembly:
+				case ArtifactType.Library:
 					cachesFileInfosToDelete.Add(
 						new FileInfo(
 							 Path.Combine(
@@ -137,7 +137,7 @@ namespace JaldeMex.RepositoryService.Client
 								targetConfiguration.GetVersionDirectoryName(),
 								@"Managed Libraries/cache")));
 					break;
-				case ArtifactType.OnlineHelp:
+				case ArtifactType.OnlineHelpFile:
 					var onlineHelpTarget = Path.GetDirectoryName(itemToUninstall.LocalPath);
 					onlineHelpTarget = Path.GetFileName(onlineHelpTarget);
 					var pathLangXXX = Path.Combine(

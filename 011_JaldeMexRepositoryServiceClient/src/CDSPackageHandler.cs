@@ -59,7 +59,7 @@ namespace JaldeMex.RepositoryService.Client
 				if (deviceComponent != null)
 					item = new InstallationItem
 					{
-						ArtifactType = ArtifactType.PlugInAssembly,
+						ArtifactType = ArtifactType.DeviceDescription,
 						DisplayName = deviceComponent.TypeName,
 						UniqueId = deviceComponent.UniqueId,
 						LocalPath = deviceComponent.Path
@@ -71,7 +71,7 @@ namespace JaldeMex.RepositoryService.Client
 				if (libraryComponent != null)
 					item = new InstallationItem
 					{
-						ArtifactType = ArtifactType.LibraryAssembly,
+						ArtifactType = ArtifactType.Library,
 						DisplayName = libraryComponent.TypeName,
 						UniqueId = libraryComponent.UniqueId,
 						LocalPath = libraryComponent.Path

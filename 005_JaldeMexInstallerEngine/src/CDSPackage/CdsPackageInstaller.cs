@@ -204,7 +204,7 @@ namespace JaldeMex.Installer.Engine.CDSPackage
                     item.TypeName == ArtifactType.HTML.ToString() ||
                     item.TypeName == ArtifactType.IO.ToString() ||
                     item.TypeName == ArtifactType.Library.ToString() ||
-                    item.TypeName == ArtifactType.Device.ToString())
+                    item.TypeName == ArtifactType.DeviceDescription.ToString())
                 {
                     isRequired = true;
                     break;

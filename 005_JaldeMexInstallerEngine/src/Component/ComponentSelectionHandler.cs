@@ -40,7 +40,7 @@ namespace JaldeMex.Installer.Engine.Component
         {
             if (IsComponentWithSpecifiedLabelInstalled(selectedComponent.Label))
             {
-                if (selectedComponent.InstallMode != SecoPackage.InstallMode.NONE && !useLatestVersionComponents)
+                if (selectedComponent.InstallMode != SecoPackage.InstallMode.Unlimited && !useLatestVersionComponents)
                 {
                     ResetActionsOfAllComponentsWithSpecifiedName(selectedComponent.Name);
                     return;
@@ -71,7 +71,7 @@ namespace JaldeMex.Installer.Engine.Component
 
         private void UpdateComponentStatusForUninstallation(ComponentInfo selectedComponent)
         {
-            if (selectedComponent.InstallMode != SecoPackage.InstallMode.NONE)
+            if (selectedComponent.InstallMode != SecoPackage.InstallMode.Unlimited)
             {
                 ResetActionsOfAllComponentsWithSpecifiedName(selectedComponent.Name);
             }
@@ -148,12 +148,12 @@ namespace JaldeMex.Installer.Engine.Component
         {
             switch (component.InstallMode)
             {
-                case SecoPackage.InstallMode.NONE:
+                case SecoPackage.InstallMode.Unlimited:
                 {
                     return false;
                 }
-                case SecoPackage.InstallMode.SHARED:
-                case SecoPackage.InstallMode.SINGLE:
+                case SecoPackage.InstallMode.UniqueSystem:
+                case SecoPackage.InstallMode.UniqueVersion:
                 {
                     return true;
                 }

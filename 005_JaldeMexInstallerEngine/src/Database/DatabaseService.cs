@@ -180,7 +180,7 @@ namespace JaldeMex.Installer.Engine.Database
                     .ForMember(dest => dest.Description,
                         opts => opts.MapFrom(src => src.Description.DefaultValue))
                     .ForMember(dest => dest.IsSelectable,
-                        opts => opts.MapFrom(src => (int)src.SelectionMode == (int)enumSelectionMode.Selectable))
+                        opts => opts.MapFrom(src => (int)src.SelectionMode == (int)SelectionMode.Selectable))
                     .ForMember(dest => dest.UncompressedSize,
                         opts => opts.MapFrom(src => src.SecoFile != null ? Convert.ToInt64(src.SecoFile.Size) : 0))
                     .ForMember(dest => dest.IsLanguageFeatureModificationSupported,

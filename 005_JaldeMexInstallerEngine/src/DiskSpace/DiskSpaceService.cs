@@ -73,9 +73,9 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                 {
                     case DiscSpaceLocationType.ProgFilesX64:
                     case DiscSpaceLocationType.ProgFilesX86:
-                    case DiscSpaceLocationType.Documents:
-                    case DiscSpaceLocationType.CommonAppData:
-                    case DiscSpaceLocationType.Client:
+                    case DiscSpaceLocationType.ComUserDir:
+                    case DiscSpaceLocationType.ComAppDir:
+                    case DiscSpaceLocationType.InstallDir:
                         if (necessaryDiskSpacePerType.Keys.Contains(DiscSpaceType.InstallDir))
                         {
                             necessaryDiskSpacePerType[DiscSpaceType.InstallDir] += diskSpaceLocation.Size;
@@ -85,7 +85,7 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                             necessaryDiskSpacePerType[DiscSpaceType.InstallDir] = diskSpaceLocation.Size;
                         }
                         break;
-                    case DiscSpaceLocationType.Help:
+                    case DiscSpaceLocationType.OnlineHelpDir:
                         if (necessaryDiskSpacePerType.Keys.Contains(DiscSpaceType.OnlineHelpDir))
                         {
                             necessaryDiskSpacePerType[DiscSpaceType.OnlineHelpDir] += diskSpaceLocation.Size;
@@ -95,7 +95,7 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                             necessaryDiskSpacePerType[DiscSpaceType.OnlineHelpDir] = diskSpaceLocation.Size;
                         }
                         break;
-                    case DiscSpaceLocationType.AdditionalComponentsLocation:
+                    case DiscSpaceLocationType.AdditionalComponentsDrive:
                         if (necessaryDiskSpacePerType.Keys.Contains(DiscSpaceType.AdditionalComponentsDrive))
                         {
                             necessaryDiskSpacePerType[DiscSpaceType.AdditionalComponentsDrive] += diskSpaceLocation.Size;
@@ -289,19 +289,19 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                 {
                     case DiscSpaceLocationType.ProgFilesX64:
                     case DiscSpaceLocationType.ProgFilesX86:
-                    case DiscSpaceLocationType.Documents:
-                    case DiscSpaceLocationType.CommonAppData:
-                    case DiscSpaceLocationType.Client:
+                    case DiscSpaceLocationType.ComUserDir:
+                    case DiscSpaceLocationType.ComAppDir:
+                    case DiscSpaceLocationType.InstallDir:
                         // Note: for install directories we need to check if version InstallDirX64 and InstallDirX86 versions are set (either/or depending on component x64 or x86)
                         if (version.Components?.Count(x => x.Architecture != null && x.Architecture.Equals("x64")) > 0)
                             driveName = Path.GetPathRoot(version.InstallDirX64 ?? Environment.SystemDirectory);
                         else
                             driveName = Path.GetPathRoot(version.InstallDirX86 ?? Environment.SystemDirectory); 
                         break;
-                    case DiscSpaceLocationType.Help:
+                    case DiscSpaceLocationType.OnlineHelpDir:
                         driveName = Path.GetPathRoot(version.OnlineHelpDownloadPath ?? Environment.SystemDirectory);
                         break;
-                    case DiscSpaceLocationType.AdditionalComponentsLocation:
+                    case DiscSpaceLocationType.AdditionalComponentsDrive:
                         driveName = Path.GetPathRoot(version.InstallationDriveAdditionalComponents ?? Environment.SystemDirectory);
                         break;
                 }

@@ -10,5 +10,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
         OnlineHelpDir,
         AdditionalComponentsDrive,
         TempDownloadCache,
+        ProgFilesX64,
+        ProgFilesX86,
     }
 }

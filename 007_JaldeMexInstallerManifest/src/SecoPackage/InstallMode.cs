@@ -5,5 +5,9 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
         Unlimited,
         UniqueVersion,
         UniqueSystem,
+        MSI_MajorUpgrade,
+        MSI_Repair,
+        priority,
+        Required,
     }
 }

@@ -27,10 +27,10 @@ namespace JaldeMex.RepositoryService.Client.InstallationItemHandlers
                     return new ProjectTemplateItemHandler(item, targetConfiguration, fileSystemManager);
                 case ArtifactType.Example:
                     return new ExampleItemHandler(item, targetConfiguration, fileSystemManager);
-                case ArtifactType.Document:
+                case ArtifactType.PublicDocument:
                     return new PublicDocumentItemHandler(item, targetConfiguration, fileSystemManager);
-                case ArtifactType.DocumentOpenDesigner:
-                case ArtifactType.DocumentClosedDesigner:
+                case ArtifactType.EdesignRuleAssembly:
+                case ArtifactType.EdesignModuleDescription:
                     return new EdesignItemHandler(item, targetConfiguration, repositoryServiceHandler, fileSystemManager);
                 case ArtifactType.SmartTemplatePlugin:
                 case ArtifactType.SmartTemplateCommon:

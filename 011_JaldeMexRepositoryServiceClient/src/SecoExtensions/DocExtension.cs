@@ -85,7 +85,7 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
 
                 yield return new InstallationItem
                 {
-                    ArtifactType = ArtifactType.OnlineHelpArtifact,
+                    ArtifactType = ArtifactType.OnlineHelpFile,
                     UniqueId = fullOnlineHelpArtifactFilename,
                     LocalPath = fullOnlineHelpArtifactFilename,
                     Revision = artifactRevision.ToString(),
@@ -103,7 +103,7 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
 
                 yield return new InstallationItem
                 {
-                    ArtifactType = ArtifactType.OnlineHelpArtifact,
+                    ArtifactType = ArtifactType.OnlineHelpFile,
                     UniqueId = fullOnlineHelpFilename,
                     LocalPath = fullOnlineHelpFilename,
                     Revision = "n/a",

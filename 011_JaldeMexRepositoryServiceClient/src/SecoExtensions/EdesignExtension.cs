@@ -63,7 +63,7 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
             {
                 var item = new InstallationItem
                 {
-                    ArtifactType = ArtifactType.RuleAssembly,
+                    ArtifactType = ArtifactType.EdesignRuleAssembly,
                     LocalPath = PathHelper.GetRelativePath(path, fileName)
                 };
                 var fileVersionInfo = _fileSystemManager.GetFileVersionInfo(fileName);
@@ -84,7 +84,7 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
             {
                 var item = new InstallationItem
                 {
-                    ArtifactType = ArtifactType.ModuleDescription,
+                    ArtifactType = ArtifactType.EdesignModuleDescription,
                     LocalPath = PathHelper.GetRelativePath(path, fileName)
                 };
 

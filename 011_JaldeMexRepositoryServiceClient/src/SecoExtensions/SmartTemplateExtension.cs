@@ -77,7 +77,7 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
             {
                 var item = new InstallationItem
                 {
-                    ArtifactType = ArtifactType.SmartTemplateCommonPlgin,
+                    ArtifactType = ArtifactType.SmartTemplateCommon,
                     LocalPath = PathHelper.GetRelativePath(path, fileName)
                 };
                 var fileVersionInfo = _fileSystemManager.GetFileVersionInfo(fileName);
