@@ -2,7 +2,7 @@ namespace JaldeMex.Installer.Manifest.CDSPackage
 {
   public class CDSPackageManifest
   {
-    public CDSPackageManifest(Package Manifest, long UncompressedSize, string PackageLabel, bool? LicenseRequired)
+    public CDSPackageManifest(Package Manifest, long UncompressedSize, string PackageLabel, bool? LicenseRequired = null)
     {
       this.Manifest = Manifest;
       this.UncompressedSize = UncompressedSize;

@@ -651,7 +651,8 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
                 DisplayName = this.DisplayName,
                 LocalPath = this.LocalPath,
                 UniqueId = this.UniqueId,
-                Revision = this.Revision
+                Revision = this.Revision,
+                IsDeviceTemplate = this.IsDeviceTemplate
             };
 
             return item;
@@ -671,7 +672,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
             {
                 throw new Exception("InstallationItem/LocalPath must not be null or emtpy");
             }
-            if(ArtifactType == ArtifactType.None)
+            if(ArtifactType == ArtifactType.Unknown)
             {
                 throw new Exception("InstallationItem/ArtifactType must not be emtpy");
             }
