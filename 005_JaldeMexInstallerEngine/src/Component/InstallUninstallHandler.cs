@@ -188,7 +188,7 @@ namespace JaldeMex.Installer.Engine.Component
             else
 			{
 				MsiError msiError = _installComponentHandler.Install(selectedProduct, component);
-				if (_retryInstallation || (msiError != MsiError.Success && msiError != MsiError.SucessRebootInitiated))
+				if (_retryInstallation || (msiError != MsiError.MsiErrorSuccess && msiError != MsiError.SucessRebootInitiated))
 				{
 					UpdateLog.Error("Retrying installation process: " + component.Name);
 					Utility.DeleteDirectory(component.UnpackedDirectoryPath);
@@ -207,7 +207,7 @@ namespace JaldeMex.Installer.Engine.Component
 				component.IsRebootRequired = (msiError == MsiError.SucessRebootInitiated);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:
@@ -226,7 +226,7 @@ namespace JaldeMex.Installer.Engine.Component
 				MsiError msiError = _installComponentHandler.Repair(component);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:
@@ -238,7 +238,7 @@ namespace JaldeMex.Installer.Engine.Component
 						_retryInstallationCount = 0;
 						break;
 				}
-				if (msiError != MsiError.Success && msiError != MsiError.SucessRebootInitiated)
+				if (msiError != MsiError.MsiErrorSuccess && msiError != MsiError.SucessRebootInitiated)
 				{
 					UpdateLog.Error("Repair windows installer component failed with result " + msiError.ToString());
 					throw new MsiInstallerException(msiError);
@@ -273,7 +273,7 @@ namespace JaldeMex.Installer.Engine.Component
 					_basicComponentHandler.Install(selectedVersion, component);
 				}
 			}
-			_databaseService.DeletePendingAction(component.Label, InstallerAction.Reinstall);
+			_databaseService.DeletePendingAction(component.Label, InstallerAction.Repair);
 		}
 
 		public void StartInstallation()
@@ -324,7 +324,7 @@ namespace JaldeMex.Installer.Engine.Component
 									UpdateLog.Error("Expected checksum of " + component.ComponentFileResponse?.Path + " is : " + component.Sha256 + "; actual checksum is: " + Signing.GetComponentChecksum(component.ComponentFileResponse?.Path));
 									if (!RaiseWrongChecksumOrSignatureEvent(this, new WrongChecksumOrSignatureEventArgs(component.Name)))
 									{
-										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.UserMode && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
+										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.Online && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
 										{
 											try
 											{
@@ -459,7 +459,7 @@ namespace JaldeMex.Installer.Engine.Component
 									UpdateLog.Error("Expected checksum of " + component.ComponentFileResponse?.Path + " is : " + component.Sha256 + "; actual checksum is: " + Signing.GetComponentChecksum(component.ComponentFileResponse?.Path));
 									if (!RaiseWrongChecksumOrSignatureEvent(this, new WrongChecksumOrSignatureEventArgs(component.Name)))
 									{
-										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.UserMode && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
+										if (_versionHandler.SelectedSource.SourceModeType == SourceMode.Online && !component.IsAddOn && _fileSystemManager.FileExists(component.ComponentFileResponse?.Path))
 										{
 											try
 											{
@@ -641,7 +641,7 @@ namespace JaldeMex.Installer.Engine.Component
 				component.IsRebootRequired = (msiError == MsiError.SucessRebootInitiated);
 				switch (msiError)
 				{
-                    case MsiError.Success:
+                    case MsiError.MsiErrorSuccess:
 					case MsiError.SucessRebootInitiated:
 						break;
 					default:
