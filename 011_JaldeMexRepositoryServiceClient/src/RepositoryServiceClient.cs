@@ -241,7 +241,7 @@ namespace JaldeMex.RepositoryService.Client
                 try
                 {
                     RepositoryServiceProgramMutex =
-                        Mutex.OpenExisting(RepositoryServiceMutex.Name);
+                        OpenRepositoryServiceMutex();
                 }
                 catch (WaitHandleCannotBeOpenedException)
                 {
@@ -249,7 +249,7 @@ namespace JaldeMex.RepositoryService.Client
                     {
                         StartInfo = new ProcessStartInfo
                         {
-                            FileName = _repositoryServicePath + "\\RepositoryService\\" + _coDeSysPath + "\\Common\\JaldeMex.RepositoryService.exe",
+                            FileName = System.IO.Path.Combine(_repositoryServicePath, "RepositoryService", _coDeSysPath, "Common", "JaldeMex.RepositoryService.exe"),
                             UseShellExecute = false,
                             CreateNoWindow = true
                         }
@@ -270,7 +270,7 @@ namespace JaldeMex.RepositoryService.Client
                         try
                         {
                             RepositoryServiceRepositoryServiceMutex =
-                                Mutex.OpenExisting(RepositoryServiceMutex.Name);
+                                OpenRepositoryServiceMutex();
                             RepositoryServiceRepositoryServiceMutex.WaitOne();
                             RaiseRepositoryServicePresentEvent();
                             RepositoryServiceRepositoryServiceMutex.ReleaseMutex();
@@ -284,6 +284,30 @@ namespace JaldeMex.RepositoryService.Client
                         loopCounter++;
                     }
                 }
+            }
+            if (!RepositoryServiceIsPresent)
+            {
+                RaiseRepositoryServicePresentEvent();
+            }
+        }
+
+        // Mono shares no named mutex between processes: there the service counts as present once its channel answers.
+        private Mutex OpenRepositoryServiceMutex()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return Mutex.OpenExisting(RepositoryServiceMutex.Name);
+            }
+            try
+            {
+                RaiseRepositoryServicePresentEvent();
+                ServiceClient.IsLibraryInstalled(string.Empty, string.Empty);
+                return new Mutex();
+            }
+            catch (Exception)
+            {
+                ResetRepositoryHandlerItems();
+                throw new WaitHandleCannotBeOpenedException();
             }
         }
     }

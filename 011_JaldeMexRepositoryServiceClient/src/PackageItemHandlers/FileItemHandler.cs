@@ -7,6 +7,104 @@ using Seco.Common.RemotingTypes;
 
 namespace JaldeMex.RepositoryService.Client.PackageItemHandlers
 {
+    internal class FileItemHandler : IOItemHandler, IPackageItemHandler
+    {
+        private readonly PackageComponentItemsFile fileItem;
+        IFileSystemManager _fileSystemManager;
+
+        /// <summary>
+        ///     Constructor.
+        /// </summary>
+        public FileItemHandler(PackageComponentItemsFile fileItem, TargetConfiguration targetConfiguration, IFileSystemManager fileSystemManager) :
+            base(targetConfiguration)
+        {
+            if (fileItem == null) throw new ArgumentNullException("fileItem", "fileItem is null.");
+            this.fileItem = fileItem;
+            _fileSystemManager = fileSystemManager;
+        }
+
+        /// <summary>Whether the Overwrite option of the item lets the file replace an existing one.</summary>
+        internal bool MayOverwrite(string sourceFileName, string targetFileName)
+        {
+            if (fileItem.Overwrite == null || !_fileSystemManager.FileExists(targetFileName))
+            {
+                return true;
+            }
+            switch (fileItem.Overwrite.Option)
+            {
+                case PackageComponentItemsFileOverwriteOption.Yes:
+                    return true;
+                case PackageComponentItemsFileOverwriteOption.No:
+                    return false;
+            }
+            int comparison = _fileSystemManager.GetFileVersion(targetFileName).CompareTo(_fileSystemManager.GetFileVersion(sourceFileName));
+            switch (fileItem.Overwrite.Option)
+            {
+                case PackageComponentItemsFileOverwriteOption.TargetVersionSmaller:
+                    return comparison < 0;
+                case PackageComponentItemsFileOverwriteOption.TargetVersionEqual:
+                    return comparison == 0;
+                case PackageComponentItemsFileOverwriteOption.TargetVersionGreater:
+                    return comparison > 0;
+                case PackageComponentItemsFileOverwriteOption.TargetVersionSmallerOrEqual:
+                    return comparison <= 0;
+                default:
+                    return comparison >= 0;
+            }
+        }
+
+        /// <summary>Copies a file to the computer's file system.</summary>
+        /// <param name="tempDirPath">Path to the temporary directory.</param>
+        /// <param name="package">Extended packag information.</param>
+        /// <returns>Remoting result.</returns>
+        public RemotingResult Install(string tempDirPath, Package package)
+        {
+            string sourceFileName = Path.Combine(tempDirPath, fileItem.Path);
+            string relativeTargetPath = fileItem.IgnoreArchiveFolder == "true" ? Path.GetFileName(fileItem.Path) : fileItem.Path;
+            string targetFileName = Path.Combine(package.ResolveTargetDirectoryReference(fileItem.TargetFolder), relativeTargetPath);
+
+            if (!_fileSystemManager.FileExists(sourceFileName))
+            {
+                return new RemotingResult(RepositoryActionResult.FileNotFound, string.Empty, string.Empty);
+            }
+
+            // Write uid info into package item.
+            fileItem.UniqueId = targetFileName;
+
+            // Resolve environment variables.
+            targetFileName = ExpandEnvironmentVariables(targetFileName);
+            if (!MayOverwrite(sourceFileName, targetFileName))
+            {
+                return new RemotingResult(RepositoryActionResult.SkippedBecauseExistingItemIsBetter, string.Empty, string.Empty);
+            }
+            _fileSystemManager.CreateDirectory(Path.GetDirectoryName(targetFileName));
+            _fileSystemManager.CopyFile(sourceFileName, targetFileName, true);
+
+            return new RemotingResult(RepositoryActionResult.Ok, string.Empty, string.Empty);
+        }
+
+        public RemotingResult Uninstall(Package package)
+        {
+            string path = ExpandEnvironmentVariables(fileItem.UniqueId);
+            if (!_fileSystemManager.FileExists(path))
+            {
+                return new RemotingResult(RepositoryActionResult.FileNotFound, string.Empty, string.Empty);
+            }
+
+            _fileSystemManager.FileSetAttributes(path, FileAttributes.Normal);
+            _fileSystemManager.FileDelete(path);
+
+            // remove directory if empty
+            DirectoryInfo di = _fileSystemManager.DirectoryInfo(Path.GetDirectoryName(path));
+            if (di.IsEmpty())
+            {
+                di.SafeDelete(false);
+            }
+
+            return new RemotingResult(RepositoryActionResult.Ok, string.Empty, string.Empty);
+        }
+    } // FileItemHandler
+
     internal class OnlineHelpFileItemHandler  : IOItemHandler, IPackageItemHandler
     {
         internal readonly PackageComponentItemsOnlineHelpFile onlineHelpFileItem;

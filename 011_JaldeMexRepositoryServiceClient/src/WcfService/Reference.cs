@@ -25,6 +25,25 @@ namespace JaldeMex.RepositoryService.Client.WcfService {
         SkippedBecauseItemNotInScope = 5,
     }
     
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="WcfResult", Namespace="http://schemas.datacontract.org/2004/07/JaldeMex.RepositoryService.Wcf")]
+    [System.SerializableAttribute()]
+    public partial class WcfResult : object {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string DeviceID { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string DisplayName { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string ExceptionMessage { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public JaldeMex.RepositoryService.Client.WcfService.WcfRepositoryActionResult RepositoryActionResult { get; set; }
+    }
+    
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="WcfService.IWcfRepositoryService")]
     public interface IWcfRepositoryService {
