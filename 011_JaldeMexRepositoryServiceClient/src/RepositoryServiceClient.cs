@@ -104,8 +104,11 @@ namespace JaldeMex.RepositoryService.Client
                                                 RepositoryServiceChannel.Uri));
 
 
-                    // register this client for event
-                    RemotingConfiguration.RegisterWellKnownServiceType(typeof(RepositoryServiceMessageSink), "ServerMessageEvents", WellKnownObjectMode.Singleton);
+                    // register this client for event (once: a reconnect finds it registered)
+                    if (!RemotingConfiguration.GetRegisteredWellKnownServiceTypes().Any(entry => entry.ObjectUri == "ServerMessageEvents"))
+                    {
+                        RemotingConfiguration.RegisterWellKnownServiceType(typeof(RepositoryServiceMessageSink), "ServerMessageEvents", WellKnownObjectMode.Singleton);
+                    }
                     RepositoryServiceMessageSink repositoryServiceMessageSink = new RepositoryServiceMessageSink();
                     try
                     {
