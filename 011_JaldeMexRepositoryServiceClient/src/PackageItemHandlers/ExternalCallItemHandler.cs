@@ -77,7 +77,7 @@ namespace JaldeMex.RepositoryService.Client.PackageItemHandlers
         {
             if (exit.IsError2)
             {
-                string message = package.ResolveStringReference(exit.Message, Messages.Culture.TwoLetterISOLanguageName);
+                string message = package.ResolveStringReference(exit.Message, (Messages.Culture ?? System.Globalization.CultureInfo.CurrentUICulture).TwoLetterISOLanguageName);
                 if (string.IsNullOrEmpty(message))
                 {
                     message = string.Format(Messages.ExternalCallHasExited, process.StartInfo.FileName, process.StartInfo.Arguments, process.ExitCode);
