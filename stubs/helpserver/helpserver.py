@@ -1,22 +1,24 @@
 #!/usr/bin/env python3
 """Stand-in for the online help server of the help bricks, bound to 127.0.0.1 only.
 
-It holds the tiny help book under book/ (book.json plus one text folder per language and book) and serves:
+It holds the tiny help book under book/ (book.json plus one text folder per language and book, whose
+HelpBrick-sitemap.xml lists the help items: help id, index name, topic) and serves:
 - the REST content delivery service that MELSALIO.Help (014, version 3) calls, under /cds/;
 - the static help host that HelpStandardizationBrick (002, version 2) downloads from: the site map
   /{product}/{version}/HelpBrick-sitemap.xml, the book zips /{product}/{version}/{lang}/{book}.zip and the
-  book pages /{product}/{version}/{lang}/{book}/{page}.
+  book pages /{product}/{version}/{lang}/{book}/{page} and landing pages /{product}/{version}/LandingPages/{lang}/{page}.
 The zips are built here from the text files. With --cert/--key it serves https (host name localhost).
 
 Start: python3 helpserver.py [--port N] [--cert cert.pem --key key.pem]
 The port comes from --port, else HELPSERVER_PORT, else a free one; the first line printed is "PORT <n>".
 """
-import argparse, email.utils, io, json, os, ssl, sys, time, zipfile
+import argparse, email.utils, io, json, os, ssl, time, zipfile
+import xml.etree.ElementTree as ElementTree
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs, unquote
 from xml.sax.saxutils import escape
 
-ROOT = os.path.join(os.path.dirname(os.path.abspath(__file__)), 'book')
+ROOT = os.path.join(os.path.dirname(os.path.realpath(__file__)), 'book')
 BOOK = json.load(open(os.path.join(ROOT, 'book.json'), encoding='utf-8'))
 PRODUCT, VERSION, LANGS = BOOK['product'], BOOK['version'], BOOK['languages']
 STARTED = time.time()
@@ -37,8 +39,13 @@ def folder_size(folder):
     return sum(os.path.getsize(os.path.join(b, f)) for b, _, fs in os.walk(folder) for f in fs)
 
 
-# One entry per book and language: node id, name, languages, sizes, the zip for 014 (pages at its root)
-# and the zip for 002 (pages under {version}/{lang}/{book}/).
+def help_items(folder):
+    items = ElementTree.parse(os.path.join(folder, 'HelpBrick-sitemap.xml')).getroot().iter('HelpItem')
+    return [(i.findtext('HelpID'), i.findtext('IndexName'), i.findtext('TopicUrl')) for i in items]
+
+
+# One entry per book and language: node id, name, languages, sizes, help items, the zip for 014 (pages at its
+# root) and the zip for 002 (pages under {version}/{lang}/{book}/).
 BOOKS = []
 for name, book in BOOK['books'].items():
     for lang, culture in LANGS.items():
@@ -46,7 +53,7 @@ for name, book in BOOK['books'].items():
         if os.path.isdir(folder):
             cds_zip = zip_folder(folder, '')
             BOOKS.append(dict(id='b-%s-%s' % (lang, name), name=name, lang=lang, culture=culture, book=book,
-                              folder=folder, size=folder_size(folder), zip=cds_zip,
+                              folder=folder, size=folder_size(folder), zip=cds_zip, items=help_items(folder),
                               sitemap_zip=zip_folder(folder, '%s/%s/%s/' % (VERSION, lang, name))))
 FRONTEND = zip_folder(os.path.join(ROOT, 'frontend'), '')
 
@@ -78,7 +85,7 @@ def collections(product=None, version=None, book_ids=None):
 def indices(books):
     return [{'_id': 'i-%s-%s' % (b['id'], key), 'assignedTo': [{'type': 'book', 'target': {'nodeId': b['id']}}], 'topicData': [],
              'data': {'indexKey': key, 'url': url, 'type': 'index', 'displayName': {'default': key}}}
-            for b in books for key, url in b['book']['index'].items()]
+            for b in books for _, key, url in b['items']]
 
 
 def sizes(books):
@@ -133,8 +140,8 @@ class Handler(BaseHTTPRequestHandler):
                 book = next((b for b in BOOKS if b['lang'] == parts[2] and b['name'] + '.zip' == parts[3]), None)
                 if book:
                     return self.send_zip(book['sitemap_zip'], parts[3])
-            page = os.path.join(ROOT, *parts[2:])
-            if len(parts) > 4 and os.path.isfile(page):
+            page = os.path.realpath(os.path.join(ROOT, *parts[2:]))
+            if len(parts) > 4 and page.startswith(ROOT + os.sep) and os.path.isfile(page):
                 return self.send(open(page, 'rb').read(), kind='text/html' if page.endswith('.htm') else 'application/octet-stream')
         self.send({'error': 'not found'}, 404)
 
@@ -175,7 +182,7 @@ class Handler(BaseHTTPRequestHandler):
         if method == 'csh':
             return self.send([{'nodeId': 'c-%s-%s' % (b['id'], key), 'assignedTo': [{'type': 'book', 'target': {'nodeId': b['id']}}],
                                'data': {'cshKey': key, 'url': url, 'type': 'csh'}}
-                              for b in BOOKS if b['id'] in body['localBookIds'] for key, url in b['book']['topics'].items()])
+                              for b in BOOKS if b['id'] in body['localBookIds'] for key, _, url in b['items']])
         if method == 'checkForBookUpdates':
             known = {b['id'] for b in BOOKS}
             return self.send([{'product': body['product'], 'productVersion': body['productVersion'], 'oldBookNodeId': i, 'newbookNodeId': ''}
