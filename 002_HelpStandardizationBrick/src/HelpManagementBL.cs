@@ -760,7 +760,7 @@ namespace HelpStandardizationBrick
                             destinationPath = new Uri(HelpStandardization.Instance.OfflineHelpDestinationPath, uriHelpTargetFilePath);
                     }
 
-                    string destination = destinationPath.LocalPath + "\\" + name;
+                    string destination = Path.Combine(destinationPath.LocalPath, name);
                     string destinationWithZip = destination + Zip;
 
                     //Check if the Book is already installed or a new build needs to be installed
@@ -801,7 +801,7 @@ namespace HelpStandardizationBrick
                             {
                                 HelpStandardization.Instance.ProgressedHelpBookStatusDownloadProgressOfHelpBookChanged(100);
                                 UpdateHelpEvent(HelpStandardization.Instance.ProgressEventArgs); 
-                                _ = Task.Run(async () => await ExtractHelp($"{destination}{Zip}", currentHelpBookStatus, ExtractOfHelpBookFinished));
+                                _ = ExtractHelp($"{destination}{Zip}", currentHelpBookStatus, ExtractOfHelpBookFinished);
                             }
                             else
                             {

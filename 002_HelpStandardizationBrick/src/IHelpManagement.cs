@@ -216,6 +216,18 @@ namespace HelpStandardizationBrick
         /// Gets the actual process.
         /// </summary>
         public string ActualProcess;
+
+        public string ProgressType;
+
+        public double ProgressInPercent;
+
+        public string CurrentHelpLanguage;
+
+        public int TotalHelpBookCount;
+
+        public int CurrentHelpBookNumber;
+
+        public HelpBookStatus ProgressedHelpBookStatus;
     }
 
     /// <summary>
@@ -229,5 +241,9 @@ namespace HelpStandardizationBrick
         /// FALSE: failed due to an unknown apparent reason. 
         /// </summary>
         public bool isSuccessful;
+
+        public bool HelpProgressingFinishedSuccessfully;
+
+        public Exception ExceptionCaughtDuringHelpProgressing;
     }
 }

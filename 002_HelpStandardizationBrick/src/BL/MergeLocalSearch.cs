@@ -40,7 +40,7 @@ namespace HelpStandardizationBrick.BL
         public void MergeHelpForHelpStruct(ObservableCollection<HelpStructItem> rootHelpStruct)
         {
             ObservableCollection<SearchElements> searchElements = new ObservableCollection<SearchElements>();
-            string rootSearchFolder = Path.GetDirectoryName(rootHelpStruct[0].RelativePath);
+            string rootSearchFolder = Path.GetDirectoryName(rootHelpStruct[0].RelativePath.Replace('\\', Path.DirectorySeparatorChar));
 
             void AddSearchElementsToCollection(HelpStructItem currentHelpStruct)
             {
@@ -108,8 +108,8 @@ namespace HelpStandardizationBrick.BL
         private SearchElements ReturnSearchElements(HelpStructItem currentHelpStructItem, string rootSearchFolder)
         {
             string baseBaseFileUri = Path.Combine(HelpStandardization.Instance.BaseFileUri.LocalPath, HelpStandardization.Instance.Product, HelpStandardization.Instance.ProductVersion);
-            string searchFolder = Path.GetFullPath(baseBaseFileUri + currentHelpStructItem.RelativePath + "\\_search");
-            string helpPath = Path.GetFullPath(baseBaseFileUri + currentHelpStructItem.RelativePath);
+            string searchFolder = Path.GetFullPath((baseBaseFileUri + currentHelpStructItem.RelativePath + "\\_search").Replace('\\', Path.DirectorySeparatorChar));
+            string helpPath = Path.GetFullPath((baseBaseFileUri + currentHelpStructItem.RelativePath).Replace('\\', Path.DirectorySeparatorChar));
 
             ObservableCollection<string> searchFilesToMerge = new ObservableCollection<string>();
             ObservableCollection<string> indexFilesToMerge = new ObservableCollection<string>();
@@ -120,9 +120,9 @@ namespace HelpStandardizationBrick.BL
                 {
                     if (currentHelpStruct.HelpItemType == HelpStructItem.ItemType.HelpBook && Directory.Exists(helpPath))
                     {
-                        string lastFolderRelativePath = Path.GetFileName(currentHelpStruct.RelativePath);
-                        string searchElementFileFullPath = Path.GetFullPath(baseBaseFileUri + @"\" + rootSearchFolder + @"\" + lastFolderRelativePath + @"\_search\search_data.json");
-                        string indexElementFileFullPath = Path.GetFullPath(baseBaseFileUri + @"\" + rootSearchFolder + @"\" + lastFolderRelativePath + @"\_index\idx_data.json");
+                        string lastFolderRelativePath = Path.GetFileName(currentHelpStruct.RelativePath.Replace('\\', Path.DirectorySeparatorChar));
+                        string searchElementFileFullPath = Path.GetFullPath((baseBaseFileUri + @"\" + rootSearchFolder + @"\" + lastFolderRelativePath + @"\_search\search_data.json").Replace('\\', Path.DirectorySeparatorChar));
+                        string indexElementFileFullPath = Path.GetFullPath((baseBaseFileUri + @"\" + rootSearchFolder + @"\" + lastFolderRelativePath + @"\_index\idx_data.json").Replace('\\', Path.DirectorySeparatorChar));
                         searchFilesToMerge.Add(searchElementFileFullPath);
                         indexFilesToMerge.Add(indexElementFileFullPath);
                     }
