@@ -59,6 +59,18 @@ namespace JaldeMex.Installer.Help.Tests
         }
 
     /// <summary>
+    /// Runs the help server stand-in over https with the certificate that stubs/helpserver/make-cert.sh made and Mono trusts.
+    /// </summary>
+    public sealed class HttpsHelpServer : IDisposable
+        {
+        private readonly HelpServer _server = new HelpServer(Path.Combine(HelpServer.RepositoryFolder, "stubs", "helpserver", "bin"));
+
+        public int Port => _server.Port;
+
+        public void Dispose() => _server.Dispose();
+        }
+
+    /// <summary>
     /// Registers the browser stand-in (stubs/browser) as the default browser where DefaultBrowser looks:
     /// HKCU UserChoice ProgId and HKCR\{ProgId}\shell\open\command. The copy lies in a lower-case path,
     /// since DefaultBrowser lower-cases the command.
@@ -83,7 +95,21 @@ namespace JaldeMex.Installer.Help.Tests
                 }
             }
 
+        private int _urlsRead;
+
         internal string UrlFile => Path.Combine(_folder, "urls.txt");
+
+        /// <summary>
+        /// The next URL the browser got, waiting up to 20 s for the browser process.
+        /// </summary>
+        internal string NextUrl()
+            {
+            for (var wait = 0; wait < 200 && (!File.Exists(UrlFile) || File.ReadAllLines(UrlFile).Length <= _urlsRead); wait++)
+                {
+                System.Threading.Thread.Sleep(100);
+                }
+            return File.ReadAllLines(UrlFile)[_urlsRead++];
+            }
 
         public void Dispose()
             {
