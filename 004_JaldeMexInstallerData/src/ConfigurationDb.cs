@@ -48,9 +48,9 @@ namespace JaldeMex.Installer.Data
             var connString = "Data Source=" + Path.Combine(directoryPath, dataBaseName) + ";Version = 3";
             _connection.ConnectionString = connString;
             Open();
-            if (File.Exists(directoryPath + dataBaseName) == false)
+            if (File.Exists(Path.Combine(directoryPath, dataBaseName)) == false)
             {
-                SQLiteConnection.CreateFile(directoryPath + dataBaseName);
+                SQLiteConnection.CreateFile(Path.Combine(directoryPath, dataBaseName));
             }
 
             CreateTables();
@@ -300,19 +300,20 @@ namespace JaldeMex.Installer.Data
 
         public void InsertProductSpecificationFiles(string productLabel)
         {
-            var localFilePath = Path.Combine("C:\\ProgramData\\JaldeMex\\WebInstaller\\\\SelectedVersions", productLabel);
+            var selectedVersionsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JaldeMex", "WebInstaller", "SelectedVersions");
+            var localFilePath = Path.Combine(selectedVersionsPath, productLabel);
             try
             {
                 if (!File.Exists(localFilePath + ".seco"))
                 {
-                    if (!Directory.Exists(Path.Combine("C:\\ProgramData\\JaldeMex\\WebInstaller\\\\SelectedVersions", productLabel)))
+                    if (!Directory.Exists(Path.Combine(selectedVersionsPath, productLabel)))
                     {
-                        Directory.CreateDirectory(Path.Combine("C:\\ProgramData\\JaldeMex\\WebInstaller\\\\SelectedVersions", productLabel));
+                        Directory.CreateDirectory(Path.Combine(selectedVersionsPath, productLabel));
                     }
 
                     try
                     {
-                        ZipFile.CreateFromDirectory(Path.Combine("C:\\ProgramData\\JaldeMex\\WebInstaller\\\\SelectedVersions", productLabel), localFilePath + ".seco");
+                        ZipFile.CreateFromDirectory(Path.Combine(selectedVersionsPath, productLabel), localFilePath + ".seco");
                     }
                     catch (Exception ex)
                     {
@@ -811,7 +812,7 @@ namespace JaldeMex.Installer.Data
                             }
 
                             //If the Seco is MSI and is having Upgrade Model then include the MSIs whose UpgradeCode matches that of the Seco regardless of version as external component.
-                            if (component.InstallMode == SecoPackage.InstallMode.MSI_MajorUpgrade || component.InstallMode == SecoPackage.InstallMode.MSI_Repair)
+                            if (component.InstallMode == Manifest.SecoPackage.InstallMode.MSI_MajorUpgrade || component.InstallMode == Manifest.SecoPackage.InstallMode.MSI_Repair)
                             {
                                 if (component.UpgradeCode != null && MsiHandler.IsUpgradeCodeInstalled(new Guid(component.UpgradeCode), out string productCode))
                                 {
