@@ -360,7 +360,7 @@ namespace JaldeMex.Installer.Engine
         }
 
         public static string GetTranslationForCurrentlySelectedLanguage(
-            IReadOnlyCollection<ElementWithLang> availableTranslations)
+            this IReadOnlyCollection<ElementWithLang> availableTranslations)
         {
             try
             {

@@ -5,6 +5,7 @@ using JaldeMex.Installer.Manifest;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SecoPackage = JaldeMex.Installer.Manifest.SecoPackage;
 
 namespace JaldeMex.Installer.Engine.Component
 {

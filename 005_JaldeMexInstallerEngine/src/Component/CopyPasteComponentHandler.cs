@@ -7,7 +7,6 @@ using JaldeMex.Installer.Data.Structures;
 using JaldeMex.Installer.Engine.Database;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Utilities;
-using JaldeMex.Installer.WindowsApi.CopyPaste;
 
 namespace JaldeMex.Installer.Engine.Component
 {

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using JaldeMex.Installer.Compression;
 using JaldeMex.Installer.Cryptography;
 using JaldeMex.Installer.Data.Structures;
-using JaldeMex.Installer.Engine.API;
 using JaldeMex.Installer.Engine.CDSPackage;
 using JaldeMex.Installer.Engine.Database;
 using JaldeMex.Installer.Engine.Extractor;

@@ -141,7 +141,7 @@ namespace JaldeMex.Installer.Engine.Database
                     .ForMember(dest => dest.VersionName,
                         opts => opts.MapFrom(src => src.Name))
                     .ForMember(dest => dest.State,
-                        opts => opts.MapFrom(src => src.InstallerState))
+                        opts => opts.MapFrom(src => src.Status))
                     .ForMember(dest => dest.PublicKey,
                         opts => opts.MapFrom(src => src.PublicKey != null ? src.PublicKey.StringContent : string.Empty))
                     .ForMember(dest => dest.ProductSpecification,
@@ -162,7 +162,7 @@ namespace JaldeMex.Installer.Engine.Database
                     // skip members whose source value is null
                     .ForAllMembers(opts => opts.Condition((src, dest, srcMember) => srcMember != null));
 
-                cfg.CreateMap<Product, ProductInfo>()
+                cfg.CreateMap<Manifest.ProductList.Product, ProductInfo>()
                     // skip members whose source value is null
                     .ForAllMembers(opts => opts.Condition((src, dest, srcMember) => srcMember != null));
 

@@ -1,6 +1,5 @@
 using JaldeMex.Installer.Compression.Zip;
 using JaldeMex.Installer.Data.Structures;
-using JaldeMex.Installer.Engine.Actions;
 using JaldeMex.Installer.Environment;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Utilities;

@@ -30,6 +30,8 @@ using JaldeMex.Installer.WindowsApi;
 
 namespace JaldeMex.Installer.Engine.Facade
 {
+    using Environment = System.Environment;
+
     public class Facade : IFacade, IDisposable
     {
         private readonly IDownloadService _downloadService;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DownloadBrick;
 using HelpStandardizationBrick;
 using JaldeMex.Installer.Data.Structures;
 using JaldeMex.Installer.Logging;
@@ -9,6 +8,8 @@ using JaldeMex.Installer.Utilities;
 
 namespace JaldeMex.Installer.Engine.OnlineHelp
 {
+    using Environment = System.Environment;
+
     /// <summary>
     /// Definition of the class HelpStandardizationV2
     /// </summary>

@@ -8,6 +8,8 @@ using MELSALIO.Help;
 
 namespace JaldeMex.Installer.Engine.OnlineHelp
 {
+    using Environment = System.Environment;
+
     /// <summary>
     /// Definition of the class HelpStandardizationV3
     /// </summary>

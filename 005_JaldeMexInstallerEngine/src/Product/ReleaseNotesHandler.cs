@@ -9,6 +9,8 @@ using JaldeMex.Installer.Manifest;
 
 namespace JaldeMex.Installer.Engine.Product
 {
+    using Environment = System.Environment;
+
     /// <summary>
     /// Class to handle the ReleaseNotes
     /// </summary>
@@ -49,7 +51,7 @@ namespace JaldeMex.Installer.Engine.Product
         /// <param name="productName">Product Name</param>
         /// <param name="productFolderName">The product folder name.</param>
         /// <returns>Returns true, if the Release Notes are downloaded successfully; false otherwise.</returns>
-        public bool DownloadReleaseNotes(List<ProductVersionList.ReleaseInformation> releaseInformation, Version version,
+        public bool DownloadReleaseNotes(List<Manifest.ProductVersionList.ReleaseInformation> releaseInformation, Version version,
             string productName, string productFolderName)
         {
             var downloadReleaseNotesStatus = true;
@@ -97,7 +99,7 @@ namespace JaldeMex.Installer.Engine.Product
         /// <param name="productFolderName">The product folder name.</param>
         /// <param name="offlineMediumPath">The product path.</param>
         /// <returns>Returns true, if the Release Notes are downloaded successfully; false otherwise.</returns>
-        public bool DownloadReleaseNotesToOfflineMedium(List<ProductVersionList.ReleaseInformation> releaseInformation,
+        public bool DownloadReleaseNotesToOfflineMedium(List<Manifest.ProductVersionList.ReleaseInformation> releaseInformation,
             Version version,
             string productName, string productFolderName, string offlineMediumPath)
         {
@@ -176,7 +178,7 @@ namespace JaldeMex.Installer.Engine.Product
         /// <param name="version">Version of the product, which should be updated</param>
         /// <param name="productName">Product Name</param>
         /// <returns>Returns true, if the copying process is successful; false otherwise.</returns>
-        public bool CopyReleaseNotes(string productPath, List<ProductVersionList.ReleaseInformation> releaseInformation,
+        public bool CopyReleaseNotes(string productPath, List<Manifest.ProductVersionList.ReleaseInformation> releaseInformation,
             Version version, string productName)
         {
             var releaseNotesCopyStatus = true;
