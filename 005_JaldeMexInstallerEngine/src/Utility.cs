@@ -22,6 +22,11 @@ namespace JaldeMex.Installer.Engine
 {
     public static class Utility
     {
+        /// <summary>
+        /// The installer's data folder (C:\ProgramData\JaldeMex\WebInstaller on Windows).
+        /// </summary>
+        internal static readonly string WebInstallerPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "JaldeMex", "WebInstaller");
+
         public static IEnumerable<string> GetDrives()
         {
             return DriveInfo.GetDrives().Where(drive => drive.DriveType == DriveType.Removable || drive.DriveType == DriveType.CDRom || drive.DriveType == DriveType.Fixed).Where(drive => IsValidJaldeMexProduct(drive.Name)).Select(drive => drive.Name).ToList();
@@ -42,16 +47,16 @@ namespace JaldeMex.Installer.Engine
             }
 
             // read the content of the spec file
-            var manifest = GenericSerializer<ProductComponentList>.ReadManifestFromFile(destinationPath +
-                                                                                        @"\" + productId + @"\" + productSpecificationFileName, typeof(ProductComponentList));
+            var manifest = GenericSerializer<ProductComponentList>.ReadManifestFromFile(Path.Combine(destinationPath,
+                                                                                        productId, productSpecificationFileName), typeof(ProductComponentList));
 
             // get the path for the version specification file path
             var versionSpecificationFilePath = Path.GetDirectoryName(productSpecificationFileName);
 
             // check if all the files are copied on the destination path: this means the component was copied successfully
-            return manifest.ComponentList.All(component => File.Exists(destinationPath + @"\" + productId + @"\" +
-                                                                       versionSpecificationFilePath + @"\" +
-                                                                       component.SecoFile.File));
+            return manifest.ComponentList.All(component => File.Exists(Path.Combine(destinationPath, productId,
+                                                                       versionSpecificationFilePath,
+                                                                       component.SecoFile.File)));
         }
 
         public static void DeleteBasicProductSpecificationFiles()

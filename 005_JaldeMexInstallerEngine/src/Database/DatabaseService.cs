@@ -38,7 +38,7 @@ namespace JaldeMex.Installer.Engine.Database
         /// <summary>
         /// The file path of the database file
         /// </summary>
-        public string DatabaseFilePath => Path.Combine("C:\\ProgramData\\JaldeMex\\WebInstaller\\", "Configuration.db");
+        public string DatabaseFilePath => Path.Combine(Utility.WebInstallerPath, "Configuration.db");
 
         protected virtual void Dispose(bool disposing)
         {
@@ -54,7 +54,7 @@ namespace JaldeMex.Installer.Engine.Database
         {
             InitializeAutoMapperInstance();
 
-            CreateDatabase("C:\\ProgramData\\JaldeMex\\WebInstaller\\", "Configuration.db");
+            CreateDatabase(Utility.WebInstallerPath, "Configuration.db");
         }
 
         private void InitializeAutoMapperInstance()

@@ -11,7 +11,7 @@ namespace JaldeMex.Installer.Engine.Download
 {
     public class DownloadService : IBaseService, IDisposable, IDownloadService
     {
-        private readonly string _oldServerConfigurationFilePath = @"C:\MachineExpertInstallerServerConfigurationSettings.txt";
+        private readonly string _oldServerConfigurationFilePath = Path.Combine(Path.GetPathRoot(Environment.SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
 
         private DownloadChannel _channel;
         private Uri _serverUri;
@@ -127,10 +127,10 @@ namespace JaldeMex.Installer.Engine.Download
                 _channel.HowToReactOnExistingFile = ReactOnExistingFileMode.TryToContinueTransfer;
             }
 
-            _channel.StartDownload(serverUri, localDirectorPath);
-
             _channel.ProgressEvent += Channel_ProgressEvent;
             _channel.FinishedEvent += Channel_FinishedEvent;
+
+            _channel.StartDownload(serverUri, localDirectorPath);
 
             while (_channel.IsBusy && !_channel.IsLocalFileReadyToUse)
             {
@@ -256,7 +256,9 @@ namespace JaldeMex.Installer.Engine.Download
 
         private void CreateServerConfigurationFile()
         {
-            ConfigureServerUri(@"https://updates.vendor.example/download/SoMachine%20IIoT/Release/");
+            ConfigureServerUri(File.Exists(_oldServerConfigurationFilePath)
+                ? File.ReadAllText(_oldServerConfigurationFilePath).Trim()
+                : @"https://updates.vendor.example/download/SoMachine%20IIoT/Release/");
         }
 
         #region Disposable

@@ -7,6 +7,8 @@ using JaldeMex.Installer.WindowsApi;
 
 namespace JaldeMex.Installer.Engine.Product
 {
+    using Environment = System.Environment;
+
     /// <summary>
     ///     Static class that provides methods to handle the installation path of products
     /// </summary>
@@ -118,7 +120,7 @@ namespace JaldeMex.Installer.Engine.Product
 
             // default
             if (!(isVersionInstalled || isUpgradeCodeNew))
-                return Path.GetPathRoot(Environment.SystemDirectory);
+                return Path.GetPathRoot(JaldeMex.Installer.Environment.SpecialFolders.SystemPath.FullName);
             // According to screen M7 the installation path of the installed version shall be preferred to the current installation path
 
             try
@@ -127,7 +129,7 @@ namespace JaldeMex.Installer.Engine.Product
             }
             catch (Exception)
             {
-                installationDirectory = Path.GetPathRoot(Environment.SystemDirectory);
+                installationDirectory = Path.GetPathRoot(JaldeMex.Installer.Environment.SpecialFolders.SystemPath.FullName);
             }
 
             return installationDirectory;
