@@ -1,0 +1,111 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using JaldeMex.Installer.Environment;
+
+namespace JaldeMex.Installer.Engine.Tests
+    {
+    /// <summary>
+    /// The sample catalogue (stubs/downloadserver/make_catalogue.py) in a temporary folder, served by the download server
+    /// stand-in (serve.py) on a free port of 127.0.0.1 that the server configuration file names; the Windows Installer
+    /// stand-in keeps its store in the same folder. Restores the configuration file and removes the database if it made them.
+    /// </summary>
+    public sealed class DownloadServerStandIn : IDisposable
+        {
+        private static readonly string ConfigurationFile = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
+        private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousConfiguration = File.Exists(ConfigurationFile) ? File.ReadAllText(ConfigurationFile) : null;
+        private readonly bool _databaseExisted = File.Exists(Path.Combine(DataFolder, "Configuration.db"));
+        private readonly Process _server;
+
+        public DownloadServerStandIn()
+            {
+            var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
+            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
+            var port = FreePort();
+            _server = Run("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{CatalogueFolder}\"");
+            _server.BeginOutputReadLine();
+            _server.BeginErrorReadLine();
+            for (var wait = 0; wait < 100 && !IsListening(port); wait++)
+                {
+                Thread.Sleep(100);
+                }
+            File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
+            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
+            }
+
+        public string CatalogueFolder => Path.Combine(_folder, "catalogue");
+
+        public string ProductList => Path.Combine(CatalogueFolder, "ProductList.sepl");
+
+        private static string RepositoryFolder
+            {
+            get
+                {
+                var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(folder.FullName, "JaldeMex.Installer.sln")))
+                    {
+                    folder = folder.Parent;
+                    }
+                return folder.FullName;
+                }
+            }
+
+        private static Process Run(string program, string arguments)
+            {
+            return Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            }
+
+        private static int FreePort()
+            {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+            }
+
+        private static bool IsListening(int port)
+            {
+            try
+                {
+                using (new TcpClient("127.0.0.1", port))
+                    {
+                    return true;
+                    }
+                }
+            catch (SocketException)
+                {
+                return false;
+                }
+            }
+
+        public void Dispose()
+            {
+            _server.Kill();
+            _server.Dispose();
+            if (_previousConfiguration == null)
+                {
+                File.Delete(ConfigurationFile);
+                }
+            else
+                {
+                File.WriteAllText(ConfigurationFile, _previousConfiguration);
+                }
+            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", null);
+            if (!_databaseExisted)
+                {
+                File.Delete(Path.Combine(DataFolder, "Configuration.db"));
+                }
+            if (Directory.Exists(Path.Combine(DataFolder, "Online")))
+                {
+                Directory.Delete(Path.Combine(DataFolder, "Online"), true);
+                }
+            Directory.Delete(_folder, true);
+            }
+        }
+    }
