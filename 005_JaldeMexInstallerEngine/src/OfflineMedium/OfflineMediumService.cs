@@ -175,15 +175,13 @@ namespace JaldeMex.Installer.Engine.OfflineMedium
         }
 
         /// <summary>
-        /// The secos of the version's folder: its components and add-on containers that are not locked, without the components
-        /// that a container holds.
+        /// The secos of the version's folder: its components and add-on containers, without the components that a container holds.
         /// </summary>
         private static IEnumerable<ComponentInfo> GetComponents(InstallerProductConfiguration version)
         {
             List<string> containedLabels = version.Components.SelectMany(component => component.ContainedComponents).Select(component => component.Label).ToList();
             return version.Components.Where(component => !string.IsNullOrEmpty(component.SecoFile) && !component.IsExternalComponent &&
-                                                         !containedLabels.Contains(component.Label) &&
-                                                         (component.LocalOfferId == null || component.IsLocalOfferCodeUnlocked));
+                                                         !containedLabels.Contains(component.Label));
         }
     }
 }
