@@ -238,20 +238,46 @@ static void file_path(product *pr, const char *relative, char *path) {
     snprintf(path, 4096, "%s/%s", get(&pr->p, "InstallLocation"), relative);
 }
 
-/* Writes every File: entry of a product under its InstallLocation */
+/* The relative path of a File: entry (text) or a Source: entry (a file taken from the package's folder), else NULL */
+static const char *entry_path(const char *key) {
+    return strncmp(key, "File:", 5) == 0 ? key + 5 : strncmp(key, "Source:", 7) == 0 ? key + 7 : NULL;
+}
+
+/* Copies the uncompressed source file name from the folder of the product's source package to path */
+static int copy_source(product *pr, const char *name, const char *path) {
+    const char *package = get(&pr->p, "LastUsedSource") ? get(&pr->p, "LastUsedSource") : get(&pr->p, "LocalPackage");
+    char source[4096], buf[65536];
+    size_t n;
+    snprintf(source, sizeof source, "%.*s/%s", (int)(strrchr(package, '/') - package), package, name);
+    FILE *in = fopen(source, "rb"), *out = in ? fopen(path, "wb") : NULL;
+    int ok = out != NULL;
+    while (ok && (n = fread(buf, 1, sizeof buf, in)) > 0)
+        ok = fwrite(buf, 1, n, out) == n;
+    if (in)
+        fclose(in);
+    return out && fclose(out) == 0 && ok;
+}
+
+/* Writes every File: and Source: entry of a product under its InstallLocation */
 static unsigned place_files(product *pr) {
     char path[4096];
     for (int i = 0; i < pr->p.n; i++) {
-        if (strncmp(pr->p.key[i], "File:", 5) != 0)
+        const char *relative = entry_path(pr->p.key[i]);
+        if (!relative)
             continue;
         if (!*get(&pr->p, "InstallLocation"))
             return ERROR_INSTALL_FAILURE;
-        file_path(pr, pr->p.key[i] + 5, path);
+        file_path(pr, relative, path);
         if (send(MESSAGE_INFO, "Copying new files: %s", path) == IDCANCEL)
             return ERROR_INSTALL_USEREXIT;
         make_parents(path);
-        FILE *f = fopen(path, "w");
-        if (!f || fprintf(f, "%s\n", pr->p.val[i]) < 0 || fclose(f) != 0) {
+        int written;
+        if (relative == pr->p.key[i] + 5) {
+            FILE *f = fopen(path, "w");
+            written = f && fprintf(f, "%s\n", pr->p.val[i]) >= 0 && fclose(f) == 0;
+        } else
+            written = copy_source(pr, pr->p.val[i], path);
+        if (!written) {
             send(MESSAGE_ERROR | MB_ICONERROR, "Error writing to file: %s", path);
             return ERROR_INSTALL_FAILURE;
         }
@@ -264,9 +290,9 @@ static void remove_files(product *pr) {
     char path[4096];
     const char *location = get(&pr->p, "InstallLocation");
     for (int i = 0; i < pr->p.n; i++) {
-        if (strncmp(pr->p.key[i], "File:", 5) != 0)
+        if (!entry_path(pr->p.key[i]))
             continue;
-        file_path(pr, pr->p.key[i] + 5, path);
+        file_path(pr, entry_path(pr->p.key[i]), path);
         send(MESSAGE_INFO, "Removing files: %s", path);
         unlink(path);
         for (char *slash = strrchr(path, '/'); slash && slash - path > (long)strlen(location); slash = strrchr(path, '/')) {
@@ -318,7 +344,7 @@ static unsigned install(props *package, const char *package_path) {
     set(&pr.p, "InstallLocation", location ? location : "");
     set(&pr.p, "LocalPackage", realpath(package_path, local) ? local : package_path);
     for (int i = 0; i < package->n; i++)
-        if (strncmp(package->key[i], "File:", 5) == 0)
+        if (entry_path(package->key[i]))
             set(&pr.p, package->key[i], package->val[i]);
     unsigned result = place_files(&pr);
     if (result != 0) {
@@ -429,7 +455,7 @@ unsigned int MsiGetProductInfo(const char *code, const char *property, char *buf
     product *pr = find(code);
     if (!pr)
         return ERROR_UNKNOWN_PRODUCT;
-    const char *value = property && strncmp(property, "File:", 5) != 0 ? get(&pr->p, property) : NULL;
+    const char *value = property && !entry_path(property) ? get(&pr->p, property) : NULL;
     return value ? copy_out(value, buf, cch) : ERROR_UNKNOWN_PROPERTY;
 }
 
