@@ -5,16 +5,19 @@ OUTDIR is the root that serve.py serves and, as it is, an offline folder (one *.
 Sources: catalogue/ (copied; a folder named X.package becomes the zip X.package) and secos/<Label>/
 (zipped into <Label>.seco). An element with a seco="<Label>" attribute (<SecoPackage> in a product
 specification or add-on specification, <ContainedComponent> in a container's manifest) is replaced by
-that seco's META-INF/manifest.xml plus <SecoFile file sha256 size>; the .seco goes beside the product
-specification that names it (an add-on's container into every version folder, contained secos into
-the container). {INSTALL_ROOT}, {HELP_SERVER} and {HELP_DOWNLOAD_PATH} in the sources are filled in.
+that seco's META-INF/manifest.xml plus <SecoFile file sha256 size>; the .seco goes into secos/ beside the
+product specification that names it (an add-on's container into every version folder, contained secos into
+the container's secos/). {INSTALL_ROOT}, {HELP_SERVER} and {HELP_DOWNLOAD_PATH} in the sources are filled in.
+The files that a stand-in package names in Source: lines go into its .seco beside it, taken from
+--repository-service (the built repository service stand-in).
 
 Usage: make_catalogue.py OUTDIR [--install-root DIR] [--help-port N] [--help-download-path DIR]
-                         [--server-config [FILE] --port N]
+                         [--repository-service DIR] [--server-config [FILE] --port N]
 """
 import argparse
 import hashlib
 import os
+import re
 import shutil
 import tempfile
 import xml.etree.ElementTree as ET
@@ -67,8 +70,8 @@ def folder_files(folder, values):
 
 
 class Secos:
-    def __init__(self, workdir, values):
-        self.workdir, self.values, self.built = workdir, values, {}
+    def __init__(self, workdir, values, sources):
+        self.workdir, self.values, self.sources, self.built = workdir, values, sources, {}
 
     def expand(self, root):
         """Replaces each element with a seco attribute by that seco's entry; returns the secos' paths."""
@@ -83,13 +86,16 @@ class Secos:
     def build(self, label):
         if label not in self.built:
             files = dict(folder_files(os.path.join(HERE, 'secos', label), self.values))
+            for package in [text for name, text in files.items() if name.endswith('.msi')]:
+                for name in re.findall(r'^Source:[^=]*=(.*)$', package, re.M):
+                    files[name] = open(os.path.join(self.sources, name), 'rb').read()
             manifest = ET.fromstring(files['META-INF/manifest.xml'])
             inner = self.expand(manifest)
             files['META-INF/manifest.xml'] = xml_text(manifest)
-            files.update((os.path.basename(p), open(p, 'rb').read()) for p in inner)
+            files.update(('secos/' + os.path.basename(p), open(p, 'rb').read()) for p in inner)
             path = os.path.join(self.workdir, label + '.seco')
             zip_files(path, sorted(files.items()))
-            ET.SubElement(manifest, 'SecoFile', file=label + '.seco', sha256=sha256(path), size=str(os.path.getsize(path)))
+            ET.SubElement(manifest, 'SecoFile', file='secos/' + label + '.seco', sha256=sha256(path), size=str(os.path.getsize(path)))
             self.built[label] = (manifest, path)
         return self.built[label]
 
@@ -100,6 +106,8 @@ def main():
     parser.add_argument('--install-root', default='/opt/JaldeMex', help='INSTALLDIR base of the Windows Installer stand-in packages')
     parser.add_argument('--help-port', type=int, default=8443, help='port of the help server stand-in (https://localhost:PORT/)')
     parser.add_argument('--help-download-path', default='/var/lib/jaldemex-help', help='where the help is installed')
+    parser.add_argument('--repository-service', default=os.path.join(HERE, '..', 'repository', 'RepositoryService', 'bin', 'Debug', 'net48'),
+                        help='folder of the built repository service stand-in (the RepositoryService package installs it)')
     parser.add_argument('--server-config', nargs='?', const=SERVER_CONFIG, help='write the server URI into this file')
     parser.add_argument('--port', type=int, help='port of serve.py, for --server-config')
     args = parser.parse_args()
@@ -123,7 +131,7 @@ def main():
                 with_secos.append(os.path.join(target, name))
 
     with tempfile.TemporaryDirectory() as workdir:
-        secos = Secos(workdir, values)
+        secos = Secos(workdir, values, args.repository_service)
         trees = [(path, ET.parse(path).getroot()) for path in with_secos]
         # product specifications (root ProductVersion) first: their folders are the version folders
         trees.sort(key=lambda item: item[1].tag != 'ProductVersion')
@@ -134,7 +142,8 @@ def main():
             folders = version_folders[-1:] if root.tag == 'ProductVersion' else version_folders
             for seco in secos.expand(root):
                 for folder in folders:
-                    shutil.copy(seco, folder)
+                    os.makedirs(os.path.join(folder, 'secos'), exist_ok=True)
+                    shutil.copy(seco, os.path.join(folder, 'secos'))
             write(path, xml_text(root))
 
     product_list = os.path.join(out, 'ProductList.sepl')

@@ -77,7 +77,7 @@ namespace JaldeMex.Installer.Engine.Tests
                                      "SampleAddOn_1.0.0.0_2024.2.1.1", "SampleAddOnTool_1.0.0.0_2024.2.1.1" }, components.Select(c => c.Label));
                 var libraries = components[2];
                 Assert.Equal("RepositoryService_1.0.0.0_2024.1.15.1", Assert.Single(libraries.RequiredComponents).Label);
-                Assert.Equal(new FileInfo(Path.Combine(_server.CatalogueFolder, "SampleSuite", "V1.0", libraries.Label + ".seco")).Length, libraries.UncompressedSize);
+                Assert.Equal(new FileInfo(Path.Combine(_server.CatalogueFolder, "SampleSuite", "V1.0", "secos", libraries.Label + ".seco")).Length, libraries.UncompressedSize);
                 Assert.False(libraries.IsInstalled);
                 }
             }

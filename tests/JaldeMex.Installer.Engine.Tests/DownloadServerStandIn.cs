@@ -11,7 +11,7 @@ namespace JaldeMex.Installer.Engine.Tests
     /// <summary>
     /// The sample catalogue (stubs/downloadserver/make_catalogue.py) in a temporary folder, served by the download server
     /// stand-in (serve.py) on a free port of 127.0.0.1 that the server configuration file names; the Windows Installer
-    /// stand-in keeps its store in the same folder. Restores the configuration file and removes the database if it made them.
+    /// stand-in keeps its store in the same folder. Restores the configuration file and the database found before.
     /// </summary>
     public sealed class DownloadServerStandIn : IDisposable
         {
@@ -19,13 +19,13 @@ namespace JaldeMex.Installer.Engine.Tests
         private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string _previousConfiguration = File.Exists(ConfigurationFile) ? File.ReadAllText(ConfigurationFile) : null;
-        private readonly bool _databaseExisted = File.Exists(Path.Combine(DataFolder, "Configuration.db"));
+        private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
         private readonly Process _server;
 
         public DownloadServerStandIn()
             {
             var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
-            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
+            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{InstallRoot}\" --repository-service \"{AppDomain.CurrentDomain.BaseDirectory}\"").WaitForExit();
             var port = FreePort();
             _server = Run("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{CatalogueFolder}\"");
             _server.BeginOutputReadLine();
@@ -35,12 +35,46 @@ namespace JaldeMex.Installer.Engine.Tests
                 Thread.Sleep(100);
                 }
             File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
-            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
+            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", MsiStore);
+            if (File.Exists(Database))
+                {
+                File.Move(Database, SavedDatabase);
+                }
             }
 
         public string CatalogueFolder => Path.Combine(_folder, "catalogue");
 
         public string ProductList => Path.Combine(CatalogueFolder, "ProductList.sepl");
+
+        public string InstallRoot => Path.Combine(_folder, "install");
+
+        /// <summary>The sample product's repositories (the repository service stand-in installs the library items there).</summary>
+        public string Repositories => SpecialFolders.getProductSharedSettingsPath("Sample Suite").FullName;
+
+        private string MsiStore => Path.Combine(_folder, "products");
+
+        private string SavedDatabase => Path.Combine(_folder, "Configuration.db");
+
+        /// <summary>
+        /// Forgets every installation: the database, the products of the Windows Installer stand-in, the installed files and repositories,
+        /// the sample add-on kept in the global repository.
+        /// </summary>
+        public void Reset()
+            {
+            File.Delete(Database);
+            File.Delete(MsiStore);
+            foreach (var addOn in SpecialFolders.GlobalRepositoryPath.Exists ? SpecialFolders.GlobalRepositoryPath.GetFiles("SampleAddOn*.seco") : new FileInfo[0])
+                {
+                addOn.Delete();
+                }
+            foreach (var folder in new[] { InstallRoot, Repositories })
+                {
+                if (Directory.Exists(folder))
+                    {
+                    Directory.Delete(folder, true);
+                    }
+                }
+            }
 
         private static string RepositoryFolder
             {
@@ -97,9 +131,10 @@ namespace JaldeMex.Installer.Engine.Tests
                 File.WriteAllText(ConfigurationFile, _previousConfiguration);
                 }
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", null);
-            if (!_databaseExisted)
+            Reset();
+            if (File.Exists(SavedDatabase))
                 {
-                File.Delete(Path.Combine(DataFolder, "Configuration.db"));
+                File.Move(SavedDatabase, Database);
                 }
             if (Directory.Exists(Path.Combine(DataFolder, "Online")))
                 {
