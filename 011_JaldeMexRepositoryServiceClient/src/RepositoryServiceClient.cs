@@ -91,9 +91,13 @@ namespace JaldeMex.RepositoryService.Client
                 }
                 else
                 {
-                    // register client to server
-                    IpcChannel = new IpcChannel(RepositoryServiceChannel.Client);
-                    ChannelServices.RegisterChannel(IpcChannel, false);
+                    // register client to server (once per process: another handler's channel is used again)
+                    IpcChannel = ChannelServices.GetChannel("ipc") as IpcChannel;
+                    if (IpcChannel == null)
+                    {
+                        IpcChannel = new IpcChannel(RepositoryServiceChannel.Client);
+                        ChannelServices.RegisterChannel(IpcChannel, false);
+                    }
 
                     //receive reference 
                     ServiceClient =

@@ -1084,6 +1084,8 @@ namespace JaldeMex.Installer.Engine.Component
         {
             try
             {
+                // the file of a previous execution is not ready for this one
+                componentsToDownload?.ForEach(component => component.ComponentFileResponse = null);
                 Task<bool> downloadTask = Task<bool>.Factory.StartNew(() =>
                 {
                     if (componentsToDownload == null)

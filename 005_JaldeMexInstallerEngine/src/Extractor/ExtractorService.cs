@@ -86,6 +86,7 @@ namespace JaldeMex.Installer.Engine.Extractor
         private static void ExtractChildSecosToGlobalRepository(string componentPath, string temporaryPath)
         {
             string[] files = Directory.GetFiles(temporaryPath, "*.seco", SearchOption.AllDirectories);
+            SpecialFolders.GlobalRepositoryPath.Create();
 
             if (files.Any())
             {

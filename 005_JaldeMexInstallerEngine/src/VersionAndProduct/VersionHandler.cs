@@ -333,6 +333,13 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
             SelectedVersion.SelectedLanguages = SelectedVersion.AvailableLanguages
                 .Where(language => languagesToInstall.Contains(language.Key) || languagesToInstall.Contains(language.Value))
                 .ToDictionary(language => language.Key, language => language.Value);
+            if (SelectedVersion.IsInstalled)
+            {
+                // the languages of an installed version change with the selection: added ones join, those for uninstallation leave
+                string[] removed = (SelectedVersion.LanguagesForUninstallation ?? string.Empty).Split(',');
+                SelectedVersion.InstalledLanguages = string.Join(";", (SelectedVersion.InstalledLanguages ?? string.Empty).Split(';')
+                    .Concat(SelectedVersion.SelectedLanguages.Keys).Where(language => language.Length > 0 && !removed.Contains(language)).Distinct());
+            }
         }
 
         /// <summary>
