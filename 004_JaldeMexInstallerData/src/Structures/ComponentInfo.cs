@@ -2,6 +2,7 @@ namespace JaldeMex.Installer.Data.Structures
 {
     using System.Collections.Generic;
     using System.Linq;
+    using System.Xml;
     using Manifest;
     using Manifest.SecoPackage;
 
@@ -89,6 +90,16 @@ namespace JaldeMex.Installer.Data.Structures
         public static new ComponentInfo ReadManifestFromString(string fileContent)
         {
             return FromPackage(SecoPackage.ReadManifestFromString(fileContent), fileContent);
+        }
+
+        /// <summary>
+        /// The kept manifest text as an XML document (the serializer of SecoPackage does not take a ComponentInfo).
+        /// </summary>
+        public static XmlDocument ConvertManifestToXmlDocument(ComponentInfo component)
+        {
+            var document = new XmlDocument();
+            document.LoadXml(component.Manifest);
+            return document;
         }
 
         private static ComponentInfo FromPackage(SecoPackage package, string manifest)

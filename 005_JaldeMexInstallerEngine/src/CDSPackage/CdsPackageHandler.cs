@@ -71,6 +71,7 @@ namespace JaldeMex.Installer.Engine.CDSPackage
 
                 var coDeSysPackageManifest = new CDSPackageManifest(package, ZipHandler.GetUncompressedSize(packageFileInfo.FullName), packageLabel);
                 _databaseService.AddCdsPackage(coDeSysPackageManifest, productLabel);
+                SpecialFolders.CDSPackageRepositoryPath.Create();
                 packageFileInfo.CopyTo(packageFileName, true);
 
                 SetUpTemporaryDirectory(packageFileInfo, out var temporaryPath, out var temporaryDirectory);
