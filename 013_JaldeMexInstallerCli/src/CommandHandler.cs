@@ -10,6 +10,7 @@ using JaldeMex.Installer.Utilities;
 
 namespace JaldeMex.Installer.Cli
 {
+    using Environment = System.Environment;
     public class CommandHandler : ICommandHandler, IDisposable
     {
         private readonly IFacade _facade;
@@ -30,7 +31,7 @@ namespace JaldeMex.Installer.Cli
 
         public void Facade_InstallActionStartEvent(object sender, ActionInformationEventArgs e)
         {
-            if (e.CurrentStatus != InstallerStatusDto.InstallationStarted)
+            if (e.CurrentStatus != InstallerStatusDto.Running)
             {
                 return;
             }
@@ -57,7 +58,7 @@ namespace JaldeMex.Installer.Cli
 
         public void Facade_DownloadActionStartEvent(object sender, ActionInformationEventArgs e)
         {
-            if (e.CurrentStatus == InstallerStatusDto.InstallationStarted)
+            if (e.CurrentStatus == InstallerStatusDto.Running)
             {
                 _consoleManager.WriteLine(DateTime.Now.ToLongTimeString() + " Downloading component: " + e.ComponentName + " (step " + e.CurrentActionIndex + "/" + e.ActionsCount + ")");
             }
@@ -588,7 +589,8 @@ namespace JaldeMex.Installer.Cli
                 _ignoreWrongChecksumOrSignature = installAddOnOptions.IgnoreWrongChecksumOrSignatures;
                 if (RetryPendingActions(installAddOnOptions.IgnorePendingActions))
                 {
-                    var error = _facade.ImportExternalComponent(installAddOnOptions.ComponentPath, true);
+                    PrepareUninstallation(installAddOnOptions);
+                    var error = _facade.ImportExternalComponent(installAddOnOptions.ComponentPath, false);
                     if (!string.IsNullOrEmpty(error))
                     {
                         Console.WriteLine(error);
@@ -1026,7 +1028,7 @@ namespace JaldeMex.Installer.Cli
 
             var selectedProduct = GetProduct(productDetails.ProductId);
 
-            if (productDetails.Source != SourceMode.EmbeddingCatalogue.ToString())
+            if (productDetails.Source != Utilities.SourceMode.Online.ToString())
             {
                 ValidateOfflineMediumSpecificationFiles(productDetails.Source);
             }
@@ -1059,9 +1061,9 @@ namespace JaldeMex.Installer.Cli
                 throw new BaseException(Resources.LocalRepositoryPathNotValid);
             }
 
-            if (source == SourceMode.EmbeddingCatalogue.ToString())
+            if (source == Utilities.SourceMode.Online.ToString())
             {
-                _facade.SetSelectedSource(SourceMode.EmbeddingCatalogue);
+                _facade.SetSelectedSource(Utilities.SourceMode.Online);
             }
             else
             {
@@ -1199,7 +1201,7 @@ namespace JaldeMex.Installer.Cli
         {
             try
             {
-                if (sourcePath != SourceMode.EmbeddingCatalogue.ToString() && !File.Exists(sourcePath))
+                if (sourcePath != Utilities.SourceMode.Online.ToString() && !File.Exists(sourcePath))
                 {
                     return false;
                 }
@@ -1390,7 +1392,7 @@ namespace JaldeMex.Installer.Cli
                 if (RetryPendingActions(false))
                 {
                     VerifyAndSetSelectedSource(importJson.Source);
-                    _facade.ImportComponentsFromJson(importJson.JsonPath, importJson.productBuild);
+                    _facade.ImportComponentsFromJson(importJson.JsonPath, importJson.Build);
                     _facade.ExecuteComponents();
                     _consoleManager.WriteLine(Resources.InstalllationCompleted);
                 }

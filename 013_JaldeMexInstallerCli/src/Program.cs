@@ -10,7 +10,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Globalization;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using System.Security.Principal;
 using JaldeMex.Installer.Cli.Properties;
 using System.Net.NetworkInformation;
@@ -20,6 +20,7 @@ using JaldeMex.Installer.Engine.Facade;
 
 namespace JaldeMex.Installer.Cli
 {
+    using Environment = System.Environment;
     public class Program
     {
         internal static ICommandHandler _base;
@@ -70,6 +71,7 @@ namespace JaldeMex.Installer.Cli
                     CheckIntegrity(args);
 
                     program.Run(args);
+                    _base.Dispose();
                 }
                 else
                 {
@@ -444,7 +446,7 @@ namespace JaldeMex.Installer.Cli
 
         private void UnInstallLatestAddOns(UnInstallLatestAddOns obj)
         {
-            _base.UnInstallAddOns(obj, SortTypeDto.VersionBuild);
+            _base.UnInstallAddOns(obj, SortTypeDto.Name);
         }
 
         private void GetAvailableAddOns(AvailableAddOns obj)
@@ -486,7 +488,7 @@ namespace JaldeMex.Installer.Cli
 
         private void InstallAddOns(InstallLatestAddOns obj)
         {
-            _base.InstallAddOns(obj, SortTypeDto.VersionBuild);
+            _base.InstallAddOns(obj, SortTypeDto.Name);
         }
 
         private void InstallAddOn(InstallAddOn obj)
@@ -506,7 +508,7 @@ namespace JaldeMex.Installer.Cli
 
         private void RetryPendingActions(ContinuePendingActions obj)
         {
-            var retryResult = _base.RetryPendingActions();
+            var retryResult = _base.RetryPendingActions(false);
             if (retryResult)
             {
                 _consoleManager.WriteLine("Finished pending actions");
@@ -524,7 +526,7 @@ namespace JaldeMex.Installer.Cli
 
         private void UnInstallLatestComponents(UnInstallLatestComponents obj)
         {
-            _base.UnInstallComponents(obj, SortTypeDto.VersionBuild);
+            _base.UnInstallComponents(obj, SortTypeDto.Name);
         }
 
         private void InstalledComponents(InstallComponents obj)
@@ -534,7 +536,7 @@ namespace JaldeMex.Installer.Cli
 
         private void InstallLatestComponents(InstallLatestComponents obj)
         {
-            _base.InstallLatestComponents(obj, SortTypeDto.VersionBuild);
+            _base.InstallLatestComponents(obj, SortTypeDto.Name);
         }
 
         private void UnInstallSets(UnInstallSets obj)

@@ -4,7 +4,7 @@ using VerbAttribute = JaldeMex.Installer.Utilities.CommandLineParser.VerbAttribu
 namespace JaldeMex.Installer.Cli.Options
 {
     [Verb("Install-AddOn", HelpText = "Install AddOn from local folder")]
-    public class InstallAddOn : OptionsHelper
+    public class InstallAddOn : OptionsHelper, IUninstallDetails
     {
         [Option("productId", Required = true, HelpText = "Id of the product, list of Ids is available by commands Get-AvailableProducts and Get-InstalledProductList")]
         public string ProductId { get; set; }
