@@ -56,20 +56,21 @@ namespace JaldeMex.Installer.Utilities.CommandLineParser
 
             //Create the command line option based on the command line argument
             object returnValue = null;
-            if (IsGeneralHelpRequested(args))
+            var helpArgs = WithoutIntegrityCheckNotification(args);
+            if (IsGeneralHelpRequested(helpArgs))
             {
                 // command line: --help
                 returnValue = CreateGeneralHelpCommand(supportedTypes);
             }
-            else if (IsVersionInfoRequested(args))
+            else if (IsVersionInfoRequested(helpArgs))
             {
                 // command line: --version
                 returnValue = CreateVersionInfoCommand();
             }
-            else if (IsCommandHelpRequested(args))
+            else if (IsCommandHelpRequested(helpArgs))
             {
                 // command line: install --help
-                returnValue = CreateHelpCommand(args, supportedTypes);
+                returnValue = CreateHelpCommand(helpArgs, supportedTypes);
             }
             else
             {
@@ -92,6 +93,21 @@ namespace JaldeMex.Installer.Utilities.CommandLineParser
             return returnValue;
         }
 
+
+        /// <summary>
+        /// The arguments without the integrity check's switch and its value, which may accompany --help and --version
+        /// (the switch is read by <see cref="GetIntegrityChectNotificationVisibility"/>).
+        /// </summary>
+        private static IReadOnlyList<string> WithoutIntegrityCheckNotification(IReadOnlyList<string> args)
+        {
+            var list = args.ToList();
+            var index = list.IndexOf(IGNORE_DIGITAL_SIGNATURE_CHECK_NOTIFICATION);
+            if (index > ATTRIBUTE_NOT_FOUND)
+            {
+                list.RemoveRange(index, index + 1 < list.Count && !list[index + 1].StartsWith("--") ? 2 : 1);
+            }
+            return list.Where(a => !a.StartsWith(IGNORE_DIGITAL_SIGNATURE_CHECK_NOTIFICATION + "=")).ToList();
+        }
 
         /// <summary>
         /// Determines whether [is general help requested] [the specified args].
