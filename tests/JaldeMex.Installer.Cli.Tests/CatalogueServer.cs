@@ -4,18 +4,21 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using JaldeMex.Installer.Environment;
 
 namespace JaldeMex.Installer.Cli.Tests
     {
     /// <summary>
     /// The sample catalogue (stubs/downloadserver/make_catalogue.py) in a temporary folder, served by the download server
     /// stand-in (serve.py) on a free port of 127.0.0.1, which the server configuration file the engine reads points at;
-    /// the Windows Installer stand-in keeps its products in a temporary store.
+    /// the Windows Installer stand-in keeps its products in a temporary store. Removes the database if it made it, and the download cache.
     /// </summary>
     public sealed class CatalogueServer : IDisposable
         {
-        private static readonly string ServerConfiguration = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "MachineExpertInstallerServerConfigurationSettings.txt");
+        private static readonly string ServerConfiguration = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
+        private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
         private readonly string _formerServerConfiguration = File.Exists(ServerConfiguration) ? File.ReadAllText(ServerConfiguration) : null;
+        private readonly bool _databaseExisted = File.Exists(Path.Combine(DataFolder, "Configuration.db"));
         private readonly Process _server;
 
         public CatalogueServer()
@@ -82,6 +85,14 @@ namespace JaldeMex.Installer.Cli.Tests
             else
                 {
                 File.WriteAllText(ServerConfiguration, _formerServerConfiguration);
+                }
+            if (!_databaseExisted)
+                {
+                File.Delete(Path.Combine(DataFolder, "Configuration.db"));
+                }
+            if (Directory.Exists(Path.Combine(DataFolder, "Online")))
+                {
+                Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
             Directory.Delete(Folder, true);
             }

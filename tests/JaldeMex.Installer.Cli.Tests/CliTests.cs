@@ -109,7 +109,7 @@ namespace JaldeMex.Installer.Cli.Tests
             {
             var run = Run("Get-InstalledProductList");
             Assert.Null(run.ExitCode);
-            Assert.Contains("Product Name   Product Id   Product Version   Product Build", run.Output);
+            Assert.Matches("Product Name +Product Id +Product Version +Product Build", run.Output);
             }
 
         [Fact]
@@ -172,7 +172,7 @@ namespace JaldeMex.Installer.Cli.Tests
             {
             var run = Run("Get-AvailableLocalOfferCodes");
             Assert.Null(run.ExitCode);
-            Assert.Contains("Number   Local Offer Code", run.Output);
+            Assert.Matches("Number +Local Offer Code", run.Output);
             }
 
         [Fact]
