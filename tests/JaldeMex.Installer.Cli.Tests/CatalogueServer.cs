@@ -23,6 +23,7 @@ namespace JaldeMex.Installer.Cli.Tests
 
         public CatalogueServer()
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(Folder, "msi-store"));
             var port = FreePort();
             Python("make_catalogue.py", $"\"{Catalogue}\" --server-config --port {port}").WaitForExit();

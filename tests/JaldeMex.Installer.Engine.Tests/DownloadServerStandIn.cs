@@ -24,6 +24,7 @@ namespace JaldeMex.Installer.Engine.Tests
 
         public DownloadServerStandIn()
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
             Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
             var port = FreePort();

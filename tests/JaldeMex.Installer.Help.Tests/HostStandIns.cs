@@ -18,6 +18,7 @@ namespace JaldeMex.Installer.Help.Tests
 
         internal HelpServer(string certificateFolder)
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var tls = certificateFolder == null ? string.Empty : $" --cert \"{Path.Combine(certificateFolder, "cert.pem")}\" --key \"{Path.Combine(certificateFolder, "key.pem")}\"";
             _server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(RepositoryFolder, "stubs", "helpserver", "helpserver.py")}\" --port 0{tls}")
                 {

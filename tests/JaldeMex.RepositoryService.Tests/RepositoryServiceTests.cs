@@ -26,6 +26,7 @@ namespace JaldeMex.RepositoryService.Tests
 
         public RepositoryServiceFixture()
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var common = Directory.CreateDirectory(Path.Combine(Folder, "RepositoryService", CodesysVersion, "Common")).FullName;
             foreach (var file in new[] { "JaldeMex.RepositoryService.exe", "JaldeMex.RepositoryService.exe.config", "Seco.Common.RemotingTypes.dll" })
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(common, file));
