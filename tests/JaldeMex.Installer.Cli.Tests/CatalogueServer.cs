@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Tests;
 
 namespace JaldeMex.Installer.Cli.Tests
     {
@@ -26,7 +27,9 @@ namespace JaldeMex.Installer.Cli.Tests
             JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(Folder, "msi-store"));
             var port = FreePort();
-            Python("make_catalogue.py", $"\"{Catalogue}\" --server-config --port {port}").WaitForExit();
+            Python("make_catalogue.py", $"\"{Catalogue}\" --install-root \"{Path.Combine(Folder, "install")}\" --server-config --port {port}").WaitForExit();
+            RepositoryServiceStandIn.EmptyDownloadFolder();
+            RepositoryServiceStandIn.Place(Path.Combine(Folder, "install"));
             _server = Python("serve.py", $"{port} \"{Catalogue}\"");
             for (var wait = 0; wait < 100 && !IsListening(port); wait++)
                 {
@@ -95,6 +98,7 @@ namespace JaldeMex.Installer.Cli.Tests
                 {
                 Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
+            RepositoryServiceStandIn.EmptyDownloadFolder();
             Directory.Delete(Folder, true);
             }
         }

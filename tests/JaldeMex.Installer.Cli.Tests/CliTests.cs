@@ -43,7 +43,7 @@ namespace JaldeMex.Installer.Cli.Tests
         /// Runs `JaldeMex.Installer.Cli.exe ARGS --ignoreDigitalSignatureCheckNotification true` (nothing is signed here);
         /// returns what it printed and the exit code it asked for (null: none).
         /// </summary>
-        private static (string Output, int? ExitCode) Run(params string[] args)
+        internal static (string Output, int? ExitCode) Run(params string[] args)
             {
             var exits = new ExitRecorder();
             var output = new StringWriter();

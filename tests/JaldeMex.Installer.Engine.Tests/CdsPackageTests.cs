@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 namespace JaldeMex.Installer.Engine.Tests
@@ -20,7 +21,7 @@ namespace JaldeMex.Installer.Engine.Tests
 
         public InstalledVersion()
             {
-            DownloadServerStandIn.StopRepositoryService();
+            RepositoryServiceStandIn.Stop();
             Facade.SetSelectedSource(Server.ProductList);
             Facade.SetSelectedVersion(Label);
             Facade.InsertProductInfoIntoDb(Label);
@@ -34,7 +35,7 @@ namespace JaldeMex.Installer.Engine.Tests
             {
             Facade.UninstallProduct(Label, true);
             Facade.Dispose();
-            DownloadServerStandIn.StopRepositoryService();
+            RepositoryServiceStandIn.Stop();
             SpecialFolders.getProductSharedSettingsPath("Sample Suite").Delete(true);
             Server.Dispose();
             }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Tests;
 
 namespace JaldeMex.Installer.Engine.Tests
     {
@@ -37,57 +38,8 @@ namespace JaldeMex.Installer.Engine.Tests
                 }
             File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
-            DeleteDownloadFolder();
-            // the repository service stand-in where the engine starts it: beside the RepositoryService component's install location
-            var common = Directory.CreateDirectory(Path.Combine(_folder, "install", "RepositoryService", "3.5.16.0", "Common")).FullName;
-            foreach (var file in new[] { "JaldeMex.RepositoryService.exe", "JaldeMex.RepositoryService.exe.config", "Seco.Common.RemotingTypes.dll" })
-                {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(common, file));
-                }
-            }
-
-        /// <summary>
-        /// Ends the repository service stand-ins that this process started: the engine leaves one running until its starter
-        /// ends, and the next Facade of the same process can connect to a service only after the earlier one let it go.
-        /// </summary>
-        public static void StopRepositoryService()
-            {
-            foreach (var process in Process.GetProcesses())
-                {
-                try
-                    {
-                    if (File.ReadAllText($"/proc/{process.Id}/cmdline").Contains("JaldeMex.RepositoryService.exe") &&
-                        File.ReadAllText($"/proc/{process.Id}/stat").Split(' ')[3] == Process.GetCurrentProcess().Id.ToString())
-                        {
-                        process.Kill();
-                        process.WaitForExit();
-                        Thread.Sleep(500);
-                        }
-                    }
-                catch (IOException)
-                    {
-                    }
-                }
-            }
-
-        /// <summary>
-        /// Empties the engine's download folder: it takes a seco already unpacked there by label, and every fixture's
-        /// catalogue packs other install folders into secos of the same labels.
-        /// </summary>
-        private static void DeleteDownloadFolder()
-            {
-            var folder = new DirectoryInfo(SettingsSerializer.Settings.DownloadPath);
-            foreach (var entry in folder.Exists ? folder.GetFileSystemInfos() : new FileSystemInfo[0])
-                {
-                if (entry is DirectoryInfo directory)
-                    {
-                    directory.Delete(true);
-                    }
-                else
-                    {
-                    entry.Delete();
-                    }
-                }
+            RepositoryServiceStandIn.EmptyDownloadFolder();
+            RepositoryServiceStandIn.Place(Path.Combine(_folder, "install"));
             }
 
         public string CatalogueFolder => Path.Combine(_folder, "catalogue");
@@ -157,7 +109,7 @@ namespace JaldeMex.Installer.Engine.Tests
                 {
                 Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
-            DeleteDownloadFolder();
+            RepositoryServiceStandIn.EmptyDownloadFolder();
             Directory.Delete(_folder, true);
             }
         }

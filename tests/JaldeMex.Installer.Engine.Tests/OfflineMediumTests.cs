@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JaldeMex.Installer.Utilities;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 namespace JaldeMex.Installer.Engine.Tests
@@ -66,7 +67,7 @@ namespace JaldeMex.Installer.Engine.Tests
         public void A_product_is_installed_from_an_offline_medium()
             {
             CreateMedium(false);
-            DownloadServerStandIn.StopRepositoryService();
+            RepositoryServiceStandIn.Stop();
             try
                 {
                 using (var facade = new Facade.Facade())
@@ -84,7 +85,7 @@ namespace JaldeMex.Installer.Engine.Tests
                 }
             finally
                 {
-                DownloadServerStandIn.StopRepositoryService();
+                RepositoryServiceStandIn.Stop();
                 }
             }
 

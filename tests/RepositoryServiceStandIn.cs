@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using JaldeMex.Installer.Engine;
+
+namespace JaldeMex.Installer.Tests
+    {
+    /// <summary>
+    /// The repository service stand-in (stubs/repository/RepositoryService, built beside the tests) as the sample's
+    /// RepositoryService component leaves it installed, and the engine state that installs from several catalogues in one
+    /// process must not share.
+    /// </summary>
+    internal static class RepositoryServiceStandIn
+        {
+        /// <summary>
+        /// Puts the stand-in where the engine starts it: RepositoryService/3.5.16.0/Common under the sample's install root.
+        /// </summary>
+        internal static void Place(string installRoot)
+            {
+            var common = Directory.CreateDirectory(Path.Combine(installRoot, "RepositoryService", "3.5.16.0", "Common")).FullName;
+            foreach (var file in new[] { "JaldeMex.RepositoryService.exe", "JaldeMex.RepositoryService.exe.config", "Seco.Common.RemotingTypes.dll" })
+                {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(common, file), true);
+                }
+            }
+
+        /// <summary>
+        /// Ends the stand-ins that this process started: the engine leaves one running until its starter ends, and the next
+        /// Facade of the same process connects to a service only after the earlier one let it go.
+        /// </summary>
+        internal static void Stop()
+            {
+            foreach (var process in Process.GetProcesses())
+                {
+                try
+                    {
+                    if (File.ReadAllText($"/proc/{process.Id}/cmdline").Contains("JaldeMex.RepositoryService.exe") &&
+                        File.ReadAllText($"/proc/{process.Id}/stat").Split(' ')[3] == Process.GetCurrentProcess().Id.ToString())
+                        {
+                        process.Kill();
+                        process.WaitForExit();
+                        Thread.Sleep(500);
+                        }
+                    }
+                catch (IOException)
+                    {
+                    }
+                }
+            }
+
+        /// <summary>
+        /// Empties the engine's download folder: it takes a seco already unpacked there by label, and each catalogue packs
+        /// its own install root into secos of the same labels.
+        /// </summary>
+        internal static void EmptyDownloadFolder()
+            {
+            var folder = new DirectoryInfo(SettingsSerializer.Settings.DownloadPath);
+            foreach (var entry in folder.Exists ? folder.GetFileSystemInfos() : new FileSystemInfo[0])
+                {
+                if (entry is DirectoryInfo directory)
+                    {
+                    directory.Delete(true);
+                    }
+                else
+                    {
+                    entry.Delete();
+                    }
+                }
+            }
+        }
+    }
