@@ -199,7 +199,7 @@ namespace HelpStandardizationBrick
 
             Uri siteMapFileUri = new Uri(Path.GetTempPath() + HelpStandardization.Instance.Product + "/"
                                 + HelpStandardization.Instance.ProductVersion + "/"
-                                + SiteMapManagement + "\\HelpBrick-sitemap.xml");
+                                + SiteMapManagement + "/HelpBrick-sitemap.xml");
 
             try
             {
@@ -212,7 +212,7 @@ namespace HelpStandardizationBrick
                 }
 
                 Directory.CreateDirectory(helpTargetFilePath.LocalPath);
-                siteMapTree.Save(helpTargetFilePath.LocalPath + "\\HelpBrick-sitemap.xml");
+                siteMapTree.Save(Path.Combine(helpTargetFilePath.LocalPath, "HelpBrick-sitemap.xml"));
             }
             catch (Exception e)
             {

@@ -143,7 +143,7 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                 if (_onlineHelpService.SelectedLanguagesForInstallation == _rememberedHelpLanguageList)
                     requiredSpace = _rememberedNecessaryDiskSpaceHelpFiles;
                 else
-                    requiredSpace = (long) _onlineHelpService.GetHelpSize(_onlineHelpService.SelectedLanguagesForInstallation);
+                    requiredSpace = (long) (_onlineHelpService.GetHelpSize(_onlineHelpService.SelectedLanguagesForInstallation) * 1024 * 1024);
 
                 _rememberedNecessaryDiskSpaceHelpFiles = requiredSpace;
                 _rememberedHelpLanguageList = _onlineHelpService.SelectedLanguagesForInstallation;

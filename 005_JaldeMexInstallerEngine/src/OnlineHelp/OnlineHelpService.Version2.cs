@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using HelpStandardizationBrick;
 using JaldeMex.Installer.Data.Structures;
@@ -54,7 +55,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public HelpStandardizationV2(OnlineHelpService onlineHelpService, Uri baseFileUri, string product, string productVersion, bool enforceMetaDataUpdate = false, string lang = "en-US", string platform = "PROD")
         {
 
-            HsB = new HelpStandardization(new Uri("C:\\\\"), product, productVersion);  // empty placeholders to be filled later with a different brick
+            HsB = new HelpStandardization(baseFileUri, product, productVersion);
 
             this.onlineHelpService = onlineHelpService;
 
@@ -69,6 +70,14 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public void configureInstance()
         {
             // Configure the architecture
+            if (HelpStandardization.Instance != HsB)
+            {
+                // the brick works on its last created instance (another product's): create this one's again
+                HsB = new HelpStandardization(HsB.BaseFileUri, HsB.Product, HsB.ProductVersion);
+                HConfig = HsB;
+                HConnect = HsB;
+                HManagement = HsB;
+            }
 
             InstallerProductConfiguration selectedVersion = this.onlineHelpService._versionHandler.SelectedVersion;
             SourceMode sourceMode = this.onlineHelpService.GetSourceMode();
@@ -84,7 +93,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
             HConfig.Product = selectedVersion.OnlineHelpProduct;
             HConfig.ProductVersion = selectedVersion.OnlineHelpVersion;
 
-            HConfig.BaseFileUri = new Uri(baseUri);
+            HConfig.BaseFileUri = new Uri(baseUri.TrimEnd('\\', '/') + Path.DirectorySeparatorChar);  // a folder: the brick resolves its paths relative to it
 
             // Switch between the OnlineMode and the offline mode
             HManagement.OfflineHelpManagement = false;
@@ -135,7 +144,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
 
             HsB.HelpProgressFinishedEventHandler += HManagementOnHelpProgressFinishedEventHandler;
 
-            HsB.OfflineHelpDestinationPath = new Uri(pathOfflineMedium);
+            HsB.OfflineHelpDestinationPath = new Uri(pathOfflineMedium.TrimEnd('\\', '/') + Path.DirectorySeparatorChar);
             HsB.CreateFullOfflineHelp();
         }
 
@@ -160,7 +169,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public double GetCompressedHelpSize()
         {
             configureInstance();
-            return HsB.GetCompressedHelpSize();  
+            return HsB.GetCompressedHelpSize() / 1024 / 1024;  
         }
 
         /// <summary> 
@@ -171,7 +180,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public double GetExpectedHelpSize(List<string> languages)
         {
             configureInstance();
-            return HsB.GetExpectedHelpSize(languages);
+            return HsB.GetExpectedHelpSize(languages) / 1024 / 1024;
         }
 
         /// <summary>
@@ -267,7 +276,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         /// <param name="e">args of the event</param>
         public void HManagementOnHelpProgressFinishedEventHandler(object sender, HelpProgressFinishedEventArgs e)
         {
-            onlineHelpService.IsHelpInstallationRunning = !e.HelpProgressingFinishedSuccessfully;
+            onlineHelpService.IsHelpInstallationRunning = false;
             if (e.ExceptionCaughtDuringHelpProgressing != null)
             {
                 UpdateLog.Error("Exception while Online Help installation");

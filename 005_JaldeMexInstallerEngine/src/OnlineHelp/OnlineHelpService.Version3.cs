@@ -109,7 +109,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
 
             HsB.HelpProgressFinishedEventHandler += HManagementOnHelpProgressFinishedEventHandler;
 
-            HsB.CreateFullOfflineHelp(new Uri(pathOfflineMedium));
+            HsB.CreateFullOfflineHelp(new Uri(pathOfflineMedium)).Wait();  // the medium is complete when the creation returns
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         /// <param name="e">event arguments</param>
         public void HManagementOnHelpProgressFinishedEventHandler(object sender, MELSALIO.Help.HelpProgressFinishedEventArgs e)
         {
-            onlineHelpService.IsHelpInstallationRunning = !e.HelpProgressingFinishedSuccessfully;
+            onlineHelpService.IsHelpInstallationRunning = false;
 
             if (e.ExceptionCaughtDuringHelpProgressing != null)
             {

@@ -405,7 +405,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
         public void CancelHelpAction()
         {
             IsHelpInstallationRunning = false;
-            HsB.StopProgressAsap();
+            HsB?.StopProgressAsap();
         }
         #endregion
 
