@@ -9,7 +9,7 @@ that seco's META-INF/manifest.xml plus <SecoFile file sha256 size>; the .seco go
 specification that names it (an add-on's container into every version folder, contained secos into
 the container). {INSTALL_ROOT}, {HELP_SERVER} and {HELP_DOWNLOAD_PATH} in the sources are filled in.
 
-Usage: make_catalogue.py OUTDIR [--install-root DIR] [--help-port N] [--help-download-path DIR]
+Usage: make_catalogue.py OUTDIR [--install-root DIR] [--help-port N | --help-server URL] [--help-download-path DIR]
                          [--server-config [FILE] --port N]
 """
 import argparse
@@ -99,13 +99,14 @@ def main():
     parser.add_argument('outdir')
     parser.add_argument('--install-root', default='/opt/JaldeMex', help='INSTALLDIR base of the Windows Installer stand-in packages')
     parser.add_argument('--help-port', type=int, default=8443, help='port of the help server stand-in (https://localhost:PORT/)')
+    parser.add_argument('--help-server', help='URL of the help server instead (http: the content delivery service of help version 3)')
     parser.add_argument('--help-download-path', default='/var/lib/jaldemex-help', help='where the help is installed')
     parser.add_argument('--server-config', nargs='?', const=SERVER_CONFIG, help='write the server URI into this file')
     parser.add_argument('--port', type=int, help='port of serve.py, for --server-config')
     args = parser.parse_args()
     if args.server_config and not args.port:
         parser.error('--server-config needs --port')
-    values = {'INSTALL_ROOT': args.install_root.rstrip('/'), 'HELP_SERVER': 'https://localhost:%d/' % args.help_port,
+    values = {'INSTALL_ROOT': args.install_root.rstrip('/'), 'HELP_SERVER': args.help_server or 'https://localhost:%d/' % args.help_port,
               'HELP_DOWNLOAD_PATH': args.help_download_path}
     out = os.path.abspath(args.outdir)
     source = os.path.join(HERE, 'catalogue')
