@@ -22,10 +22,13 @@ namespace JaldeMex.Installer.Engine.Tests
         private readonly bool _databaseExisted = File.Exists(Path.Combine(DataFolder, "Configuration.db"));
         private readonly Process _server;
 
-        public DownloadServerStandIn()
+        public DownloadServerStandIn() : this(string.Empty) { }
+
+        /// <param name="catalogueArguments">More options of make_catalogue.py (the help tests name their help server).</param>
+        internal DownloadServerStandIn(string catalogueArguments)
             {
             var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
-            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
+            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{Path.Combine(_folder, "install")}\" {catalogueArguments}").WaitForExit();
             var port = FreePort();
             _server = Run("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{CatalogueFolder}\"");
             _server.BeginOutputReadLine();
