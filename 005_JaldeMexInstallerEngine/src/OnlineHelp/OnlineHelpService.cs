@@ -213,6 +213,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
 
             _selectedDownloadPath = newPath;
             product.OnlineHelpDownloadPath = newPath;
+            _hsbOfVersionDt.Remove(product.Label);  // a help instance keeps the path it was created with
         }
 
         /// <summary>Gets the Help download path.</summary>
