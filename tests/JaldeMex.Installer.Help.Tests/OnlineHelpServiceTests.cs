@@ -13,7 +13,7 @@ namespace JaldeMex.Installer.Help.Tests
     /// <summary>
     /// The sample catalogue (download server stand-in) whose versions name the help server stand-in: over https, so that the engine
     /// uses help version 2 (HelpStandardizationBrick), or as a content delivery service over http (help version 3, MELSALIO.Help).
-    /// The help is installed into a temporary folder.
+    /// Its help download path is a temporary folder.
     /// </summary>
     public class HelpCatalogue : IDisposable
         {
@@ -38,6 +38,10 @@ namespace JaldeMex.Installer.Help.Tests
             {
             Catalogue.Dispose();
             _helpServer.Dispose();
+            if (Directory.Exists(HelpFolder))
+                {
+                Directory.Delete(HelpFolder, true);
+                }
             }
         }
 
@@ -47,13 +51,15 @@ namespace JaldeMex.Installer.Help.Tests
         }
 
     /// <summary>
-    /// The help jobs through the Facade as the programs create it, on the first version of the sample catalogue read online.
+    /// The help jobs through the Facade as the programs create it, on the first version of the sample catalogue read online;
+    /// each test chooses its own help download path (a help action that goes on in the background stays in it).
     /// </summary>
     public abstract class FacadeHelpJobs : IDisposable
         {
         protected const string Version1 = "SampleSuite_1.0.0.0_2024.1.15.1";
         protected readonly HelpCatalogue Catalogue;
         protected readonly Engine.Facade.Facade Facade = new Engine.Facade.Facade();
+        protected readonly string HelpFolder = Path.Combine(Path.GetTempPath(), "jaldemex-olh-" + Guid.NewGuid().ToString("N"));
         private readonly string[] _languages;
         private readonly string _medium = Path.Combine(Path.GetTempPath(), "jaldemex-olh-medium-" + Guid.NewGuid().ToString("N"));
 
@@ -63,6 +69,7 @@ namespace JaldeMex.Installer.Help.Tests
             _languages = languages;
             Facade.SetSelectedSource(SourceMode.Online);
             Facade.SetSelectedVersion(Version1);
+            Facade.UpdateHelpDownloadPath(HelpFolder);
             }
 
         protected string German => _languages[0];
@@ -105,7 +112,8 @@ namespace JaldeMex.Installer.Help.Tests
             {
             var progress = new List<int>();
             Facade.HelpProgressEvent += (sender, e) => progress.Add(e.Progress);
-            var folder = Path.Combine(Catalogue.HelpFolder, "chosen");
+            Facade.GetInstalledHelpLanguages();
+            var folder = Path.Combine(HelpFolder, "chosen");
             Facade.UpdateHelpDownloadPath(folder);
 
             Execute(new[] { German }, new string[0]);
@@ -135,8 +143,8 @@ namespace JaldeMex.Installer.Help.Tests
             Execute(new string[0], new[] { German });
 
             Assert.Equal(new[] { English }, Facade.GetInstalledHelpLanguages());
-            Assert.All(InstalledFiles(Catalogue.HelpFolder, German), file => Assert.False(File.Exists(file), file));
-            Assert.All(InstalledFiles(Catalogue.HelpFolder, English), file => Assert.True(File.Exists(file), file));
+            Assert.All(InstalledFiles(HelpFolder, German), file => Assert.False(File.Exists(file), file));
+            Assert.All(InstalledFiles(HelpFolder, English), file => Assert.True(File.Exists(file), file));
             }
 
         [Fact]
@@ -152,7 +160,7 @@ namespace JaldeMex.Installer.Help.Tests
         public void Dispose()
             {
             Facade.Dispose();
-            foreach (var folder in new[] { Catalogue.HelpFolder, _medium }.Where(Directory.Exists))
+            foreach (var folder in new[] { HelpFolder, _medium }.Where(Directory.Exists))
                 {
                 Directory.Delete(folder, true);
                 }
