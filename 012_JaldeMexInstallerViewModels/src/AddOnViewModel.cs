@@ -1,6 +1,7 @@
 namespace JaldeMex.Installer.ViewModels
 {
     using System;
+    using Environment = System.Environment;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Diagnostics;
@@ -15,8 +16,8 @@ namespace JaldeMex.Installer.ViewModels
     using JaldeMex.Installer.Models;
     using JaldeMex.Installer.Translations;
     using JaldeMex.Installer.Utilities;
-    using Microsoft.Toolkit.Mvvm.DependencyInjection;
-    using Microsoft.Toolkit.Mvvm.Input;
+    using CommunityToolkit.Mvvm.DependencyInjection;
+    using CommunityToolkit.Mvvm.Input;
 
     /// <summary>
     /// AddOn view model class

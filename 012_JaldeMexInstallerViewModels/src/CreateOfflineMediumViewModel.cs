@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Helper;
@@ -13,6 +13,7 @@ using System.Windows;
 
 namespace JaldeMex.Installer.ViewModels
 {
+    using Environment = System.Environment;
     public class CreateOfflineMediumViewModel : StateViewModel
     {
         private RelayCommand _selectPath;

@@ -7,8 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Logging;
@@ -27,6 +27,7 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace JaldeMex.Installer.ViewModels
 {
+    using Environment = System.Environment;
     public class InstallNewSoftwareViewModel : StateViewModel
     {
         #region private fields

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Translations;
@@ -9,6 +9,7 @@ using System.Windows;
 
 namespace JaldeMex.Installer.ViewModels
 {
+    using Environment = System.Environment;
     public class InstallationFinishedViewModel : StateViewModel
     {
         private string _product;

@@ -1,10 +1,9 @@
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Translations;
 using JaldeMex.Installer.Utilities;
-using JaldeMex.Installer.Views;
 using System;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;

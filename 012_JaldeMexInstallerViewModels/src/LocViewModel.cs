@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Translations;
 using JaldeMex.Installer.Utilities;

@@ -9,12 +9,11 @@ using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Services;
 using JaldeMex.Installer.Utilities;
 using JaldeMex.Installer.Utilities.DigitalSignature;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using JaldeMex.Installer.Translations;
-using JaldeMex.Installer.Utilities.UtilityService;
 
 namespace JaldeMex.Installer.ViewModels
 {
@@ -44,6 +43,7 @@ namespace JaldeMex.Installer.ViewModels
 				System.Windows.Application.Current.MainWindow.Closing += MainWindow_Closing;
 			}
 			MainWindowTitle = SharedStrings.SoMachineTitle;
+			StateViewModel.StateService = this;
 		}
 
 		public void SwitchToPage(string[] arguments)
@@ -143,7 +143,7 @@ namespace JaldeMex.Installer.ViewModels
 					_dispatcherWrapper.StartNew(() =>
 					{
 						_facade.InstallLatestComponents(_facade.GetSelectedVersion().Label, uniqueComponents,
-							SortTypeDto.Install);
+							SortTypeDto.Name);
 					});
 				}
 
@@ -232,6 +232,7 @@ namespace JaldeMex.Installer.ViewModels
 						_facade.InsertProductInfoIntoDb(selectedVersion.Label);
 						State = Ioc.Default.GetService<FeatureSelectionViewModel>();
 						_dispatcherWrapper.StartNew(() => _facade.InstallFullProduct());
+						return;
 					}
 				}
 				ChangeState();
@@ -362,7 +363,7 @@ namespace JaldeMex.Installer.ViewModels
 		{
 			var message = MainViewStrings.CloseWarning;
 
-			if (_popUp.Warning(message, MessageBoxOption.OkCancel) == MessageBoxResult.Yes)
+			if (_popUp.Warning(message, MessageBoxOption.OkCancel) == MessageBoxResult.Ok)
 			{
 				UpdateLog.Info("Closing application");
 				MainWindowClosing = true;

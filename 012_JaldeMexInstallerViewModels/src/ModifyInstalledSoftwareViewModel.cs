@@ -1,5 +1,5 @@
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Logging;
@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 
 namespace JaldeMex.Installer.ViewModels
 {
+    using Environment = System.Environment;
     public class ModifyInstalledSoftwareViewModel : StateViewModel
     {
         private readonly IFacade _facade;

@@ -4,17 +4,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Translations;
 using JaldeMex.Installer.Utilities;
 using JaldeMex.Installer.WindowPopUp;
-using Environment = System.Environment;
 using MessageBoxResult = JaldeMex.Installer.Utilities.MessageBoxResult;
 
 namespace JaldeMex.Installer.ViewModels
 {
+	using Environment = System.Environment;
 	public class PopupWindowViewModel : ObservableObject, IDialogStatus
 	{
 		private Visibility _cancelBtnVisibility;

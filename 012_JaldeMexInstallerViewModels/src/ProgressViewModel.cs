@@ -1,14 +1,15 @@
 namespace JaldeMex.Installer.ViewModels
 {
-    using Microsoft.Toolkit.Mvvm.ComponentModel;
-    using Microsoft.Toolkit.Mvvm.DependencyInjection;
-    using Microsoft.Toolkit.Mvvm.Input;
+    using CommunityToolkit.Mvvm.ComponentModel;
+    using CommunityToolkit.Mvvm.DependencyInjection;
+    using CommunityToolkit.Mvvm.Input;
     using JaldeMex.Installer.Engine.Facade;
     using JaldeMex.Installer.Helper;
     using JaldeMex.Installer.Logging;
     using JaldeMex.Installer.Translations;
     using JaldeMex.Installer.Utilities;
     using System;
+    using Environment = System.Environment;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;

@@ -7,7 +7,7 @@ using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Translations;
 using JaldeMex.Installer.Utilities;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace JaldeMex.Installer.ViewModels
 {
@@ -128,7 +128,7 @@ namespace JaldeMex.Installer.ViewModels
 		internal void LeaveAsItIs()
 		{
 			var message = RecoveryComponentStrings.LeaveAsItIs;
-			if (_popUp.Warning(message, MessageBoxOption.OkCancel) == MessageBoxResult.Yes)
+			if (_popUp.Warning(message, MessageBoxOption.OkCancel) == MessageBoxResult.Ok)
 			{
 				_dispatcherWrapper.StartNew(() =>
 				{

@@ -11,7 +11,7 @@ using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Translations;
 using JaldeMex.Installer.Utilities;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
 using JaldeMex.Installer.WindowPopUp;
 
@@ -62,8 +62,8 @@ namespace JaldeMex.Installer.ViewModels
 		{
 			try
 			{
-				var locModel = Microsoft.Toolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<LocViewModel>();
-				var popUpWindow = Microsoft.Toolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<PopupWindowViewModel>();
+				var locModel = CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<LocViewModel>();
+				var popUpWindow = CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default.GetService<PopupWindowViewModel>();
 				popUpWindow.UpdateState(locModel);
 				popUpWindow.UpdateView(MessageBoxOption.OkCancel);
 				popUpWindow.DialogTitle = SharedStrings.EnterLocalOfferCode;
