@@ -282,6 +282,7 @@ namespace JaldeMex.Installer.ViewModels
             ShowNavigationView = true;
             IsReleaseNotesVisible = true;
             SourceList = new ObservableCollection<Source>(_facade.GetSourceListTypeSource());
+            PropertyChanged -= InstallNewSoftwareViewModel_PropertyChanged;
             PropertyChanged += InstallNewSoftwareViewModel_PropertyChanged;
             SelectedSource = SourceList.First();
         }

@@ -279,6 +279,7 @@ namespace JaldeMex.Installer.ViewModels
             }
 
             OfflineMediumSourcePath = SelectedVersion.InstallationPath;
+            PropertyChanged -= ModifyInstalledSoftwareViewModel_PropertyChanged;
             PropertyChanged += ModifyInstalledSoftwareViewModel_PropertyChanged;
             IsBusy = false;
         }

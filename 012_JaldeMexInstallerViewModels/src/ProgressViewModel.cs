@@ -495,7 +495,7 @@ namespace JaldeMex.Installer.ViewModels
         {
             try
             {
-                float helpSize = (float)this._helpSize / 1024 / 1204;
+                float helpSize = (float)this._helpSize / 1024 / 1024;
                 float helpProgress = (helpSize * this.HelpProgress) / 100;
                 if (helpProgress > 0)
                 {

@@ -91,7 +91,10 @@ namespace JaldeMex.Installer.ViewModels
 
         public RelayCommand CancelCommand => _cancelCommand ?? (_cancelCommand = new RelayCommand(NavigateCancel));
 
-        protected abstract Task NavigateNext();
+        protected virtual Task NavigateNext()
+        {
+            return Task.CompletedTask;
+        }
 
         protected virtual void NavigateBack()
         {
