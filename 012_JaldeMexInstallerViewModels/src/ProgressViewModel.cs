@@ -971,7 +971,7 @@ namespace JaldeMex.Installer.ViewModels
                 this.ElapsedTimeInSeconds = 0;
             }
 
-            this._currentActionProgressEventArgs = new InstallerProgressEventArgs(0, e.CurrentAction, e.CurrentStatus == InstallerStatusDto.Cancelled || e.CurrentStatus == InstallerStatusDto.Completed);
+            this._currentActionProgressEventArgs = new InstallerProgressEventArgs(0, e.CurrentAction, e.CurrentStatus == InstallerStatusDto.Canceled || e.CurrentStatus == InstallerStatusDto.Completed);
             IsInstallationProcessInitialized = true;
             IsInstallProgressBarEnabled = true;
             UpdateInstallerProgressBarView(e);
@@ -1001,7 +1001,7 @@ namespace JaldeMex.Installer.ViewModels
                     throw new ArgumentOutOfRangeException();
             }
 
-            if (e.CurrentStatus == InstallerStatusDto.Paused || e.CurrentStatus == InstallerStatusDto.Cancelled)
+            if (e.CurrentStatus == InstallerStatusDto.Paused || e.CurrentStatus == InstallerStatusDto.Canceled)
             {
                 PauseOrResumeStatus = e.CurrentAction + ProgressStrings.ProcessIs + e.CurrentStatus;
             }
@@ -1022,10 +1022,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.ExtractionPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.ExtractionCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Extracting;
                     break;
                 default:
@@ -1044,10 +1044,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.InstalallationPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.InstallationCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Installing;
                     break;
                 default:
@@ -1066,10 +1066,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.UninstallationPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.UninstallationCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Uninstalling;
                     break;
                 default:
