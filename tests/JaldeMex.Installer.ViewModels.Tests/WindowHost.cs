@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using JaldeMex.Installer.Engine.Facade;
+using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Helper;
+using JaldeMex.Installer.Services;
+using JaldeMex.Installer.Utilities;
+using JaldeMex.Platform.DigitalSignatures.Common;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JaldeMex.Installer.ViewModels.Tests
+    {
+    /// <summary>
+    /// Joins the view models as the installer window's host would: the real Facade and every page in the Ioc container,
+    /// with the download server stand-in (stubs/downloadserver) serving the sample catalogue. The window's own parts
+    /// (message boxes, UI thread, page switcher) are the recording doubles below. The run starts from an empty database and its
+    /// own Windows Installer stand-in store; the machine's database and server configuration file are put back afterwards.
+    /// </summary>
+    public sealed class WindowHost : IDisposable
+        {
+        private static readonly string ConfigurationFile = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
+        private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vm-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousConfiguration = File.Exists(ConfigurationFile) ? File.ReadAllText(ConfigurationFile) : null;
+        private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
+        private readonly ServiceProvider _services;
+        private readonly Process _server;
+
+        public WindowHost()
+            {
+            var repository = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(repository.FullName, "JaldeMex.Installer.sln")))
+                {
+                repository = repository.Parent;
+                }
+            var scripts = Path.Combine(repository.FullName, "stubs", "downloadserver");
+            var catalogue = Path.Combine(_folder, "catalogue");
+            Process.Start("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{catalogue}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _server = Process.Start("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{catalogue}\"");
+            File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
+            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
+            if (File.Exists(Database))
+                {
+                File.Move(Database, Path.Combine(_folder, "Configuration.db"));
+                }
+
+            _services = new ServiceCollection()
+                .AddSingleton<IFacade, Facade>()
+                .AddSingleton<IPopUp, PopUp>()
+                .AddSingleton<IDispatcherWrapper, Dispatcher>()
+                .AddSingleton<IDispatcherProcess, Processes>()
+                .AddSingleton<IFileSystemManager, FileSystemManager>()
+                .AddSingleton<LandingViewModel>()
+                .AddSingleton<InstallNewSoftwareViewModel>()
+                .AddSingleton<ModifyInstalledSoftwareViewModel>()
+                .AddSingleton<FeatureSelectionViewModel>()
+                .AddSingleton<EulaViewModel>()
+                .AddSingleton<RecoveryComponentViewModel>()
+                .AddSingleton<CreateOfflineMediumViewModel>()
+                .AddTransient<LocViewModel>()
+                .BuildServiceProvider();
+            Ioc.Default.ConfigureServices(_services);
+            StateViewModel.StateService = Pages;
+            }
+
+        public IFacade Facade => Ioc.Default.GetService<IFacade>();
+
+        public PopUp PopUp => (PopUp)Ioc.Default.GetService<IPopUp>();
+
+        public Pages Pages { get; } = new Pages();
+
+        public void Dispose()
+            {
+            _services.Dispose();
+            _server.Kill();
+            _server.Dispose();
+            if (_previousConfiguration == null)
+                {
+                File.Delete(ConfigurationFile);
+                }
+            else
+                {
+                File.WriteAllText(ConfigurationFile, _previousConfiguration);
+                }
+            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", null);
+            File.Delete(Database);
+            if (File.Exists(Path.Combine(_folder, "Configuration.db")))
+                {
+                File.Move(Path.Combine(_folder, "Configuration.db"), Database);
+                }
+            if (Directory.Exists(Path.Combine(DataFolder, "Online")))
+                {
+                Directory.Delete(Path.Combine(DataFolder, "Online"), true);
+                }
+            Directory.Delete(_folder, true);
+            }
+        }
+
+    [CollectionDefinition("window")]
+    public class WindowCollection : ICollectionFixture<WindowHost>
+        {
+        }
+
+    /// <summary>
+    /// Answers every message box with <see cref="Answer"/> and keeps the messages.
+    /// </summary>
+    public sealed class PopUp : IPopUp
+        {
+        public MessageBoxResult Answer { get; set; } = MessageBoxResult.Yes;
+
+        public List<string> Messages { get; } = new List<string>();
+
+        public string FileDialogPath { get; set; } = string.Empty;
+
+        private MessageBoxResult Show(string message)
+            {
+            Messages.Add(message);
+            return Answer;
+            }
+
+        public MessageBoxResult Info(string message, MessageBoxOption option = MessageBoxOption.Ok) => Show(message);
+
+        public MessageBoxResult Warning(string message, MessageBoxOption option = MessageBoxOption.Ok) => Show(message);
+
+        public MessageBoxResult Error(string message, MessageBoxOption option = MessageBoxOption.Ok) => Show(message);
+
+        public bool WarningWithButtonName(string message, string okButtonName, string cancelButtonName, MessageBoxOption option)
+            {
+            var answer = Show(message);
+            return answer == MessageBoxResult.Ok || answer == MessageBoxResult.Yes;
+            }
+
+        public MessageBoxResult Custom(string message, string title, MessageBoxOption option) => Show(message);
+
+        public MessageBoxResult OpenDialog(string message, string title, string okButtonName, string cancelButtonName) => Show(message);
+
+        public void OpenDialogForDigitalSigniture(IDigitalSignaturesService digitalSignaturesService, int unverifiedFiles, int numberOfFiles) =>
+            Show(unverifiedFiles + " of " + numberOfFiles);
+
+        public string FormsFolderBrowserDialog() => FileDialogPath;
+
+        public string FormsSaveFileDialog() => FileDialogPath;
+
+        public string FormsSaveFileDialogJson(string defaultFileName) => FileDialogPath;
+
+        public string FormsOpenFileDialog() => FileDialogPath;
+
+        public string FormsOpenFileDialogWithParameters(string defaultExtension, string filter) => FileDialogPath;
+        }
+
+    /// <summary>
+    /// Runs background work and UI work at once on the calling thread.
+    /// </summary>
+    public sealed class Dispatcher : IDispatcherWrapper
+        {
+        public object MainWindow() => null;
+
+        public void StartNew(Action action) => action();
+
+        public void Invoke(Action action) => action();
+
+        public void QuitProgram()
+            {
+            }
+
+        public void ShutDown()
+            {
+            }
+        }
+
+    public sealed class Processes : IDispatcherProcess
+        {
+        public List<string> Started { get; } = new List<string>();
+
+        public void StartProcess(string path, bool hideWindow) => Started.Add(path);
+
+        public void StartRestartProcess() => Started.Add("restart");
+        }
+
+    /// <summary>
+    /// The page switcher of the main window (MainViewModel, whose constructor needs WPF's PresentationFramework).
+    /// </summary>
+    public sealed class Pages : IStateService
+        {
+        public ViewModelBase State { get; set; }
+
+        public void SwitchState<T>() where T : ViewModelBase => State = Ioc.Default.GetService<T>();
+
+        public void GoToLastState() => State = Ioc.Default.GetService<LandingViewModel>();
+        }
+    }
