@@ -128,6 +128,11 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
             string folder = GetStoredVersionPath(SelectedVersion.Label);
             Utility.CreateAndUpdateSpecificationFiles(folder, SelectedVersion);
             _databaseService.AddProductInfoToDb(SelectedVersion, File.ReadAllText(Path.Combine(folder, ProductListFileName)));
+            if (SelectedVersion.IsInstalled)
+            {
+                _databaseService.UpdateProductStatus(SelectedVersion, true);
+            }
+
             foreach (ComponentInfo component in SelectedVersion.Components.Where(c => !c.IsAddOn && !c.IsExternalComponent))
             {
                 _databaseService.AddProductComponent(SelectedVersion.Label, component);
