@@ -278,7 +278,7 @@ namespace JaldeMex.Installer.ViewModels
                 SelectedSource = SourceList.First();
             }
 
-            OfflineMediumSourcePath = SelectedVersion.InstallationPath;
+            OfflineMediumSourcePath = SelectedSource.LocalPath;
             PropertyChanged -= ModifyInstalledSoftwareViewModel_PropertyChanged;
             PropertyChanged += ModifyInstalledSoftwareViewModel_PropertyChanged;
             IsBusy = false;
