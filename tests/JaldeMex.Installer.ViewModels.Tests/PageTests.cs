@@ -115,16 +115,22 @@ namespace JaldeMex.Installer.ViewModels.Tests
             }
 
         [Fact]
-        public async Task ModifyInstalledSoftwareUninstallsTheProduct()
+        public async Task ModifyInstalledSoftwareCustomizesTheInstalledProductAndUninstallsIt()
             {
             InstallSampleTool();
             var page = Page<ModifyInstalledSoftwareViewModel>();
             await page.UserControlLoaded();
             Assert.Equal(Version1, page.SelectedVersion.Label);
 
+            page.CustomActionChanged.Execute("Customize Product");
+            await page.NextCommand.ExecuteAsync(null);
+            Assert.IsType<FeatureSelectionViewModel>(_host.Pages.State);
+            _host.Facade.SetSelectedSource(SourceMode.Online);
+            Assert.Contains(_host.Facade.GetInstalledVersions(), v => v.Label == Version1);
+
+            await page.UserControlLoaded();
             page.CustomActionChanged.Execute("Uninstall Product");
             await page.NextCommand.ExecuteAsync(null);
-
             Assert.Equal(new[] { InstallProductStrings.UninstallCompleteProduct }, _host.PopUp.Messages);
             Assert.DoesNotContain(_host.Facade.GetInstalledVersions(), v => v.Label == Version1);
             }
