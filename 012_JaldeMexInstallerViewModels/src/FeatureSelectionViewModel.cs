@@ -29,6 +29,7 @@ namespace JaldeMex.Installer.ViewModels
         private IReadOnlyCollection<string> _drives;
         private Dictionary<string, double> _requiredDiskSpacePerDrive;
         private string _additionalComponentsDrive;
+        private string _defaultLanguage;
         private string _helpDownloadPath;
         private RelayCommand _viewLoaded;
         private RelayCommand<object> _setSelectionChanged;
@@ -112,9 +113,10 @@ namespace JaldeMex.Installer.ViewModels
 
         public string DefaultLanguage
         {
-            get => SelectedLanguages?.FirstOrDefault();
+            get => _defaultLanguage;
             set
             {
+                _defaultLanguage = value;
                 _facade.UpdateDefaultLanguage(value);
                 RaisePropertyChanged(nameof(DefaultLanguage));
             }
@@ -126,6 +128,7 @@ namespace JaldeMex.Installer.ViewModels
             set
             {
                 _facade.UpdateInstallDirX64(value);
+                SelectedVersion = _facade.GetSelectedVersion();
                 RaisePropertyChanged(nameof(InstallDirX64));
             }
         }
@@ -136,6 +139,7 @@ namespace JaldeMex.Installer.ViewModels
             set
             {
                 _facade.UpdateInstallDirX86(value);
+                SelectedVersion = _facade.GetSelectedVersion();
                 RaisePropertyChanged(nameof(InstallDirX86));
             }
         }
@@ -214,7 +218,9 @@ namespace JaldeMex.Installer.ViewModels
                 SelectedVersion = _facade.GetSelectedVersion();
                 var installedLanguages = SplitLanguages();
                 SelectedLanguages = new ObservableCollection<string>(installedLanguages.Any() ? installedLanguages : Languages.Keys);
+                _defaultLanguage = SelectedLanguages.FirstOrDefault();
                 RaisePropertyChanged(nameof(Languages));
+                RaisePropertyChanged(nameof(DefaultLanguage));
                 RaisePropertyChanged(nameof(InstallDirX64));
                 RaisePropertyChanged(nameof(InstallDirX86));
                 Drives = _facade.GetAvailableDrives();
@@ -307,7 +313,6 @@ namespace JaldeMex.Installer.ViewModels
             _facade.UpdateInstallLanguageList(SelectedLanguages.ToList());
             _facade.UpdateLanguagesForUninstallation(string.Join(",", installedLanguages.Except(SelectedLanguages)));
             _facade.UpdateLanguages(installedLanguages.Any());
-            RaisePropertyChanged(nameof(DefaultLanguage));
             UpdateSelection();
         }
 

@@ -178,7 +178,7 @@ namespace JaldeMex.Installer.ViewModels
 			{
 				try
 				{
-					_facade.UpdateProductAndVersionInformation();
+					_facade.SetSelectedSource(SourceMode.Online);
 				}
 				catch (Exception ex)
 				{
@@ -191,7 +191,7 @@ namespace JaldeMex.Installer.ViewModels
 				{
 					try
 					{
-						_facade.UpdateProductAndVersionInformation();
+						_facade.SetSelectedSource(obj.Source);
 					}
 					catch (Exception ex)
 					{
