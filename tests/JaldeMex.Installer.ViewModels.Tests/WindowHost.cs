@@ -36,6 +36,7 @@ namespace JaldeMex.Installer.ViewModels.Tests
 
         public WindowHost()
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var repository = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(repository.FullName, "JaldeMex.Installer.sln")))
                 {
