@@ -303,8 +303,12 @@ namespace JaldeMex.Installer.ViewModels
 
         internal void LanguageChanged(object obj)
         {
-            var language = obj as string;
-            if (language == null || !SelectedLanguages.Remove(language))
+            if (!(obj is string language))
+            {
+                return;
+            }
+
+            if (!SelectedLanguages.Remove(language))
             {
                 SelectedLanguages.Add(language);
             }
@@ -318,8 +322,12 @@ namespace JaldeMex.Installer.ViewModels
 
         internal void HelpLanguageChanged(object obj)
         {
-            var language = obj as string;
-            if (language == null || !SelectedHelpLanguages.Remove(language))
+            if (!(obj is string language))
+            {
+                return;
+            }
+
+            if (!SelectedHelpLanguages.Remove(language))
             {
                 SelectedHelpLanguages.Add(language);
             }
