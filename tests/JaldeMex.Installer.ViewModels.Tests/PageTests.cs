@@ -82,7 +82,7 @@ namespace JaldeMex.Installer.ViewModels.Tests
             {
             var page = Page<InstallNewSoftwareViewModel>();
             page.ViewLoaded.Execute(null);
-            await Until(() => page.SelectedVersion != null && !page.IsBusy);
+            await Until(() => page.WaitLabelStatus == string.Empty && !page.IsBusy);
             Assert.Equal("SampleSuite", page.SelectedProduct.Id);
             Assert.Equal(new[] { "1.0.0.0", "2.0.0.0" }, page.VersionList.Select(v => v.Version).OrderBy(v => v));
 
