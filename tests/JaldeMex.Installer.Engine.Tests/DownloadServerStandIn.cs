@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Tests;
 
 namespace JaldeMex.Installer.Engine.Tests
     {
@@ -37,6 +38,8 @@ namespace JaldeMex.Installer.Engine.Tests
                 }
             File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
+            RepositoryServiceStandIn.EmptyDownloadFolder();
+            RepositoryServiceStandIn.Place(Path.Combine(_folder, "install"));
             }
 
         public string CatalogueFolder => Path.Combine(_folder, "catalogue");
@@ -106,6 +109,7 @@ namespace JaldeMex.Installer.Engine.Tests
                 {
                 Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
+            RepositoryServiceStandIn.EmptyDownloadFolder();
             Directory.Delete(_folder, true);
             }
         }
