@@ -1,14 +1,15 @@
 namespace JaldeMex.Installer.ViewModels
 {
-    using Microsoft.Toolkit.Mvvm.ComponentModel;
-    using Microsoft.Toolkit.Mvvm.DependencyInjection;
-    using Microsoft.Toolkit.Mvvm.Input;
+    using CommunityToolkit.Mvvm.ComponentModel;
+    using CommunityToolkit.Mvvm.DependencyInjection;
+    using CommunityToolkit.Mvvm.Input;
     using JaldeMex.Installer.Engine.Facade;
     using JaldeMex.Installer.Helper;
     using JaldeMex.Installer.Logging;
     using JaldeMex.Installer.Translations;
     using JaldeMex.Installer.Utilities;
     using System;
+    using Environment = System.Environment;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
@@ -494,7 +495,7 @@ namespace JaldeMex.Installer.ViewModels
         {
             try
             {
-                float helpSize = (float)this._helpSize / 1024 / 1204;
+                float helpSize = (float)this._helpSize / 1024 / 1024;
                 float helpProgress = (helpSize * this.HelpProgress) / 100;
                 if (helpProgress > 0)
                 {
@@ -970,7 +971,7 @@ namespace JaldeMex.Installer.ViewModels
                 this.ElapsedTimeInSeconds = 0;
             }
 
-            this._currentActionProgressEventArgs = new InstallerProgressEventArgs(0, e.CurrentAction, e.CurrentStatus == InstallerStatusDto.Cancelled || e.CurrentStatus == InstallerStatusDto.Completed);
+            this._currentActionProgressEventArgs = new InstallerProgressEventArgs(0, e.CurrentAction, e.CurrentStatus == InstallerStatusDto.Canceled || e.CurrentStatus == InstallerStatusDto.Completed);
             IsInstallationProcessInitialized = true;
             IsInstallProgressBarEnabled = true;
             UpdateInstallerProgressBarView(e);
@@ -1000,7 +1001,7 @@ namespace JaldeMex.Installer.ViewModels
                     throw new ArgumentOutOfRangeException();
             }
 
-            if (e.CurrentStatus == InstallerStatusDto.Paused || e.CurrentStatus == InstallerStatusDto.Cancelled)
+            if (e.CurrentStatus == InstallerStatusDto.Paused || e.CurrentStatus == InstallerStatusDto.Canceled)
             {
                 PauseOrResumeStatus = e.CurrentAction + ProgressStrings.ProcessIs + e.CurrentStatus;
             }
@@ -1021,10 +1022,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.ExtractionPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.ExtractionCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Extracting;
                     break;
                 default:
@@ -1043,10 +1044,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.InstalallationPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.InstallationCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Installing;
                     break;
                 default:
@@ -1065,10 +1066,10 @@ namespace JaldeMex.Installer.ViewModels
                 case InstallerStatusDto.Paused:
                     InstallationStatus = ProgressStrings.UninstallationPaused;
                     break;
-                case InstallerStatusDto.Cancelled:
+                case InstallerStatusDto.Canceled:
                     InstallationStatus = ProgressStrings.UninstallationCancelled;
                     break;
-                case InstallerStatusDto.InProgress:
+                case InstallerStatusDto.Running:
                     InstallationStatus = ProgressStrings.Uninstalling;
                     break;
                 default:

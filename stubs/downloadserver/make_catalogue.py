@@ -11,7 +11,7 @@ the container's secos/). {INSTALL_ROOT}, {HELP_SERVER} and {HELP_DOWNLOAD_PATH} 
 The files that a stand-in package names in Source: lines go into its .seco beside it, taken from
 --repository-service (the built repository service stand-in).
 
-Usage: make_catalogue.py OUTDIR [--install-root DIR] [--help-port N] [--help-download-path DIR]
+Usage: make_catalogue.py OUTDIR [--install-root DIR] [--help-port N | --help-server URL] [--help-download-path DIR]
                          [--repository-service DIR] [--server-config [FILE] --port N]
 """
 import argparse
@@ -105,6 +105,7 @@ def main():
     parser.add_argument('outdir')
     parser.add_argument('--install-root', default='/opt/JaldeMex', help='INSTALLDIR base of the Windows Installer stand-in packages')
     parser.add_argument('--help-port', type=int, default=8443, help='port of the help server stand-in (https://localhost:PORT/)')
+    parser.add_argument('--help-server', help='URL of the help server instead (http: the content delivery service of help version 3)')
     parser.add_argument('--help-download-path', default='/var/lib/jaldemex-help', help='where the help is installed')
     parser.add_argument('--repository-service', default=os.path.join(HERE, '..', 'repository', 'RepositoryService', 'bin', 'Debug', 'net48'),
                         help='folder of the built repository service stand-in (the RepositoryService package installs it)')
@@ -113,7 +114,7 @@ def main():
     args = parser.parse_args()
     if args.server_config and not args.port:
         parser.error('--server-config needs --port')
-    values = {'INSTALL_ROOT': args.install_root.rstrip('/'), 'HELP_SERVER': 'https://localhost:%d/' % args.help_port,
+    values = {'INSTALL_ROOT': args.install_root.rstrip('/'), 'HELP_SERVER': args.help_server or 'https://localhost:%d/' % args.help_port,
               'HELP_DOWNLOAD_PATH': args.help_download_path}
     out = os.path.abspath(args.outdir)
     source = os.path.join(HERE, 'catalogue')

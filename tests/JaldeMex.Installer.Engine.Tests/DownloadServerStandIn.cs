@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using JaldeMex.Installer.Environment;
+using JaldeMex.Installer.Tests;
 
 namespace JaldeMex.Installer.Engine.Tests
     {
@@ -22,10 +23,14 @@ namespace JaldeMex.Installer.Engine.Tests
         private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
         private readonly Process _server;
 
-        public DownloadServerStandIn()
+        public DownloadServerStandIn() : this(string.Empty) { }
+
+        /// <param name="catalogueArguments">More options of make_catalogue.py (the help tests name their help server).</param>
+        internal DownloadServerStandIn(string catalogueArguments)
             {
+            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
-            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{InstallRoot}\" --repository-service \"{AppDomain.CurrentDomain.BaseDirectory}\"").WaitForExit();
+            Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{InstallRoot}\" --repository-service \"{AppDomain.CurrentDomain.BaseDirectory}\" {catalogueArguments}").WaitForExit();
             var port = FreePort();
             _server = Run("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{CatalogueFolder}\"");
             _server.BeginOutputReadLine();
@@ -36,6 +41,8 @@ namespace JaldeMex.Installer.Engine.Tests
                 }
             File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", MsiStore);
+            RepositoryServiceStandIn.EmptyDownloadFolder();
+            RepositoryServiceStandIn.Place(InstallRoot);
             if (File.Exists(Database))
                 {
                 File.Move(Database, SavedDatabase);
@@ -140,6 +147,7 @@ namespace JaldeMex.Installer.Engine.Tests
                 {
                 Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
+            RepositoryServiceStandIn.EmptyDownloadFolder();
             Directory.Delete(_folder, true);
             }
         }

@@ -93,7 +93,7 @@ namespace JaldeMex.Installer.Data.Structures
         }
 
         /// <summary>
-        /// The component's manifest text as an XML document (the base type's serializer does not take a ComponentInfo).
+        /// The kept manifest text as an XML document (the serializer of SecoPackage does not take a ComponentInfo).
         /// </summary>
         public static XmlDocument ConvertManifestToXmlDocument(ComponentInfo component)
         {
