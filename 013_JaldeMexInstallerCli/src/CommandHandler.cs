@@ -49,6 +49,7 @@ namespace JaldeMex.Installer.Cli
                 case InstallerAction.Uninstall:
                     _consoleManager.WriteLine(DateTime.Now.ToLongTimeString() + Resources.Uninstalling_Component + e.ComponentName + " (step " + e.CurrentActionIndex + "/" + e.ActionsCount + ")");
                     break;
+                case InstallerAction.Repair:
                 case InstallerAction.None:
                     break;
                 default:

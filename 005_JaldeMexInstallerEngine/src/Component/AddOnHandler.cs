@@ -106,6 +106,7 @@ namespace JaldeMex.Installer.Engine.Component
                 DeleteFile(secoRepositoryPath);
                 // Copy file to global repository
                 UpdateLog.Info("Start copying Seco to: " + secoRepositoryPath);
+                SpecialFolders.GlobalRepositoryPath.Create();
                 fileInfo.CopyTo(secoRepositoryPath, true);
                 UpdateLog.Info("Finished copying Seco to: " + secoRepositoryPath);
 

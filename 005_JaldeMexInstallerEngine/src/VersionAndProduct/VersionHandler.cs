@@ -551,6 +551,8 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
         /// </summary>
         private void UpdateComponentsStatus(InstallerProductConfiguration version)
         {
+            // add-ons imported into the database since the version was read
+            version.Components.AddRange(_databaseService.GetAddOns(version).Where(addOn => addOn.Name != null && version.Components.All(c => c.Label != addOn.Label)));
             foreach (ComponentInfo component in version.Components)
             {
                 component.IsInstalled = component.IsContainerSeco
