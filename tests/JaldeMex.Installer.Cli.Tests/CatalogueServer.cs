@@ -12,14 +12,14 @@ namespace JaldeMex.Installer.Cli.Tests
     /// <summary>
     /// The sample catalogue (stubs/downloadserver/make_catalogue.py) in a temporary folder, served by the download server
     /// stand-in (serve.py) on a free port of 127.0.0.1, which the server configuration file the engine reads points at;
-    /// the Windows Installer stand-in keeps its products in a temporary store. Removes the database if it made it, and the download cache.
+    /// the Windows Installer stand-in keeps its products in a temporary store. Puts back the database found before, and removes the download cache.
     /// </summary>
     public sealed class CatalogueServer : IDisposable
         {
         private static readonly string ServerConfiguration = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
         private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
         private readonly string _formerServerConfiguration = File.Exists(ServerConfiguration) ? File.ReadAllText(ServerConfiguration) : null;
-        private readonly bool _databaseExisted = File.Exists(Path.Combine(DataFolder, "Configuration.db"));
+        private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
         private readonly Process _server;
 
         public CatalogueServer()
@@ -30,6 +30,10 @@ namespace JaldeMex.Installer.Cli.Tests
             Python("make_catalogue.py", $"\"{Catalogue}\" --install-root \"{Path.Combine(Folder, "install")}\" --server-config --port {port}").WaitForExit();
             RepositoryServiceStandIn.EmptyDownloadFolder();
             RepositoryServiceStandIn.Place(Path.Combine(Folder, "install"));
+            if (File.Exists(Database))
+                {
+                File.Move(Database, Path.Combine(Folder, "Configuration.db"));
+                }
             _server = Python("serve.py", $"{port} \"{Catalogue}\"");
             for (var wait = 0; wait < 100 && !IsListening(port); wait++)
                 {
@@ -43,6 +47,22 @@ namespace JaldeMex.Installer.Cli.Tests
         /// The catalogue folder, also an offline folder: its ProductList.sepl is a source of the program.
         /// </summary>
         public string Catalogue => Path.Combine(Folder, "catalogue");
+
+        /// <summary>
+        /// Forgets every installation: the database, the Windows Installer stand-in's products, the installed files and the sample's repositories.
+        /// </summary>
+        public void Reset()
+            {
+            File.Delete(Database);
+            File.Delete(Path.Combine(Folder, "msi-store"));
+            foreach (var folder in new[] { Path.Combine(Folder, "install"), SpecialFolders.getProductSharedSettingsPath("Sample Suite").FullName })
+                {
+                if (Directory.Exists(folder))
+                    {
+                    Directory.Delete(folder, true);
+                    }
+                }
+            }
 
         private static Process Python(string script, string arguments)
             {
@@ -90,9 +110,10 @@ namespace JaldeMex.Installer.Cli.Tests
                 {
                 File.WriteAllText(ServerConfiguration, _formerServerConfiguration);
                 }
-            if (!_databaseExisted)
+            File.Delete(Database);
+            if (File.Exists(Path.Combine(Folder, "Configuration.db")))
                 {
-                File.Delete(Path.Combine(DataFolder, "Configuration.db"));
+                File.Move(Path.Combine(Folder, "Configuration.db"), Database);
                 }
             if (Directory.Exists(Path.Combine(DataFolder, "Online")))
                 {
