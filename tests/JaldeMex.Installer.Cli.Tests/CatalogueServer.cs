@@ -27,7 +27,7 @@ namespace JaldeMex.Installer.Cli.Tests
             JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(Folder, "msi-store"));
             var port = FreePort();
-            Python("make_catalogue.py", $"\"{Catalogue}\" --install-root \"{Path.Combine(Folder, "install")}\" --server-config --port {port}").WaitForExit();
+            Python("make_catalogue.py", $"\"{Catalogue}\" --install-root \"{Path.Combine(Folder, "install")}\" --repository-service \"{AppDomain.CurrentDomain.BaseDirectory}\" --server-config --port {port}").WaitForExit();
             RepositoryServiceStandIn.EmptyDownloadFolder();
             RepositoryServiceStandIn.Place(Path.Combine(Folder, "install"));
             if (File.Exists(Database))
