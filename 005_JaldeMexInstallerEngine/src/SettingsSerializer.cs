@@ -8,7 +8,7 @@ namespace JaldeMex.Installer.Engine
 {
     public static class SettingsSerializer
     {
-        internal static string PathJsonFile = Path.Combine(@"C:\ProgramData\JaldeMex\WebInstaller\", "Settings.json");
+        internal static string PathJsonFile = Path.Combine(Utility.WebInstallerPath, "Settings.json");
 
         public static Settings Settings { get; set; }
 
