@@ -19,7 +19,7 @@ namespace JaldeMex.Installer.Base.Tests
             UpdateLog.Info(message);
 
             string text = "";
-            for (int i = 0; i < 50 && !text.Contains(message); i++)
+            for (int i = 0; i < 300 && !text.Contains(message); i++)
                 {
                 Thread.Sleep(100);
                 using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using HelpStandardizationBrick;
 using JaldeMex.Installer.Engine.Tests;
@@ -110,8 +112,8 @@ namespace JaldeMex.Installer.Help.Tests
         [Fact]
         public void InstallsAHelpLanguageWithTheProductIntoTheChosenFolder()
             {
-            var progress = new List<int>();
-            Facade.HelpProgressEvent += (sender, e) => progress.Add(e.Progress);
+            var progress = new ConcurrentQueue<int>();  // help version 2 reports also from the threads of its downloads
+            Facade.HelpProgressEvent += (sender, e) => progress.Enqueue(e.Progress);
             Facade.GetInstalledHelpLanguages();
             var folder = Path.Combine(HelpFolder, "chosen");
             Facade.UpdateHelpDownloadPath(folder);
@@ -125,14 +127,31 @@ namespace JaldeMex.Installer.Help.Tests
             Assert.InRange(Facade.GetHelpFilesSizeForDownload(), 0.0001, 1);
             }
 
+        /// <summary>
+        /// Whether a progress event of the help installation is where the test cancels it: raised on the thread that installs
+        /// the help, at a step after which the brick takes the cancel up.
+        /// </summary>
+        protected abstract bool IsCancelPoint(Engine.Facade.ProgressEventArgs e);
+
         [Fact]
         public void EndsTheExecutionWhenTheHelpInstallationIsCancelled()
             {
-            Task cancel = null;
-            Facade.HelpProgressEvent += (sender, e) => cancel = cancel ?? Task.Run(() => Facade.CancelCurrentDownloadProcess());
+            // Cancelled from the progress handler, so that the brick's cancel and installation never run at the same time.
+            var cancelled = false;
+            Facade.HelpProgressEvent += (sender, e) =>
+                {
+                if (!cancelled && IsCancelPoint(e))
+                    {
+                    cancelled = true;
+                    Facade.CancelCurrentDownloadProcess();
+                    }
+                };
 
             Assert.True(Task.Run(() => Record.Exception(() => Execute(new[] { German }, new string[0]))).Wait(TimeSpan.FromMinutes(1)), "the execution waits for the help");
-            cancel.Wait();
+            // Help version 3 ends the cancelled installation in the background; it frees the help sources last.
+            Assert.True(SpinWait.SpinUntil(() => !MELSALIO.Help.HelpStandardization.IsLocked, TimeSpan.FromMinutes(1)), "the help installation ends");
+            Assert.True(cancelled);
+            Assert.Empty(Facade.GetInstalledHelpLanguages());
             }
 
         [Fact]
@@ -197,6 +216,12 @@ namespace JaldeMex.Installer.Help.Tests
             return HelpStandardization.Instance;
             }
 
+        /// <summary>
+        /// The engine installs this help in a task of the thread pool. The brick reports its downloads from the thread of its download
+        /// channel, which a cancel, reading the help's site map again through that channel, would wait for.
+        /// </summary>
+        protected override bool IsCancelPoint(Engine.Facade.ProgressEventArgs e) => Thread.CurrentThread.IsThreadPoolThread;
+
         [Fact]
         public void InstallsHelpOfAVersionAgainAfterTheHelpOfAnotherVersionWasShown()
             {
@@ -253,5 +278,10 @@ namespace JaldeMex.Installer.Help.Tests
             return new[] { Path.Combine(medium, "books", "b-de-BookA.zip"), Path.Combine(medium, "books", "b-en-BookA.zip"),
                            Path.Combine(medium, "metadata", "allCollections.json"), Path.Combine(medium, "frontend.zip") };
             }
+
+        /// <summary>
+        /// The brick installs in a task of its own and takes a cancel up once it reports the progress of its first book.
+        /// </summary>
+        protected override bool IsCancelPoint(Engine.Facade.ProgressEventArgs e) => e.Progress > 0;
         }
     }
