@@ -14,18 +14,6 @@ namespace JaldeMex.Installer.Tests
     internal static class RepositoryServiceStandIn
         {
         /// <summary>
-        /// Puts the stand-in where the engine starts it: RepositoryService/3.5.16.0/Common under the sample's install root.
-        /// </summary>
-        internal static void Place(string installRoot)
-            {
-            var common = Directory.CreateDirectory(Path.Combine(installRoot, "RepositoryService", "3.5.16.0", "Common")).FullName;
-            foreach (var file in new[] { "JaldeMex.RepositoryService.exe", "JaldeMex.RepositoryService.exe.config", "Seco.Common.RemotingTypes.dll" })
-                {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(common, file), true);
-                }
-            }
-
-        /// <summary>
         /// Ends the stand-ins that this process started: the engine leaves one running until its starter ends, and the next
         /// Facade of the same process connects to a service only after the earlier one let it go.
         /// </summary>

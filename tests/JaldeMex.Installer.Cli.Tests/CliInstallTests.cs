@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 namespace JaldeMex.Installer.Cli.Tests
@@ -9,23 +10,23 @@ namespace JaldeMex.Installer.Cli.Tests
     /// The install, update, repair and uninstall commands through Program.Main with the real Facade, each from a machine on
     /// which nothing is installed; Get-ProductDetailedList and Get-InstalledProductList show what each one changed.
     /// </summary>
-    public class CliInstallTests : IClassFixture<CatalogueServer>
+    public class CliInstallTests : IClassFixture<DownloadServerStandIn>
         {
         private const string Tool = "SampleTool_1.0.0.0_2024.1.15.1";
         private const string Libraries = "SampleLibraries_1.0.0.0_2024.1.15.1";
         private const string AddOn = "SampleAddOn_1.0.0.0_2024.2.1.1";
         private static readonly string[] Product = { "--productId", "SampleSuite", "--productVersion", "1.0.0.0" };
-        private readonly CatalogueServer _server;
+        private readonly DownloadServerStandIn _server;
 
-        public CliInstallTests(CatalogueServer server)
+        public CliInstallTests(DownloadServerStandIn server)
             {
             _server = server;
             _server.Reset();
             }
 
-        private string ProductList => Path.Combine(_server.Catalogue, "ProductList.sepl");
+        private string ProductList => Path.Combine(_server.CatalogueFolder, "ProductList.sepl");
 
-        private string ToolFile => Path.Combine(_server.Folder, "install", "SampleSuite", "SampleTool", "bin", "SampleTool.txt");
+        private string ToolFile => Path.Combine(_server.InstallRoot, "SampleSuite", "SampleTool", "bin", "SampleTool.txt");
 
         /// <summary>Runs a command on the sample's version 1.0 and checks that it ended without an error.</summary>
         private static string RunOnProduct(params string[] args)
@@ -99,7 +100,7 @@ namespace JaldeMex.Installer.Cli.Tests
         public void InstallAddOnImportsAnAddOnFileAndInstallsIt()
             {
             InstallProduct();
-            RunOnProduct("Install-AddOn", "--componentPath", Path.Combine(_server.Catalogue, "SampleSuite", "V1.0", "secos", AddOn + ".seco"),
+            RunOnProduct("Install-AddOn", "--componentPath", Path.Combine(_server.CatalogueFolder, "SampleSuite", "V1.0", "secos", AddOn + ".seco"),
                 "--ignoreWrongChecksumOrSignatures", "true");
             Assert.True(IsInstalled(AddOn));
             Assert.True(IsInstalled("SampleAddOnTool_1.0.0.0_2024.2.1.1"));
@@ -124,8 +125,8 @@ namespace JaldeMex.Installer.Cli.Tests
         [Fact]
         public void UpdateProductReplacesTheVersionByItsNewerBuild()
             {
-            var versionList = Path.Combine(_server.Catalogue, "SampleSuite", "ProductVersionList.xml");
-            var specification = Path.Combine(_server.Catalogue, "SampleSuite", "V1.0", "SampleSuite_1.0.0.0_2024.1.15.1.xml");
+            var versionList = Path.Combine(_server.CatalogueFolder, "SampleSuite", "ProductVersionList.xml");
+            var specification = Path.Combine(_server.CatalogueFolder, "SampleSuite", "V1.0", "SampleSuite_1.0.0.0_2024.1.15.1.xml");
             var newer = specification.Replace("2024.1.15.1", "2024.1.15.2");
             var original = File.ReadAllText(versionList);
             InstallProduct();
@@ -220,7 +221,7 @@ namespace JaldeMex.Installer.Cli.Tests
         [Fact]
         public void ContinuePendingActionsFinishesAnInstallationThatStopped()
             {
-            var seco = Path.Combine(_server.Catalogue, "SampleSuite", "V1.0", "secos", Libraries + ".seco");
+            var seco = Path.Combine(_server.CatalogueFolder, "SampleSuite", "V1.0", "secos", Libraries + ".seco");
             File.Move(seco, seco + ".away");
             try
                 {

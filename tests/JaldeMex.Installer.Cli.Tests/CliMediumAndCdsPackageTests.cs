@@ -13,16 +13,16 @@ namespace JaldeMex.Installer.Cli.Tests
     /// </summary>
     public sealed class InstalledSample : IDisposable
         {
-        public readonly CatalogueServer Server = new CatalogueServer();
+        public readonly DownloadServerStandIn Server = new DownloadServerStandIn();
 
         public InstalledSample()
             {
             Run("Install-Product", "--productId", "SampleSuite", "--productVersion", "1.0.0.0", "--source", ProductList);
             }
 
-        public string ProductList => Path.Combine(Server.Catalogue, "ProductList.sepl");
+        public string ProductList => Path.Combine(Server.CatalogueFolder, "ProductList.sepl");
 
-        public string Package => Path.Combine(Server.Catalogue, "SampleSuite", "CDSPackages", "SampleCdsPackage.package");
+        public string Package => Path.Combine(Server.CatalogueFolder, "SampleSuite", "CDSPackages", "SampleCdsPackage.package");
 
         /// <summary>
         /// Runs a command; each run has its own Facade, so the repository service one started is ended after it.

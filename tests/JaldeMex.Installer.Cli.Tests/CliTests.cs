@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Utilities;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,11 +13,11 @@ namespace JaldeMex.Installer.Cli.Tests
     /// <summary>
     /// The command-line program's commands, run through Program.Main with the real Facade against the sample catalogue.
     /// </summary>
-    public class CliTests : IClassFixture<CatalogueServer>
+    public class CliTests : IClassFixture<DownloadServerStandIn>
         {
-        private readonly CatalogueServer _server;
+        private readonly DownloadServerStandIn _server;
 
-        public CliTests(CatalogueServer server)
+        public CliTests(DownloadServerStandIn server)
             {
             _server = server;
             }
@@ -126,7 +127,7 @@ namespace JaldeMex.Installer.Cli.Tests
         public void ListsAvailableVersionsOnlineAndFromAnOfflineFolder(bool offline)
             {
             var run = offline
-                ? Run("Get-AvailableVersions", "--productId", "SampleSuite", "--source", Path.Combine(_server.Catalogue, "ProductList.sepl"))
+                ? Run("Get-AvailableVersions", "--productId", "SampleSuite", "--source", Path.Combine(_server.CatalogueFolder, "ProductList.sepl"))
                 : Run("Get-AvailableVersions", "--productId", "SampleSuite");
             Assert.Null(run.ExitCode);
             Assert.Matches(@"Sample Suite +2\.0\.0\.0 +2024\.6\.3\.2", run.Output);

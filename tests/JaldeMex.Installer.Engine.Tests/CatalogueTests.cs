@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Utilities;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

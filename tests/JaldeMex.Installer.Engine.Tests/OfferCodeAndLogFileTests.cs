@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using JaldeMex.Installer.Logging;
+using JaldeMex.Installer.Tests;
 using Xunit;
 
 namespace JaldeMex.Installer.Engine.Tests

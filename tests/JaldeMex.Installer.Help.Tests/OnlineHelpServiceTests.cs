@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HelpStandardizationBrick;
-using JaldeMex.Installer.Engine.Tests;
+using JaldeMex.Installer.Tests;
 using JaldeMex.Installer.Utilities;
 using Xunit;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using JaldeMex.Installer.Engine.Facade;
-using JaldeMex.Installer.Environment;
 using JaldeMex.Installer.Helper;
 using JaldeMex.Installer.Services;
+using JaldeMex.Installer.Tests;
 using JaldeMex.Installer.Utilities;
 using JaldeMex.Platform.DigitalSignatures.Common;
 using Microsoft.Extensions.DependencyInjection;
@@ -20,43 +16,16 @@ namespace JaldeMex.Installer.ViewModels.Tests
     {
     /// <summary>
     /// Joins the view models as the installer window's host would: the real Facade and every page in the Ioc container,
-    /// with the download server stand-in (stubs/downloadserver) serving the sample catalogue. The window's own parts
-    /// (message boxes, UI thread, page switcher) are the recording doubles below. The run starts from an empty database and its
-    /// own Windows Installer stand-in store; the machine's database and server configuration file are put back afterwards.
+    /// with the download server stand-in (stubs/downloadserver) serving the sample catalogue as the engine tests run it. The window's
+    /// own parts (message boxes, UI thread, page switcher) are the recording doubles below.
     /// </summary>
     public sealed class WindowHost : IDisposable
         {
-        private static readonly string ConfigurationFile = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
-        private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vm-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string _previousConfiguration = File.Exists(ConfigurationFile) ? File.ReadAllText(ConfigurationFile) : null;
-        private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
+        private readonly DownloadServerStandIn _catalogue = new DownloadServerStandIn();
         private readonly ServiceProvider _services;
-        private readonly Process _server;
 
         public WindowHost()
             {
-            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
-            var repository = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(repository.FullName, "JaldeMex.Installer.sln")))
-                {
-                repository = repository.Parent;
-                }
-            var scripts = Path.Combine(repository.FullName, "stubs", "downloadserver");
-            var catalogue = Path.Combine(_folder, "catalogue");
-            Process.Start("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{catalogue}\" --install-root \"{Path.Combine(_folder, "install")}\"").WaitForExit();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = Process.Start("python3", $"\"{Path.Combine(scripts, "serve.py")}\" {port} \"{catalogue}\"");
-            File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
-            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
-            if (File.Exists(Database))
-                {
-                File.Move(Database, Path.Combine(_folder, "Configuration.db"));
-                }
-
             _services = new ServiceCollection()
                 .AddSingleton<IFacade, Facade>()
                 .AddSingleton<IPopUp, PopUp>()
@@ -85,27 +54,7 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public void Dispose()
             {
             _services.Dispose();
-            _server.Kill();
-            _server.Dispose();
-            if (_previousConfiguration == null)
-                {
-                File.Delete(ConfigurationFile);
-                }
-            else
-                {
-                File.WriteAllText(ConfigurationFile, _previousConfiguration);
-                }
-            System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", null);
-            File.Delete(Database);
-            if (File.Exists(Path.Combine(_folder, "Configuration.db")))
-                {
-                File.Move(Path.Combine(_folder, "Configuration.db"), Database);
-                }
-            if (Directory.Exists(Path.Combine(DataFolder, "Online")))
-                {
-                Directory.Delete(Path.Combine(DataFolder, "Online"), true);
-                }
-            Directory.Delete(_folder, true);
+            _catalogue.Dispose();
             }
         }
 

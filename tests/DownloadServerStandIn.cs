@@ -5,9 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using JaldeMex.Installer.Environment;
-using JaldeMex.Installer.Tests;
 
-namespace JaldeMex.Installer.Engine.Tests
+namespace JaldeMex.Installer.Tests
     {
     /// <summary>
     /// The sample catalogue (stubs/downloadserver/make_catalogue.py) in a temporary folder, served by the download server
@@ -18,7 +17,6 @@ namespace JaldeMex.Installer.Engine.Tests
         {
         private static readonly string ConfigurationFile = Path.Combine(Path.GetPathRoot(SpecialFolders.SystemPath.FullName), "MachineExpertInstallerServerConfigurationSettings.txt");
         private static readonly string DataFolder = SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string _previousConfiguration = File.Exists(ConfigurationFile) ? File.ReadAllText(ConfigurationFile) : null;
         private static readonly string Database = Path.Combine(DataFolder, "Configuration.db");
         private readonly Process _server;
@@ -28,7 +26,7 @@ namespace JaldeMex.Installer.Engine.Tests
         /// <param name="catalogueArguments">More options of make_catalogue.py (the help tests name their help server).</param>
         internal DownloadServerStandIn(string catalogueArguments)
             {
-            JaldeMex.Installer.Tests.MachineStateLock.Acquire();
+            MachineStateLock.Acquire();
             var scripts = Path.Combine(RepositoryFolder, "stubs", "downloadserver");
             Run("python3", $"\"{Path.Combine(scripts, "make_catalogue.py")}\" \"{CatalogueFolder}\" --install-root \"{InstallRoot}\" --repository-service \"{AppDomain.CurrentDomain.BaseDirectory}\" {catalogueArguments}").WaitForExit();
             var port = FreePort();
@@ -42,25 +40,28 @@ namespace JaldeMex.Installer.Engine.Tests
             File.WriteAllText(ConfigurationFile, $"http://127.0.0.1:{port}/\n");
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", MsiStore);
             RepositoryServiceStandIn.EmptyDownloadFolder();
-            RepositoryServiceStandIn.Place(InstallRoot);
             if (File.Exists(Database))
                 {
                 File.Move(Database, SavedDatabase);
                 }
             }
 
-        public string CatalogueFolder => Path.Combine(_folder, "catalogue");
+        /// <summary>The temporary folder of the catalogue, the installed files and the Windows Installer stand-in's store.</summary>
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "jaldemex-tests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>The catalogue folder, also an offline folder: its ProductList.sepl is a source of the program.</summary>
+        public string CatalogueFolder => Path.Combine(Folder, "catalogue");
 
         public string ProductList => Path.Combine(CatalogueFolder, "ProductList.sepl");
 
-        public string InstallRoot => Path.Combine(_folder, "install");
+        public string InstallRoot => Path.Combine(Folder, "install");
 
         /// <summary>The sample product's repositories (the repository service stand-in installs the library items there).</summary>
         public string Repositories => SpecialFolders.getProductSharedSettingsPath("Sample Suite").FullName;
 
-        private string MsiStore => Path.Combine(_folder, "products");
+        private string MsiStore => Path.Combine(Folder, "products");
 
-        private string SavedDatabase => Path.Combine(_folder, "Configuration.db");
+        private string SavedDatabase => Path.Combine(Folder, "Configuration.db");
 
         /// <summary>
         /// Forgets every installation: the database, the products of the Windows Installer stand-in, the installed files and repositories,
@@ -148,7 +149,7 @@ namespace JaldeMex.Installer.Engine.Tests
                 Directory.Delete(Path.Combine(DataFolder, "Online"), true);
                 }
             RepositoryServiceStandIn.EmptyDownloadFolder();
-            Directory.Delete(_folder, true);
+            Directory.Delete(Folder, true);
             }
         }
     }
