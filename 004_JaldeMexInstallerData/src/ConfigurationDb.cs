@@ -300,7 +300,7 @@ namespace JaldeMex.Installer.Data
 
         public void InsertProductSpecificationFiles(string productLabel)
         {
-            var selectedVersionsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JaldeMex", "WebInstaller", "SelectedVersions");
+            var selectedVersionsPath = Path.Combine(JaldeMex.Installer.Environment.SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName, "SelectedVersions");
             var localFilePath = Path.Combine(selectedVersionsPath, productLabel);
             try
             {

@@ -25,7 +25,7 @@ namespace JaldeMex.Installer.Engine
         /// <summary>
         /// The installer's data folder (C:\ProgramData\JaldeMex\WebInstaller on Windows).
         /// </summary>
-        internal static readonly string WebInstallerPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "JaldeMex", "WebInstaller");
+        internal static readonly string WebInstallerPath = JaldeMex.Installer.Environment.SpecialFolders.getProductSharedSettingsPath("WebInstaller").FullName;
 
         public static IEnumerable<string> GetDrives()
         {
