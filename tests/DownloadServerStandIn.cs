@@ -84,7 +84,7 @@ namespace JaldeMex.Installer.Tests
                 }
             }
 
-        private static string RepositoryFolder
+        internal static string RepositoryFolder
             {
             get
                 {
@@ -102,7 +102,7 @@ namespace JaldeMex.Installer.Tests
             return Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             }
 
-        private static int FreePort()
+        internal static int FreePort()
             {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

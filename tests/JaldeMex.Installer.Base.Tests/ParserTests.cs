@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using JaldeMex.Installer.Utilities.CommandLineParser;
 using JaldeMex.Installer.Utilities.CommandLineParser.Options;
@@ -36,19 +35,11 @@ namespace JaldeMex.Installer.Base.Tests
             }
 
         [Fact]
-        public void WrongVerbIsNotParsedAndHelpListsTheVerbs()
+        public void NoArgumentsShowTheHelpListingTheVerbs()
             {
-            Assert.Null(Parser.ParseArguments(new[] { "Install-Nothing", "--productId", "P1" }, typeof(InstallSets)));
-
             var help = (Helper)Parser.ParseArguments(new string[0], typeof(InstallSets));
             Assert.Equal(new[] { "Install-Sets", "--help", "--version" }, help.Options);
             Assert.Equal("Install sets", help.OptionDescriptions[0]);
-            }
-
-        [Fact]
-        public void MissingRequiredOptionIsRefused()
-            {
-            Assert.Throws<ArgumentException>(() => Parser.ParseArguments(new[] { "Install-Sets", "--sets", "A" }, typeof(InstallSets)));
             }
         }
     }

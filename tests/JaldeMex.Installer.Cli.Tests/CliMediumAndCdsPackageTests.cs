@@ -85,19 +85,13 @@ namespace JaldeMex.Installer.Cli.Tests
             }
 
         [Fact]
-        public void ImportsACdsPackageIntoAnInstalledVersionAndListsIt()
+        public void ImportsACdsPackageIntoAnInstalledVersionListsItAndRemovesIt()
             {
             var import = Run(WithProduct("Import-CDSPackage", "--cdsPackagePath", _sample.Package));
             Assert.Null(import.ExitCode);
             Assert.Contains(Properties.Resources.CDSPackageImportCompleted, import.Output);
             Assert.Matches(@"SampleCdsPackage +1\.0\.0\.0 +SampleCdsPackage_1\.0\.0\.0", ListCdsPackages());
-            Run(WithProduct("Remove-CDSPackage", "--cdsPackageLabel", "SampleCdsPackage_1.0.0.0"));
-            }
 
-        [Fact]
-        public void RemovesAnImportedCdsPackage()
-            {
-            Run(WithProduct("Import-CDSPackage", "--cdsPackagePath", _sample.Package));
             var remove = Run(WithProduct("Remove-CDSPackage", "--cdsPackageLabel", "SampleCdsPackage_1.0.0.0"));
             Assert.Null(remove.ExitCode);
             Assert.Contains(Properties.Resources.CDSPackageRemoveCompleted, remove.Output);

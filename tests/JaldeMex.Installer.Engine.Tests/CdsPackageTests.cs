@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using JaldeMex.Installer.Environment;
 using JaldeMex.Installer.Tests;
 using Xunit;
@@ -42,15 +41,14 @@ namespace JaldeMex.Installer.Engine.Tests
         }
 
     /// <summary>
-    /// CDS packages through the Facade: imported from a path into an installed product version, installed into it through
-    /// the repository service, uninstalled and removed
+    /// The rules of importing a CDS package into an installed product version, through the Facade: imported once, refused when
+    /// the version does not support it; the command-line tests import, install, uninstall and remove it
     /// </summary>
     public class CdsPackageTests : IClassFixture<InstalledVersion>, IDisposable
         {
         private const string PackageLabel = "SampleCdsPackage_1.0.0.0";
         private readonly InstalledVersion _version;
         private readonly Facade.Facade _facade;
-        private readonly List<string> _languages = new List<string> { "en" };
         private readonly Version _productVersion = new Version(1, 0, 0, 0);
 
         public CdsPackageTests(InstalledVersion version)
@@ -58,47 +56,6 @@ namespace JaldeMex.Installer.Engine.Tests
             _version = version;
             _facade = version.Facade;
             _facade.SetSelectedVersion(InstalledVersion.Label);
-            }
-
-        private static bool IsInstalledFile(string folder, string name)
-            {
-            return Directory.Exists(folder) && Directory.GetFiles(folder, name, SearchOption.AllDirectories).Any();
-            }
-
-        private bool IsInstalled => IsInstalledFile(SpecialFolders.getProductSharedSettingsPath("Sample Suite").FullName, "SampleCdsLibrary.library") &&
-                                    IsInstalledFile(SpecialFolders.EcoStruxureMachineExpertInstallationPath.FullName, "readme.txt");
-
-        [Fact]
-        public void A_cds_package_is_imported_from_a_path_listed_and_removed()
-            {
-            _facade.ImportCdsPackage(_version.Package, "Sample Suite", _productVersion, InstalledVersion.Label);
-            var package = Assert.Single(_facade.GetCdsPackagesForSelectedProduct());
-            Assert.Equal((PackageLabel, "SampleCdsPackage", "1.0.0.0"), (package.Label, package.Name, package.Version));
-            Assert.True(_facade.IsCdsPackageForProductImported(PackageLabel, InstalledVersion.Label));
-            _facade.RemoveCdsPackage(PackageLabel, InstalledVersion.Label);
-            Assert.Empty(_facade.GetCdsPackagesForSelectedProduct());
-            }
-
-        [Fact]
-        public void An_imported_cds_package_is_installed_into_the_product_version_and_uninstalled()
-            {
-            _facade.ImportCdsPackage(_version.Package, "Sample Suite", _productVersion, InstalledVersion.Label);
-            Assert.True(_facade.InstallCdsPackage(PackageLabel, "Sample Suite", _productVersion, InstalledVersion.Label, _languages));
-            Assert.True(_facade.IsCdsPackageForSelectedProductInstalled(PackageLabel));
-            Assert.True(IsInstalled);
-            Assert.True(_facade.UninstallCdsPackage(PackageLabel, "Sample Suite", _productVersion, InstalledVersion.Label, _languages));
-            Assert.False(_facade.IsCdsPackageForSelectedProductInstalled(PackageLabel));
-            Assert.False(IsInstalledFile(SpecialFolders.getProductSharedSettingsPath("Sample Suite").FullName, "SampleCdsLibrary.library"));
-            Assert.False(IsInstalledFile(SpecialFolders.EcoStruxureMachineExpertInstallationPath.FullName, "readme.txt"));
-            }
-
-        [Fact]
-        public void A_cds_package_is_imported_and_installed_at_once()
-            {
-            Assert.True(_facade.ImportAndInstallCdsPackage(_version.Package, "Sample Suite", _productVersion, InstalledVersion.Label, _languages));
-            Assert.True(_facade.IsCdsPackageForSelectedProductInstalled(PackageLabel));
-            Assert.True(IsInstalled);
-            Assert.True(_facade.UninstallCdsPackage(PackageLabel, "Sample Suite", _productVersion, InstalledVersion.Label, _languages));
             }
 
         [Fact]

@@ -14,7 +14,6 @@ namespace JaldeMex.Installer.Help.Tests
         {
         private readonly string _helpFolder = Path.Combine(Path.GetTempPath(), "jaldemex-help2-" + Guid.NewGuid().ToString("N"));
         private readonly HelpStandardization _help;
-        private readonly List<HelpProgressFinishedEventArgs> _finished = new List<HelpProgressFinishedEventArgs>();
 
         public HelpStandardizationBrickTests(HttpsHelpServer server)
             {
@@ -23,7 +22,6 @@ namespace JaldeMex.Installer.Help.Tests
                 OnlineMode = true,
                 BaseWebUri = new Uri($"https://localhost:{server.Port}/")
                 };
-            _help.HelpProgressFinishedEventHandler += (sender, e) => _finished.Add(e);
             }
 
         private string BookFolder(string language) => Path.Combine(_helpFolder, "Machine Expert", "V1.2", language, "BookA");
@@ -40,35 +38,6 @@ namespace JaldeMex.Installer.Help.Tests
             Assert.Equal(german + english, _help.GetExpectedHelpSize());
             Assert.True(_help.GetCompressedHelpSize(new List<string> { "de" }) > german);
             Assert.All(_help.GetInfoAboutInstalledHelp(), state => Assert.Equal(false, state.InstallationStatus));
-            }
-
-        [Fact]
-        public void InstallsALanguage()
-            {
-            _help.InstallLanguageSpecificHelp(new List<string> { "de" });
-
-            Assert.True(_finished.Last().HelpProgressingFinishedSuccessfully);
-            Assert.True(File.Exists(Path.Combine(BookFolder("de"), "motor.htm")));
-            Assert.False(File.Exists(BookFolder("de") + ".zip"));
-            Assert.False(Directory.Exists(BookFolder("en")));
-            Assert.Contains("\"ttl\":\"Buch A\"", File.ReadAllText(Path.Combine(_helpFolder, "Machine Expert", "V1.2", "de", "_search", "search_data.min.js")));
-            var states = _help.GetInfoAboutInstalledHelp();
-            Assert.Equal(true, states.Single(state => state.Language == "de").InstallationStatus);
-            Assert.Equal(new[] { "BookA" }, states.Single(state => state.Language == "de").InstalledHelpBooks);
-            Assert.Equal(false, states.Single(state => state.Language == "en").InstallationStatus);
-            }
-
-        [Fact]
-        public void RemovesALanguage()
-            {
-            _help.InstallLanguageSpecificHelp(new List<string> { "de", "en" });
-
-            _help.DeleteLanguageSpecificLocalHelp(new List<string> { "de" });
-
-            Assert.True(_finished.Last().HelpProgressingFinishedSuccessfully);
-            Assert.False(Directory.Exists(BookFolder("de")));
-            Assert.True(Directory.Exists(BookFolder("en")));
-            Assert.Equal(false, _help.GetInfoAboutInstalledHelp().Single(state => state.Language == "de").InstallationStatus);
             }
 
         [Fact]

@@ -1,8 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using JaldeMex.Installer.Tests;
 using Microsoft.Win32;
 
 namespace JaldeMex.Installer.Help.Tests
@@ -20,7 +19,7 @@ namespace JaldeMex.Installer.Help.Tests
             {
             JaldeMex.Installer.Tests.MachineStateLock.Acquire();
             var tls = certificateFolder == null ? string.Empty : $" --cert \"{Path.Combine(certificateFolder, "cert.pem")}\" --key \"{Path.Combine(certificateFolder, "key.pem")}\"";
-            _server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(RepositoryFolder, "stubs", "helpserver", "helpserver.py")}\" --port 0{tls}")
+            _server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(DownloadServerStandIn.RepositoryFolder, "stubs", "helpserver", "helpserver.py")}\" --port 0{tls}")
                 {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -29,28 +28,6 @@ namespace JaldeMex.Installer.Help.Tests
             }
 
         public int Port { get; }
-
-        internal static string RepositoryFolder
-            {
-            get
-                {
-                var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (!File.Exists(Path.Combine(folder.FullName, "JaldeMex.Installer.sln")))
-                    {
-                    folder = folder.Parent;
-                    }
-                return folder.FullName;
-                }
-            }
-
-        internal static int FreePort()
-            {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-            }
 
         public void Dispose()
             {
@@ -64,7 +41,7 @@ namespace JaldeMex.Installer.Help.Tests
     /// </summary>
     public sealed class HttpsHelpServer : IDisposable
         {
-        private readonly HelpServer _server = new HelpServer(Path.Combine(HelpServer.RepositoryFolder, "stubs", "helpserver", "bin"));
+        private readonly HelpServer _server = new HelpServer(Path.Combine(DownloadServerStandIn.RepositoryFolder, "stubs", "helpserver", "bin"));
 
         public int Port => _server.Port;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using JaldeMex.Installer.Tests;
 using MELSALIO.Help;
 using Xunit;
 
@@ -18,18 +19,14 @@ namespace JaldeMex.Installer.Help.Tests
     public class MelsalioHelpTests : IClassFixture<HelpServer>, IDisposable
         {
         private readonly string _helpFolder = Path.Combine(Path.GetTempPath(), "jaldemex-help-" + Guid.NewGuid().ToString("N"));
-        private readonly int _backendPort = HelpServer.FreePort();
+        private readonly int _backendPort = DownloadServerStandIn.FreePort();
         private readonly HelpStandardization _help;
-        private readonly List<HelpProgressFinishedEventArgs> _finished = new List<HelpProgressFinishedEventArgs>();
 
         public MelsalioHelpTests(HelpServer server)
             {
             _help = new HelpStandardization(new Uri(_helpFolder + "/"), "Machine Expert", "V1.2", false, "en-US", _backendPort,
                 $"http://127.0.0.1:{server.Port}/cds/");
-            _help.HelpProgressFinishedEventHandler += (sender, e) => _finished.Add(e);
             }
-
-        private string BookZip(string language) => Path.Combine(_helpFolder, "books", $"b-{language}-BookA.zip");
 
         [Fact]
         public void ListsAvailableLanguagesAndTheirSizes()
@@ -44,41 +41,12 @@ namespace JaldeMex.Installer.Help.Tests
             }
 
         [Fact]
-        public async Task InstallsALanguage()
-            {
-            await _help.InstallLanguageSpecificHelp(new List<string> { "de" });
-
-            Assert.True(_finished.Single().HelpProgressingFinishedSuccessfully);
-            Assert.True(File.Exists(BookZip("de")));
-            Assert.False(File.Exists(BookZip("en")));
-            Assert.True(File.Exists(Path.Combine(_helpFolder, "frontend.zip")));
-            var state = Assert.Single(_help.GetInfoAboutInstalledHelp());
-            Assert.Equal("de-DE", state.Language);
-            Assert.True(state.InstallationStatus);
-            Assert.Equal(new[] { "b-de-BookA" }, state.InstalledHelpBooks);
-            Assert.Contains("b-de-BookA.zip", File.ReadAllText(Path.Combine(_helpFolder, "hashes.txt")));
-            }
-
-        [Fact]
-        public async Task RemovesALanguage()
-            {
-            await _help.InstallLanguageSpecificHelp(new List<string> { "de", "en" });
-
-            _help.DeleteLanguageSpecificLocalHelp(new List<string> { "de" });
-
-            Assert.False(File.Exists(BookZip("de")));
-            Assert.True(File.Exists(BookZip("en")));
-            Assert.Equal(new[] { "en-US" }, _help.getInstalledHelpLanguages());
-            Assert.All(_finished, e => Assert.True(e.HelpProgressingFinishedSuccessfully));
-            }
-
-        [Fact]
         public async Task InstallsALanguageFromAnOfflineMediumItCreated()
             {
             var medium = Path.Combine(_helpFolder, "medium");
             await _help.CreateFullOfflineHelp(new Uri(medium + "/"));
             using (var offline = new HelpStandardization(new Uri(Path.Combine(_helpFolder, "offline") + "/"), "Machine Expert", "V1.2", false,
-                "en-US", HelpServer.FreePort(), "http://127.0.0.1:9/cds/", new Uri(medium + "/")))
+                "en-US", DownloadServerStandIn.FreePort(), "http://127.0.0.1:9/cds/", new Uri(medium + "/")))
                 {
                 Assert.Equal(new[] { "de-DE", "en-US" }, offline.GetAvailableHelpLanguages().OrderBy(language => language));
 

@@ -25,7 +25,7 @@ namespace JaldeMex.Installer.Help.Tests
 
         protected HelpCatalogue(bool https)
             {
-            _helpServer = https ? new HelpServer(Path.Combine(HelpServer.RepositoryFolder, "stubs", "helpserver", "bin")) : new HelpServer();
+            _helpServer = https ? new HelpServer(Path.Combine(DownloadServerStandIn.RepositoryFolder, "stubs", "helpserver", "bin")) : new HelpServer();
             HelpServerUri = new Uri(https ? $"https://localhost:{_helpServer.Port}/" : $"http://127.0.0.1:{_helpServer.Port}/cds/");
             Catalogue = new DownloadServerStandIn($"--help-server {HelpServerUri} --help-download-path \"{HelpFolder}\"");
             }

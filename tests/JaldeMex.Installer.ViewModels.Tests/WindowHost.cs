@@ -64,15 +64,13 @@ namespace JaldeMex.Installer.ViewModels.Tests
         }
 
     /// <summary>
-    /// Answers every message box with <see cref="Answer"/> and keeps the messages.
+    /// Answers every message box with <see cref="Answer"/> and keeps the messages; a file dialog is cancelled.
     /// </summary>
     public sealed class PopUp : IPopUp
         {
         public MessageBoxResult Answer { get; set; } = MessageBoxResult.Yes;
 
         public List<string> Messages { get; } = new List<string>();
-
-        public string FileDialogPath { get; set; } = string.Empty;
 
         private MessageBoxResult Show(string message)
             {
@@ -99,15 +97,15 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public void OpenDialogForDigitalSigniture(IDigitalSignaturesService digitalSignaturesService, int unverifiedFiles, int numberOfFiles) =>
             Show(unverifiedFiles + " of " + numberOfFiles);
 
-        public string FormsFolderBrowserDialog() => FileDialogPath;
+        public string FormsFolderBrowserDialog() => string.Empty;
 
-        public string FormsSaveFileDialog() => FileDialogPath;
+        public string FormsSaveFileDialog() => string.Empty;
 
-        public string FormsSaveFileDialogJson(string defaultFileName) => FileDialogPath;
+        public string FormsSaveFileDialogJson(string defaultFileName) => string.Empty;
 
-        public string FormsOpenFileDialog() => FileDialogPath;
+        public string FormsOpenFileDialog() => string.Empty;
 
-        public string FormsOpenFileDialogWithParameters(string defaultExtension, string filter) => FileDialogPath;
+        public string FormsOpenFileDialogWithParameters(string defaultExtension, string filter) => string.Empty;
         }
 
     /// <summary>
@@ -130,13 +128,18 @@ namespace JaldeMex.Installer.ViewModels.Tests
             }
         }
 
+    /// <summary>
+    /// Starts no process.
+    /// </summary>
     public sealed class Processes : IDispatcherProcess
         {
-        public List<string> Started { get; } = new List<string>();
+        public void StartProcess(string path, bool hideWindow)
+            {
+            }
 
-        public void StartProcess(string path, bool hideWindow) => Started.Add(path);
-
-        public void StartRestartProcess() => Started.Add("restart");
+        public void StartRestartProcess()
+            {
+            }
         }
 
     /// <summary>

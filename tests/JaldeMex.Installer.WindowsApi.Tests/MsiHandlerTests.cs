@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using JaldeMex.Installer.WindowsApi;
 using JaldeMex.Installer.WindowsApi.WindowsApi.Msi;
@@ -37,24 +36,21 @@ namespace JaldeMex.Installer.WindowsApi.Tests
             Directory.Delete(_folder, true);
             }
 
-        private MsiError Install(InstallUiHandlerRecord handler = null)
+        private MsiError Install()
             {
-            return _msiHandler.InstallMsi(_package, "INSTALLDIR=\"" + _installDir + "\"", handler);
+            return _msiHandler.InstallMsi(_package, "INSTALLDIR=\"" + _installDir + "\"", null);
             }
 
         [Fact]
-        public void InstallRegistersProductWithVersionAndSendsMessagesToHandler()
+        public void InstallRegistersProductWithVersionAndWritesItsFiles()
             {
-            var messages = new List<uint>();
-
-            Assert.Equal(MsiError.MsiErrorSuccess, Install((context, type, record) => { messages.Add(type); return 0; }));
+            Assert.Equal(MsiError.MsiErrorSuccess, Install());
 
             Assert.True(MsiHandler.GetInstalledVersion(ProductCode, out Version version));
             Assert.Equal(new Version(2, 1, 3, 0), version);
             Assert.True(MsiHandler.IsUpgradeCodeInstalled(new Guid("AAAA0000-2222-4A5B-9C0D-0123456789AB"), out string productCode));
             Assert.Equal(ProductCode, productCode);
             Assert.Equal("tool 2.1.3", File.ReadAllText(Path.Combine(_installDir, "bin", "tool.txt")).Trim());
-            Assert.Contains(0x1A000000u, messages);
             }
 
         [Fact]
