@@ -150,7 +150,7 @@ namespace HelpStandardizationBrick
 
         internal void HelpProgressingFinishedSuccessfullyChanged(bool value)
         {
-            _finishedEventArgs.HelpProgressingFinishedSuccessfully = _finishedEventArgs.isSuccessful = value;
+            _finishedEventArgs.isSuccessful = value;
             HelpProgressFinishedEventHandler?.Invoke(this, _finishedEventArgs);
         }
 

@@ -242,8 +242,6 @@ namespace HelpStandardizationBrick
         /// </summary>
         public bool isSuccessful;
 
-        public bool HelpProgressingFinishedSuccessfully;
-
         public Exception ExceptionCaughtDuringHelpProgressing;
     }
 }
