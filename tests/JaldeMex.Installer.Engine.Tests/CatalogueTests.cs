@@ -92,6 +92,33 @@ namespace JaldeMex.Installer.Engine.Tests
             }
 
         [Fact]
+        public void Space_that_a_selected_component_needs_is_counted_on_the_drive_of_the_download_path()
+            {
+            using (var facade = OpenSource())
+                {
+                facade.SetSelectedVersion(Version1);
+                facade.SelectComponent(Version1, "SampleTool_1.0.0.0_2024.1.15.1", false);
+                var space = facade.GetRequiredSpace();
+                Assert.True(space.IsInstallationPossible);
+                Assert.True(space.RequiredDiskSpacePerDrive[Path.GetPathRoot(facade.GetDownloadPathSetting())] > 0);
+                }
+            }
+
+        [Fact]
+        public void Release_notes_of_an_add_on_are_downloaded_into_an_absolute_folder()
+            {
+            const string addOn = "SampleAddOn_1.0.0.0_2024.2.1.1";
+            using (var facade = OpenSource())
+                {
+                facade.SetSelectedVersion(Version1);
+                Assert.True(facade.DownloadAddOnReleaseNotes(addOn));
+                var folder = facade.GetAddOnReleaseNotesPath(addOn);
+                Assert.True(Path.IsPathRooted(folder));
+                Assert.True(File.Exists(Path.Combine(folder, "SampleAddOn_1.0.0.0_ReleaseNotes_en.txt")));
+                }
+            }
+
+        [Fact]
         public void Versions_that_need_a_newer_installer_are_not_fulfilled()
             {
             using (var facade = new Facade.Facade())

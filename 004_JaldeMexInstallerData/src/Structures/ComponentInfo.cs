@@ -36,7 +36,7 @@ namespace JaldeMex.Installer.Data.Structures
 
         public bool IsSelectable { get; set; }
 
-        public DiscSpaceLocationType InstallationLocationType { get; set; }
+        public DiscSpaceLocationType InstallationLocationType { get; set; } = DiscSpaceLocationType.InstallDir;
 
         public List<ComponentInfo> RequiredComponents { get; set; }
 

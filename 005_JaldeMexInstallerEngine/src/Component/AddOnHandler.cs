@@ -264,7 +264,7 @@ namespace JaldeMex.Installer.Engine.Component
                 return string.Empty;
             }
             var selectedVersion = "V" + version.Major.ToString() + "." + version.Minor.ToString();
-            var releaseNoteOfflinePath = new[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), productName, selectedVersion, "Documents", "AddOn", addOnName, "ReleaseNotes" };
+            var releaseNoteOfflinePath = new[] { SpecialFolders.Folder(System.Environment.SpecialFolder.CommonDocuments).FullName, productName, selectedVersion, "Documents", "AddOn", addOnName, "ReleaseNotes" };
             var addOnReleaseNoteOfflinePathStr = System.IO.Path.Combine(releaseNoteOfflinePath);
             if (!_fileSystemManager.DirectoryExists(addOnReleaseNoteOfflinePathStr))
             {

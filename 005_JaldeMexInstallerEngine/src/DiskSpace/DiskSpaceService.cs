@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using JaldeMex.Installer.Data.Structures;
 using JaldeMex.Installer.Engine.OnlineHelp;
+using JaldeMex.Installer.Environment;
 using JaldeMex.Installer.Manifest.SecoPackage;
 using JaldeMex.Installer.Utilities;
 
@@ -36,7 +37,7 @@ namespace JaldeMex.Installer.Engine.DiskSpace
             SourceMode selectedSourceMode)
         {
             long requiredDiskSpace = 0;
-            var systemDrive = Path.GetPathRoot(Environment.SystemDirectory);
+            var systemDrive = Path.GetPathRoot(SpecialFolders.SystemPath.FullName);
 
             // add the whole content size if Secos is selected as source mode
             requiredDiskSpace += GetRequiredSpaceForSecos(componentsToInstall, selectedSourceMode);
@@ -120,7 +121,7 @@ namespace JaldeMex.Installer.Engine.DiskSpace
             catch (Exception) { }
 
             if (string.IsNullOrEmpty(downloadPath))
-                downloadPath = Path.GetPathRoot(Environment.SystemDirectory);
+                downloadPath = Path.GetPathRoot(SpecialFolders.SystemPath.FullName);
 
             necessaryDiskSpacePerType.Add(DiscSpaceType.TempDownloadAndExtractionCache, requiredDiskSpace);
 
@@ -296,15 +297,15 @@ namespace JaldeMex.Installer.Engine.DiskSpace
                     case DiscSpaceLocationType.InstallDir:
                         // Note: for install directories we need to check if version InstallDirX64 and InstallDirX86 versions are set (either/or depending on component x64 or x86)
                         if (version.Components?.Count(x => x.Architecture != null && x.Architecture.Equals("x64")) > 0)
-                            driveName = Path.GetPathRoot(version.InstallDirX64 ?? Environment.SystemDirectory);
+                            driveName = Path.GetPathRoot(version.InstallDirX64 ?? SpecialFolders.SystemPath.FullName);
                         else
-                            driveName = Path.GetPathRoot(version.InstallDirX86 ?? Environment.SystemDirectory); 
+                            driveName = Path.GetPathRoot(version.InstallDirX86 ?? SpecialFolders.SystemPath.FullName); 
                         break;
                     case DiscSpaceLocationType.OnlineHelpDir:
-                        driveName = Path.GetPathRoot(version.OnlineHelpDownloadPath ?? Environment.SystemDirectory);
+                        driveName = Path.GetPathRoot(version.OnlineHelpDownloadPath ?? SpecialFolders.SystemPath.FullName);
                         break;
                     case DiscSpaceLocationType.AdditionalComponentsDrive:
-                        driveName = Path.GetPathRoot(version.InstallationDriveAdditionalComponents ?? Environment.SystemDirectory);
+                        driveName = Path.GetPathRoot(version.InstallationDriveAdditionalComponents ?? SpecialFolders.SystemPath.FullName);
                         break;
                 }
                 

@@ -38,7 +38,7 @@ namespace JaldeMex.Installer.Engine.Product
                 ? Environment.GetEnvironmentVariable("ProgramFiles(x86)")
                 : Environment.GetEnvironmentVariable("ProgramFiles");
 
-            if (string.IsNullOrEmpty(programFilesDir)) programFilesDir = @"C:\Program Files (x86)";
+            if (string.IsNullOrEmpty(programFilesDir)) programFilesDir = JaldeMex.Installer.Environment.SpecialFolders.Folder(Environment.SpecialFolder.ProgramFilesX86).FullName;
 
             var pathDefault = Path.Combine(programFilesDir, "JaldeMex", productName);
             if (!(isVersionInstalled || isUpgradeCodeNew))
@@ -81,7 +81,7 @@ namespace JaldeMex.Installer.Engine.Product
                 ? Environment.GetEnvironmentVariable("ProgramW6432")
                 : Environment.GetEnvironmentVariable("ProgramFiles");
 
-            if (string.IsNullOrEmpty(programFilesDir)) programFilesDir = @"C:\Program Files";
+            if (string.IsNullOrEmpty(programFilesDir)) programFilesDir = JaldeMex.Installer.Environment.SpecialFolders.Folder(Environment.SpecialFolder.ProgramFiles).FullName;
 
             var pathDefault = Path.Combine(programFilesDir, "JaldeMex", productName);
             if (!(isVersionInstalled || isUpgradeCodeNew))

@@ -151,7 +151,7 @@ namespace JaldeMex.Installer.Engine.Product
 
                 var versionString = "V" + version.Major + "." + version.Minor;
 
-                var offlineReleaseNotesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                var offlineReleaseNotesPath = Path.Combine(JaldeMex.Installer.Environment.SpecialFolders.Folder(Environment.SpecialFolder.CommonDocuments).FullName,
                                                             productName,
                                                             versionString,
                                                             "Documents",

@@ -511,7 +511,6 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
         {
             foreach (ComponentInfo component in version.Components)
             {
-                component.InstallationLocationType = DiscSpaceLocationType.InstallDir;
                 component.RequiredComponents = component.Requirements?.RequiresSecoAll
                     .Select(required => GetLatestComponent(version, required.Name, required.MinVersion))
                     .Where(required => required != null).ToList();

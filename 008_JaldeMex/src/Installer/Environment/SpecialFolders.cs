@@ -42,7 +42,7 @@ namespace JaldeMex.Installer.Environment
         /// Combines a system folder with sub folders. A Windows folder that the platform does not know (Mono on Linux
         /// leaves ProgramFiles, System and CommonDocuments empty) is taken as a folder of that name in CommonApplicationData.
         /// </summary>
-        private static DirectoryInfo Folder(SpecialFolder folder, params string[] subFolders)
+        public static DirectoryInfo Folder(SpecialFolder folder, params string[] subFolders)
         {
             var root = System.Environment.GetFolderPath(folder);
             if (string.IsNullOrEmpty(root))
