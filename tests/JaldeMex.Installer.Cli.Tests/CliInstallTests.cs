@@ -73,6 +73,19 @@ namespace JaldeMex.Installer.Cli.Tests
             }
 
         [Fact]
+        public void InstallComponentsCopiesACopyPasteComponentBelowTheInstallationPathAndUnInstallComponentsRemovesIt()
+            {
+            const string documents = "SampleDocs_1.0.0.0_2024.1.15.1";
+            var target = Path.Combine(_server.Folder, "application", "Docs");
+            RunOnProduct("Install-Components", "--components", documents, "--installationPathApplication", Path.GetDirectoryName(target));
+            Assert.True(File.Exists(Path.Combine(target, "guide.txt")));
+            Assert.True(File.Exists(Path.Combine(target, "notes", "notes.txt")));
+            Assert.False(Directory.Exists(Path.Combine(target, "META-INF")));
+            RunOnProduct("UnInstall-Components", "--components", documents);
+            Assert.False(Directory.Exists(target));
+            }
+
+        [Fact]
         public void InstallLatestComponentsInstallsComponentsByNameWithWhatTheyRequire()
             {
             RunOnProduct("Install-LatestComponents", "--components", "SampleLibraries");

@@ -31,7 +31,7 @@ namespace JaldeMex.Installer.Engine.Component
 
                 try
                 {
-                    _fileSystemManager.DirectoryDelete(Path.Combine(component.UnpackedDirectoryPath, "meta-inf"), true);
+                    _fileSystemManager.DirectoryDelete(Path.Combine(component.UnpackedDirectoryPath, "META-INF"), true);
                 }
                 catch (Exception)
                 {
@@ -134,7 +134,7 @@ namespace JaldeMex.Installer.Engine.Component
 
                 if (!_fileSystemManager.DirectoryExists(destinationPath))
                 {
-                    _fileSystemManager.DirectoryMove(unzippedPath + "\\", destinationPath);
+                    _fileSystemManager.DirectoryMove(unzippedPath + Path.DirectorySeparatorChar, destinationPath);
                 }
                 else
                 {

@@ -190,6 +190,16 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
             SelectedVersion = version;
             SelectedProduct = AvailableProducts.Concat(InstalledProducts).FirstOrDefault(product => product.Id == version.Id) ?? SelectedProduct;
             UpdateVersionStatus(version);
+            UpdateInstallDirs(version);
+        }
+
+        /// <summary>
+        /// The version's installation folders, unless known: those of its installed Windows Installer packages, else the defaults.
+        /// The installation path is the folder of the version's architecture; an installed version keeps the one chosen for it.
+        /// </summary>
+        private static void UpdateInstallDirs(InstallerProductConfiguration version)
+        {
+            bool isX64 = version.Components.Any(c => c.Architecture == "x64");
             if (string.IsNullOrEmpty(version.InstallDirX64))
             {
                 string x64UpgradeCode = version.Components.FirstOrDefault(c => c.UpgradeCode != null && c.Architecture == "x64")?.UpgradeCode;
@@ -197,11 +207,19 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
                 version.InstallDirX64 = InstallationPathHandler.GetInstallDirX64(version.DefaultNameForInstallationPath, version.IsInstalled, x64UpgradeCode);
                 version.InstallDirX86 = InstallationPathHandler.GetInstallDirX86(version.DefaultNameForInstallationPath, version.IsInstalled, x86UpgradeCode);
                 version.InstallationDriveAdditionalComponents = InstallationPathHandler.GetInstallationDriveAdditionalComponents(version.IsInstalled, x86UpgradeCode ?? x64UpgradeCode);
+                if (version.IsInstalled && !string.IsNullOrEmpty(version.InstallationPath) && isX64)
+                {
+                    version.InstallDirX64 = version.InstallationPath;
+                }
+                else if (version.IsInstalled && !string.IsNullOrEmpty(version.InstallationPath))
+                {
+                    version.InstallDirX86 = version.InstallationPath;
+                }
             }
 
             if (string.IsNullOrEmpty(version.InstallationPath))
             {
-                version.InstallationPath = version.Components.Any(c => c.Architecture == "x64") ? version.InstallDirX64 : version.InstallDirX86;
+                version.InstallationPath = isX64 ? version.InstallDirX64 : version.InstallDirX86;
             }
         }
 
@@ -608,6 +626,7 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
 
             CompleteVersion(version);
             UpdateComponentsStatus(version);
+            UpdateInstallDirs(version);
             return version;
         }
 
