@@ -172,6 +172,20 @@ namespace JaldeMex.Installer.ViewModels.Tests
             }
 
         [Fact]
+        public async Task AddOnOffersCdsPackagesAndInstallsTheAddOnChosenInItsTree()
+            {
+            InstallSampleTool();
+            var page = Page<AddOnViewModel>();
+            page.ControlLoaded.Execute(null);
+            Assert.True(page.AreCdsPackagesSupported);
+
+            page.SelectionChanged.Execute(page.AddOnTreeNodesNew.Single(n => n.Label == "SampleAddOn_1.0.0.0_2024.2.1.1"));
+            await page.NextCommand.ExecuteAsync(null);
+
+            Assert.True(File.Exists(Path.Combine(_host.InstallRoot, "SampleSuite", "SampleAddOnTool", "SampleAddOnTool.txt")));
+            }
+
+        [Fact]
         public void LocalOfferCodeIsRefused()
             {
             var page = Page<LocViewModel>();

@@ -39,6 +39,7 @@ namespace JaldeMex.Installer.ViewModels.Tests
                 .AddSingleton<EulaViewModel>()
                 .AddSingleton<RecoveryComponentViewModel>()
                 .AddSingleton<CreateOfflineMediumViewModel>()
+                .AddSingleton<AddOnViewModel>()
                 .AddTransient<LocViewModel>()
                 .BuildServiceProvider();
             Ioc.Default.ConfigureServices(_services);
@@ -50,6 +51,8 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public PopUp PopUp => (PopUp)Ioc.Default.GetService<IPopUp>();
 
         public Pages Pages { get; } = new Pages();
+
+        public string InstallRoot => _catalogue.InstallRoot;
 
         public void Dispose()
             {

@@ -50,6 +50,10 @@ namespace JaldeMex.Installer.Data.Structures
 
         public CodesysPackages CodesysPackages { get; set; }
 
+        public bool AreCdsPackagesSupported { get; set; }
+
+        public string CdsStoreServer { get; set; }
+
         /// <summary>
         /// The product list (XML) the version was read from.
         /// </summary>

@@ -458,6 +458,8 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
                 version.Components = specification.ComponentList.Select(MapComponent).ToList();
                 version.Sets = _databaseService.Mapper.Map<List<Set>, List<SetInfo>>(specification.Sets ?? new List<Set>());
                 version.CodesysPackages = specification.CDSPackagesInformation?.CodesysPackages;
+                version.AreCdsPackagesSupported = specification.CDSPackagesInformation != null;
+                version.CdsStoreServer = specification.CDSPackagesInformation?.CDSStoreServer;
             }
 
             if (!string.IsNullOrEmpty(version.AddOnList))
