@@ -4,12 +4,12 @@ using System;
 using System.IO;
 
 namespace JaldeMex.Stubs.Browser
-    {
+{
     internal static class Program
-        {
+    {
         private static void Main(string[] args)
-            {
+        {
             File.AppendAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "urls.txt"), args);
-            }
         }
     }
+}

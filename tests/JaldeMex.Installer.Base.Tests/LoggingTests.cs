@@ -5,12 +5,12 @@ using JaldeMex.Installer.Logging;
 using Xunit;
 
 namespace JaldeMex.Installer.Base.Tests
-    {
+{
     public class LoggingTests
-        {
+    {
         [Fact]
         public void CreateLogFileThenInfoWritesTheMessageToTheLogFile()
-            {
+        {
             UpdateLog.CreateLogFile();
             string path = UpdateLog.GetInstallerLogFilePath();
             Assert.True(File.Exists(path), path);
@@ -20,14 +20,14 @@ namespace JaldeMex.Installer.Base.Tests
 
             string text = "";
             for (int i = 0; i < 300 && !text.Contains(message); i++)
-                {
+            {
                 Thread.Sleep(100);
                 using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    {
+                {
                     text = reader.ReadToEnd();
-                    }
                 }
-            Assert.Contains(message, text);
             }
+            Assert.Contains(message, text);
         }
     }
+}

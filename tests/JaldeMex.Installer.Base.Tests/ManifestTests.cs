@@ -10,15 +10,15 @@ using JaldeMex.Installer.Manifest.SecoPackage;
 using Xunit;
 
 namespace JaldeMex.Installer.Base.Tests
-    {
+{
     public class ManifestTests
-        {
+    {
         private static T Read<T>(string xml)
-            {
+        {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, xml);
             return GenericSerializer<T>.ReadManifestFromFile(path, typeof(T));
-            }
+        }
 
         private const string Seco =
             "<SecoPackage REV=\"4\"><Name>TestLib</Name><Vendor>Test</Vendor><Version>1.0.0.0</Version><Build>1.0.0.1</Build>" +
@@ -30,7 +30,7 @@ namespace JaldeMex.Installer.Base.Tests
 
         [Fact]
         public void ReadProductList()
-            {
+        {
             var list = Read<ProductManifest>("<ProductList><Product id=\"ME\"><Name lang=\"en\">Machine Expert</Name><Name lang=\"de\">Maschine</Name>" +
                                              "<ProductVersionList file=\"ME/ProductVersionList.xml\" size=\"3\"/></Product></ProductList>");
 
@@ -39,11 +39,11 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal("Maschine", product.Name["de"]);
             Assert.Equal("Machine Expert", product.Name["fr"]);
             Assert.Equal("ME/ProductVersionList.xml", product.ProductVersionList.File);
-            }
+        }
 
         [Fact]
         public void ReadProductVersionList()
-            {
+        {
             var list = Read<ProductVersionListManifest>("<ProductVersionList><Version id=\"ME_2.0\" buildNr=\"2.0.1.5\"><Name lang=\"en\">2.0</Name>" +
                 "<Status>Released</Status><AddOnList file=\"ME/AddOnList.xml\" size=\"1\"/><PublicKey stringContent=\"KEY\"/>" +
                 "<IsFieldTestVersion>true</IsFieldTestVersion></Version></ProductVersionList>");
@@ -54,11 +54,11 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal("ME/AddOnList.xml", version.AddOnList.File);
             Assert.Equal("KEY", version.PublicKey.StringContent);
             Assert.True(version.IsFieldTestVersion);
-            }
+        }
 
         [Fact]
         public void ReadProductComponentList()
-            {
+        {
             var list = Read<ProductComponentList>("<ProductVersion id=\"ME_2.0\" buildNr=\"2.0.1.5\"><Sets><Set visibility=\"visible\">" +
                 "<Name lang=\"en\">Full</Name><Seco name=\"TestLib\"/></Set></Sets><Secos>" + Seco + "</Secos>" +
                 "<CDSPackagesInformation CDSStoreServer=\"store\"><CodesysPackage><Name>Pkg</Name><Version>1.0.0.0</Version></CodesysPackage>" +
@@ -70,11 +70,11 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal(InstallMode.UniqueVersion, seco.InstallMode);
             Assert.Equal("AB", seco.SecoFile.Sha256);
             Assert.Equal("Pkg", list.CDSPackagesInformation.CodesysPackages.Single().Name);
-            }
+        }
 
         [Fact]
         public void ReadAddOnLists()
-            {
+        {
             var addOns = Read<AddOnListManifest>("<AddOnList><AddOn><AddOnVersionList file=\"addon/VersionList.xml\" size=\"1\"/></AddOn></AddOnList>");
             var versions = Read<AddOnVersionList>("<VersionList><Version><AddOnSpecificationFile file=\"addon/1.0/Spec.xml\" size=\"1\"/>" +
                                                   "<AddOnReleaseNote file=\"notes.pdf\" lang=\"en\"/></Version></VersionList>");
@@ -84,11 +84,11 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal("addon/1.0/Spec.xml", versions.VersionList.Single().AddOnSpecificationFile.File);
             Assert.Equal("en", versions.VersionList.Single().AddOnReleaseNote.Single().Language);
             Assert.Equal("TestLib", specification.ContainerComponent.SecoPackage.Name);
-            }
+        }
 
         [Fact]
         public void ReadSecoPackageManifest()
-            {
+        {
             var seco = SecoPackage.ReadManifestFromString(Seco);
 
             seco.Validate();
@@ -97,11 +97,11 @@ namespace JaldeMex.Installer.Base.Tests
             var item = seco.InstallationItems.Single();
             Assert.Equal(ArtifactType.TemplateLib, item.ArtifactType);
             Assert.True(item.Clone().IsDeviceTemplate);
-            }
+        }
 
         [Fact]
         public void ReadCdsPackageManifest()
-            {
+        {
             var package = Package.ReadManifestFromString(
                 "<Package><Strings><String><Id>N</Id><Neutral>My Pkg</Neutral><Localized><Culture>de</Culture><Value>Mein Paket</Value></Localized></String></Strings>" +
                 "<General><Id>{5E0A2F3C-0000-4000-8000-000000000001}</Id><Version>1.2.0.0</Version><Name>$N</Name><Vendor>V</Vendor></General>" +
@@ -124,6 +124,6 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal("lib\\X.library", items.OfType<PackageComponentItemsLibrary>().Single().Path);
             Assert.Equal("1", items.OfType<PackageComponentItemsExternalCall>().Single().Installation.EnvironmentVariable.Single().Value);
             Assert.Equal(where.Last, items.OfType<PackageComponentItemsAddMenuCommand>().Single().InsertionPosition.Where);
-            }
         }
     }
+}

@@ -5,21 +5,21 @@ using Evberen.XO.Seco;
 using Xunit;
 
 namespace JaldeMex.Installer.Base.Tests
-    {
+{
     public class SecoTests
-        {
+    {
         internal static string MakeSeco(string manifestXml)
-            {
+        {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".seco");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-                {
+            {
                 using (var writer = new StreamWriter(zip.CreateEntry("META-INF/manifest.xml").Open()))
                     writer.Write(manifestXml);
                 using (var writer = new StreamWriter(zip.CreateEntry("content/TestLib.library").Open()))
                     writer.Write("library");
-                }
-            return path;
             }
+            return path;
+        }
 
         private static string Manifest(string version) =>
             "<SecoPackage REV=\"4\"><Name>TestLib</Name><Vendor>Test</Vendor><Version>" + version + "</Version>" +
@@ -31,7 +31,7 @@ namespace JaldeMex.Installer.Base.Tests
 
         [Fact]
         public void OpenSecoPackageAndReadItsMetaInformation()
-            {
+        {
             var seco = new SecoFile(MakeSeco(Manifest("v1.2.3.4")));
             var meta = seco.MetaInformation;
 
@@ -44,16 +44,16 @@ namespace JaldeMex.Installer.Base.Tests
             Assert.Equal("Base", meta.Requirements.Items[0].Items[0].Name);
             using (var open = seco.Open())
                 Assert.True(open.ContainsArtifact("content/TestLib.library"));
-            }
+        }
 
         [Fact]
         public void PackagesWithEqualNameVersionVendorAndCategoryHaveTheSameIdentification()
-            {
+        {
             var first = new SecoFile(MakeSeco(Manifest("1.2.3.4")));
 
             Assert.True(first.HasSamePackageIdentification(new SecoFile(MakeSeco(Manifest("1.2.3.4")))));
             Assert.False(first.HasSamePackageIdentification(new SecoFile(MakeSeco(Manifest("1.2.3.5")))));
             Assert.False(first.MetaInformation.Identification == null);
-            }
         }
     }
+}

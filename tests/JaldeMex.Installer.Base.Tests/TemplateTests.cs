@@ -6,30 +6,30 @@ using JaldeMex.Platform.Templates.Installation;
 using Xunit;
 
 namespace JaldeMex.Installer.Base.Tests
-    {
+{
     public class TemplateTests
-        {
+    {
         private static string MakeTemplateLib(string name)
-            {
+        {
             string path = Path.GetTempFileName();
             using (var deflate = new DeflateStream(File.Create(path), CompressionMode.Compress))
             using (var writer = new StreamWriter(deflate))
                 writer.Write("<library name=\"" + name + "\" kind=\"Device\" helpId=\"1\"><propSet id=\"root\"/>" +
                              "<deviceTemplate name=\"Motor\" helpId=\"2\"><body/><propSet id=\"p\"/></deviceTemplate></library>");
             return path;
-            }
+        }
 
         private static XmlDocument ReadDeflated(string path)
-            {
+        {
             var doc = new XmlDocument();
             using (var deflate = new DeflateStream(File.OpenRead(path), CompressionMode.Decompress))
                 doc.Load(deflate);
             return doc;
-            }
+        }
 
         [Fact]
         public void InstallAndUninstallADeviceTemplateLibrary()
-            {
+        {
             string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
             TemplateInstaller.InstallTemplateLibrary(MakeTemplateLib("Lib"), root, out string libraryName, out bool isDeviceTemplate);
@@ -49,15 +49,15 @@ namespace JaldeMex.Installer.Base.Tests
             TemplateInstaller.UninstallTemplateLibrary(root, libraryName, isDeviceTemplate);
 
             Assert.Empty(Directory.GetFiles(folder));
-            }
+        }
 
         [Fact]
         public void LibraryNameLeavingTheRepositoryFolderIsRefused()
-            {
+        {
             string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
             Assert.Throws<ArgumentException>(() => TemplateInstaller.InstallTemplateLibrary(MakeTemplateLib("../../Evil"), root, out _, out _));
             Assert.False(File.Exists(Path.Combine(root, "Evil.templateinfo")));
-            }
         }
     }
+}

@@ -7,12 +7,12 @@ using JaldeMex.Installer.Utilities;
 using Xunit;
 
 namespace JaldeMex.Installer.Data.Tests
-    {
+{
     /// <summary>
     /// The installer database (ConfigurationDb) in a temporary file, with the Windows Installer stand-in's store in the same folder
     /// </summary>
     public class ConfigurationDbTests : IDisposable
-        {
+    {
         private const string ProductLabel = "MachineExpert_2.1.0.0_21.3.4.5";
         private const string ProductList =
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ProductList><Product id=\"MachineExpert\">" +
@@ -25,21 +25,21 @@ namespace JaldeMex.Installer.Data.Tests
         private readonly ConfigurationDb _db;
 
         public ConfigurationDbTests()
-            {
+        {
             Directory.CreateDirectory(_folder);
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", Path.Combine(_folder, "products"));
             _db = new ConfigurationDb(Path.Combine(_folder, "db"), "Configuration.db");
-            }
+        }
 
         public void Dispose()
-            {
+        {
             _db.Dispose();
             System.Environment.SetEnvironmentVariable("JALDEMEX_MSI_STORE", null);
             Directory.Delete(_folder, true);
-            }
+        }
 
         private static ComponentInfo Component(string name, string version, string build, string installMode = "Unlimited")
-            {
+        {
             var label = name + "_" + version + "_" + build;
             return ComponentInfo.ReadManifestFromString(
                 "<SecoPackage REV=\"4\"><Name>" + name + "</Name><Vendor>JaldeMex</Vendor><Version>" + version + "</Version><Build>" + build + "</Build>" +
@@ -47,25 +47,25 @@ namespace JaldeMex.Installer.Data.Tests
                 "<Requirements><Requires type=\"all\"><Product Name=\"Machine Expert\" MinVersion=\"2.0.0.0\" MaxVersion=\"2.9.0.0\" /></Requires></Requirements>" +
                 "<UpgradeCode>{AAAA0000-2222-4A5B-9C0D-0123456789AB}</UpgradeCode>" +
                 "<SecoFile file=\"" + label + ".seco\" size=\"2048\" sha256=\"AB12\" /></SecoPackage>");
-            }
+        }
 
         private void AddProduct(params ComponentInfo[] components)
-            {
+        {
             var product = new InstallerProductConfiguration
-                {
+            {
                 Id = "MachineExpert", Label = ProductLabel, Version = "2.1.0.0", Build = "21.3.4.5", State = "Released",
                 InstallationPath = "/opt/JaldeMex/MachineExpert", ComponentsRequiredProductName = string.Empty
-                };
+            };
             _db.AddProductInfoToDb(product, ProductList);
             foreach (var component in components)
-                {
+            {
                 _db.AddComponent(ProductLabel, component);
-                }
             }
+        }
 
         [Fact]
         public void StoredProductAndComponentsAreReadBack()
-            {
+        {
             AddProduct(Component("LogicBuilder", "5.0.0.0", "12.4.5.8", "MSI_MajorUpgrade"), Component("Vijeo", "5.2.0.0", "98.1.5.3"));
             _db.UpdateProductStatus(ProductLabel, true);
 
@@ -88,11 +88,11 @@ namespace JaldeMex.Installer.Data.Tests
 
             _db.InsertProductSpecificationFiles(ProductLabel);
             Assert.NotEmpty(_db.GetProductSpecificationFilesData(ProductLabel));
-            }
+        }
 
         [Fact]
         public void MsiOfSameUpgradeCodeInstalledOutsideIsListedAsExternalComponent()
-            {
+        {
             var package = Path.Combine(_folder, "LogicBuilder.msi");
             File.WriteAllText(package, "ProductCode={6F1C2A34-1111-4A5B-9C0D-0123456789AB}\nUpgradeCode={AAAA0000-2222-4A5B-9C0D-0123456789AB}\n" +
                                        "ProductName=LogicBuilder\nProductVersion=4.3.1.0\nPackageCode={BBBB0000-3333-4A5B-9C0D-0123456789AB}\n");
@@ -104,11 +104,11 @@ namespace JaldeMex.Installer.Data.Tests
             Assert.Equal("LogicBuilder_external_component_4.3.1.0", external.Label);
             Assert.Equal("{6F1C2A34-1111-4A5B-9C0D-0123456789AB}", external.ProductCode);
             Assert.Equal("{BBBB0000-3333-4A5B-9C0D-0123456789AB}", external.PackageCode);
-            }
+        }
 
         [Fact]
         public void PendingActionsAreRecordedDeletedAndCleared()
-            {
+        {
             var logicBuilder = Component("LogicBuilder", "5.0.0.0", "12.4.5.8");
             var vijeo = Component("Vijeo", "5.2.0.0", "98.1.5.3");
             _db.AddPendingAction(ProductLabel, logicBuilder, "/media/offline", InstallerAction.Install);
@@ -125,11 +125,11 @@ namespace JaldeMex.Installer.Data.Tests
 
             _db.ClearPendingActions();
             Assert.Empty(_db.GetPendingActions());
-            }
+        }
 
         [Fact]
         public void LocalOfferCodesAreStoredOnceIgnoringCaseAndRemoved()
-            {
+        {
             _db.AddLocalOfferCode("QAZ2WSX3EDC4");
             _db.AddLocalOfferCode("qaz2wsx3edc4");
             _db.AddLocalOfferCode("RFV5TGB6YHN7");
@@ -138,11 +138,11 @@ namespace JaldeMex.Installer.Data.Tests
 
             _db.DeleteLocalOfferCode("qaz2wsx3edc4");
             Assert.Equal("RFV5TGB6YHN7", _db.GetLocalOfferCodes().Single());
-            }
+        }
 
         [Fact]
         public void CdsPackagesAreStoredPerProduct()
-            {
+        {
             var package = Package.ReadManifestFromString(
                 "<Package><Strings><String><Id>N</Id><Neutral>CODESYS Profiler</Neutral></String></Strings>" +
                 "<General><Id>{5E0A2F3C-0000-4000-8000-000000000001}</Id><Version>1.2.0.0</Version><Name>$N</Name><Vendor>V</Vendor></General>" +
@@ -160,6 +160,6 @@ namespace JaldeMex.Installer.Data.Tests
             _db.RemoveCdsPackage("CODESYS Profiler_1.2.0.0", ProductLabel);
             Assert.Empty(_db.GetAllCdsPackagesForProduct(ProductLabel));
             Assert.Null(_db.GetAllCdsPackagesForProduct("MachineExpert_2.2.0.0_22.1.1.1").Single().LicenseRequired);
-            }
         }
     }
+}

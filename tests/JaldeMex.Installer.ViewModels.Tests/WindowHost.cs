@@ -13,19 +13,19 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace JaldeMex.Installer.ViewModels.Tests
-    {
+{
     /// <summary>
     /// Joins the view models as the installer window's host would: the real Facade and every page in the Ioc container,
     /// with the download server stand-in (stubs/downloadserver) serving the sample catalogue as the engine tests run it. The window's
     /// own parts (message boxes, UI thread, page switcher) are the recording doubles below.
     /// </summary>
     public sealed class WindowHost : IDisposable
-        {
+    {
         private readonly DownloadServerStandIn _catalogue = new DownloadServerStandIn();
         private readonly ServiceProvider _services;
 
         public WindowHost()
-            {
+        {
             _services = new ServiceCollection()
                 .AddSingleton<IFacade, Facade>()
                 .AddSingleton<IPopUp, PopUp>()
@@ -44,7 +44,7 @@ namespace JaldeMex.Installer.ViewModels.Tests
                 .BuildServiceProvider();
             Ioc.Default.ConfigureServices(_services);
             StateViewModel.StateService = Pages;
-            }
+        }
 
         public IFacade Facade => Ioc.Default.GetService<IFacade>();
 
@@ -55,31 +55,31 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public string InstallRoot => _catalogue.InstallRoot;
 
         public void Dispose()
-            {
+        {
             _services.Dispose();
             _catalogue.Dispose();
-            }
         }
+    }
 
     [CollectionDefinition("window")]
     public class WindowCollection : ICollectionFixture<WindowHost>
-        {
-        }
+    {
+    }
 
     /// <summary>
     /// Answers every message box with <see cref="Answer"/> and keeps the messages; a file dialog is cancelled.
     /// </summary>
     public sealed class PopUp : IPopUp
-        {
+    {
         public MessageBoxResult Answer { get; set; } = MessageBoxResult.Yes;
 
         public List<string> Messages { get; } = new List<string>();
 
         private MessageBoxResult Show(string message)
-            {
+        {
             Messages.Add(message);
             return Answer;
-            }
+        }
 
         public MessageBoxResult Info(string message, MessageBoxOption option = MessageBoxOption.Ok) => Show(message);
 
@@ -88,10 +88,10 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public MessageBoxResult Error(string message, MessageBoxOption option = MessageBoxOption.Ok) => Show(message);
 
         public bool WarningWithButtonName(string message, string okButtonName, string cancelButtonName, MessageBoxOption option)
-            {
+        {
             var answer = Show(message);
             return answer == MessageBoxResult.Ok || answer == MessageBoxResult.Yes;
-            }
+        }
 
         public MessageBoxResult Custom(string message, string title, MessageBoxOption option) => Show(message);
 
@@ -109,13 +109,13 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public string FormsOpenFileDialog() => string.Empty;
 
         public string FormsOpenFileDialogWithParameters(string defaultExtension, string filter) => string.Empty;
-        }
+    }
 
     /// <summary>
     /// Runs background work and UI work at once on the calling thread.
     /// </summary>
     public sealed class Dispatcher : IDispatcherWrapper
-        {
+    {
         public object MainWindow() => null;
 
         public void StartNew(Action action) => action();
@@ -123,37 +123,37 @@ namespace JaldeMex.Installer.ViewModels.Tests
         public void Invoke(Action action) => action();
 
         public void QuitProgram()
-            {
-            }
+        {
+        }
 
         public void ShutDown()
-            {
-            }
+        {
         }
+    }
 
     /// <summary>
     /// Starts no process.
     /// </summary>
     public sealed class Processes : IDispatcherProcess
-        {
+    {
         public void StartProcess(string path, bool hideWindow)
-            {
-            }
+        {
+        }
 
         public void StartRestartProcess()
-            {
-            }
+        {
         }
+    }
 
     /// <summary>
     /// The page switcher of the main window (MainViewModel, whose constructor needs WPF's PresentationFramework).
     /// </summary>
     public sealed class Pages : IStateService
-        {
+    {
         public ViewModelBase State { get; set; }
 
         public void SwitchState<T>() where T : ViewModelBase => State = Ioc.Default.GetService<T>();
 
         public void GoToLastState() => State = Ioc.Default.GetService<LandingViewModel>();
-        }
     }
+}
