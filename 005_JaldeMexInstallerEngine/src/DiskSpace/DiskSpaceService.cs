@@ -11,8 +11,6 @@ using JaldeMex.Installer.Utilities;
 
 namespace JaldeMex.Installer.Engine.DiskSpace
 {
-    using Environment = System.Environment;
-
     public class DiskSpaceService : IDiskSpaceService
     {
         private readonly IOnlineHelpService _onlineHelpService;

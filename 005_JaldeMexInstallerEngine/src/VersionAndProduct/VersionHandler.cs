@@ -207,13 +207,10 @@ namespace JaldeMex.Installer.Engine.VersionAndProduct
                 version.InstallDirX64 = InstallationPathHandler.GetInstallDirX64(version.DefaultNameForInstallationPath, version.IsInstalled, x64UpgradeCode);
                 version.InstallDirX86 = InstallationPathHandler.GetInstallDirX86(version.DefaultNameForInstallationPath, version.IsInstalled, x86UpgradeCode);
                 version.InstallationDriveAdditionalComponents = InstallationPathHandler.GetInstallationDriveAdditionalComponents(version.IsInstalled, x86UpgradeCode ?? x64UpgradeCode);
-                if (version.IsInstalled && !string.IsNullOrEmpty(version.InstallationPath) && isX64)
+                if (version.IsInstalled && !string.IsNullOrEmpty(version.InstallationPath))
                 {
-                    version.InstallDirX64 = version.InstallationPath;
-                }
-                else if (version.IsInstalled && !string.IsNullOrEmpty(version.InstallationPath))
-                {
-                    version.InstallDirX86 = version.InstallationPath;
+                    version.InstallDirX64 = isX64 ? version.InstallationPath : version.InstallDirX64;
+                    version.InstallDirX86 = isX64 ? version.InstallDirX86 : version.InstallationPath;
                 }
             }
 
