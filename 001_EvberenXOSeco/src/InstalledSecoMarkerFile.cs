@@ -27,6 +27,8 @@ namespace Evberen.XO.Seco
             }
             catch
             {
+                if (System.IO.File.Exists(filePath))
+                    throw;
                 XmlTemp.XmlNode emptyRoot = xmlDocument.CreateNode(XmlNodeType.Element, "InstalledComponentPackages", null);
                 xmlDocument.AppendChild(emptyRoot);
             }
