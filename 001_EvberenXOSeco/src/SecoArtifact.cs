@@ -64,6 +64,13 @@ namespace Evberen.XO.Seco
                 string[] array = ArtifactPath.Split('/');
                 fileSystemPath = Path.Combine(basePath, array[array.Length - 1]);
             }
+            String fullBasePath = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            fileSystemPath = Path.GetFullPath(fileSystemPath);
+            if (!fileSystemPath.StartsWith(fullBasePath, StringComparison.Ordinal)
+                && !String.Equals(fileSystemPath + Path.DirectorySeparatorChar, fullBasePath, StringComparison.Ordinal))
+            {
+                throw new IOException("Artifact path '" + ArtifactPath + "' resolves outside the base directory.");
+            }
             
 
             if (ArtifactType == SecoArtifactType.File)
