@@ -138,6 +138,11 @@ namespace Evberen.XO.Seco
                 throw new InvalidOperationException("identical package already installed - uninstall first");
 
             String secoRepositoryCategoryPath = Path.Combine(this.repositoryPath, secoFile.MetaInformation.Category);
+            String fullRepoPath = Path.GetFullPath(this.repositoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            String fullCategoryPath = Path.GetFullPath(secoRepositoryCategoryPath);
+            if (!fullCategoryPath.Equals(fullRepoPath, StringComparison.OrdinalIgnoreCase) &&
+                !fullCategoryPath.StartsWith(fullRepoPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                throw new InvalidOperationException("package category must denote a folder inside the repository");
             Directory.CreateDirectory(secoRepositoryCategoryPath);
 
             String targetFilePath = CopyFileToTargetDirectoryModifyNameIfNeeded(secoFile.FilePath, secoRepositoryCategoryPath);
