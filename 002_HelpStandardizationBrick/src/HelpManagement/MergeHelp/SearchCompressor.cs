@@ -49,7 +49,7 @@ namespace HelpStandardizationBrick.HelpManagement.MergeHelp
             var counter = 1;
             foreach (var itemSearchInfo in searchInfo)
             {
-                var searchMatches = itemSearchInfo.SearchWords.SelectMany(x => x.Matches);
+                var searchMatches = (itemSearchInfo.SearchWords ?? Enumerable.Empty<SearchWord>()).SelectMany(x => x.Matches);
                 foreach (var searchHelpInfo in itemSearchInfo.HelpInfo)
                 {
                     if (searchHelpInfo.ReferenceInfo != null)
@@ -69,7 +69,7 @@ namespace HelpStandardizationBrick.HelpManagement.MergeHelp
                 }
             }
 
-            foreach (var match in searchInfo.SelectMany(x => x.SearchWords.SelectMany(y => y.Matches)))
+            foreach (var match in searchInfo.Where(x => x.SearchWords != null).SelectMany(x => x.SearchWords.SelectMany(y => y.Matches)))
             {
                 match.Key = match.OrgId;
             }
