@@ -23,6 +23,7 @@ namespace HelpStandardizationBrick
         internal SiteMapManager SmM;
         private readonly DownloadChannel _dc;
         private List<string> _extractingHelpOngoing=new List<string>();
+        private readonly object _extractingHelpLock = new object();
         private const string SiteMapManagement = "SiteMapManagement";
         private const string HelpBrickSiteMapFileName = "HelpBrick-sitemap.xml";
         private const string XEleHelpbookNewestVersion = "HelpBookNewestReferenceNumber";
@@ -226,6 +227,8 @@ namespace HelpStandardizationBrick
              EnsurePrerequisitesFulfilled(false);
 
             List<string> listOfHelpBooks = new List<string>();
+            if (SmM == null)
+                return listOfHelpBooks;
             foreach (KeyValuePair<string, XElement> item in SmM.BookXElements)
             {
                 string relativePath = item.Value.Descendants("RelativePath").First().Value;
@@ -246,6 +249,8 @@ namespace HelpStandardizationBrick
         {
             EnsurePrerequisitesFulfilled(false);
             List<HelpBook> updateableHelpBooks = new List<HelpBook>();
+            if (SmM == null)
+                return updateableHelpBooks;
 
             foreach (KeyValuePair<string, XElement> item in SmM.BookXElements)
             {
@@ -305,6 +310,8 @@ namespace HelpStandardizationBrick
             EnsurePrerequisitesFulfilled(false);
 
             List<HelpLanguageInstallState> installationStatesOfLanguages = new List<HelpLanguageInstallState>();
+            if (SmM == null)
+                return installationStatesOfLanguages;
 
             //Iterate Over all HelpStructs to determine if the help has been downloaded.
             foreach (LanguageCollectionOfHelpStructs helpStructForLanguageCollection in SmM.LanguageStructItems)
@@ -591,9 +598,9 @@ namespace HelpStandardizationBrick
                             if (Directory.Exists(helpPath.LocalPath))
                                 Directory.Delete(helpPath.LocalPath, true);
                             else
-                            if (System.IO.File.Exists(helpPath + ".pdf"))
+                            if (System.IO.File.Exists(Path.Combine(helpDestPath.LocalPath, helpBookName + ".pdf")))
                             {
-                                File.Delete(helpPath + ".pdf");
+                                File.Delete(Path.Combine(helpDestPath.LocalPath, helpBookName + ".pdf"));
                             }
 
                                 
@@ -671,7 +678,7 @@ namespace HelpStandardizationBrick
                 }
                 else
                 {                    
-                    HelpStandardization.Instance.ProgressedHelpBookStatusSuccessfullyProgressedChanged(true);
+                    HelpStandardization.Instance.ProgressedHelpBookStatusSuccessfullyProgressedChanged(helpBookStatus.ExceptionCaughtDuringProgressing == null);
                 }
             }
         }
@@ -797,13 +804,14 @@ namespace HelpStandardizationBrick
                                 ExceptionCaughtDuringProgressing = null
                             };
 
-                            if (DownloadHelp(relativeHelpBookPath, destinationPath) && !createOfflineHelp)
+                            currentHelpBookStatus.SuccessfullyDownloaded = DownloadHelp(relativeHelpBookPath, destinationPath);
+                            if (currentHelpBookStatus.SuccessfullyDownloaded && !createOfflineHelp)
                             {
                                 HelpStandardization.Instance.ProgressedHelpBookStatusDownloadProgressOfHelpBookChanged(100);
                                 UpdateHelpEvent(HelpStandardization.Instance.ProgressEventArgs); 
                                 _ = ExtractHelp($"{destination}{Zip}", currentHelpBookStatus, ExtractOfHelpBookFinished);
                             }
-                            else
+                            else if (currentHelpBookStatus.SuccessfullyDownloaded)
                             {
                                 ExtractOfHelpBookFinished(currentHelpBookStatus);
                             }
@@ -850,11 +858,12 @@ namespace HelpStandardizationBrick
                 }
             }
 
-            while (_extractingHelpOngoing.Any())
+            while (IsExtractingHelpOngoing())
             {
                 if(_stopProgressAsap)
                 {
-                    _extractingHelpOngoing = new List<string>();
+                    lock (_extractingHelpLock)
+                        _extractingHelpOngoing = new List<string>();
                 }
                 Thread.Sleep(1000); HelpBrickLogger.Info("Wait for extraction to finish");
             }
@@ -943,7 +952,7 @@ namespace HelpStandardizationBrick
         {
             try
             {            
-                    _extractingHelpOngoing.Add(helpBookStatus.NameOfHelpBook);
+                    AddExtractingHelp(helpBookStatus.NameOfHelpBook);
                     Uri uriHelpSourceFilePath = new Uri(HelpStandardization.Instance.Product, UriKind.Relative);
                     Uri destinationPath = new Uri(HelpStandardization.Instance.BaseFileUri, uriHelpSourceFilePath);
                     string zipRoot = string.Empty;
@@ -961,17 +970,17 @@ namespace HelpStandardizationBrick
                     {
                         HelpBrickLogger.Error("Deletion of zip failed after extraction. Exception: " + e);
                         helpBookStatus.ExceptionCaughtDuringProgressing = e;
-                        _extractingHelpOngoing.Remove(helpBookStatus.NameOfHelpBook);
+                        RemoveExtractingHelp(helpBookStatus.NameOfHelpBook);
                     }
 
                 }
                 catch (Exception e)
                 {
                     helpBookStatus.ExceptionCaughtDuringProgressing = e;
-                    _extractingHelpOngoing.Remove(helpBookStatus.NameOfHelpBook);
+                    RemoveExtractingHelp(helpBookStatus.NameOfHelpBook);
                 }
 
-                _extractingHelpOngoing.Remove(helpBookStatus.NameOfHelpBook);
+                RemoveExtractingHelp(helpBookStatus.NameOfHelpBook);
                 callback(helpBookStatus);
             }
 
@@ -1002,11 +1011,30 @@ namespace HelpStandardizationBrick
                     {
                         HelpBrickLogger.Error("Exception occurred while trying to extract zip. Exception: " + e);
                         helpBookStatus.ExceptionCaughtDuringProgressing = e;
-                        _extractingHelpOngoing.Remove(helpBookStatus.NameOfHelpBook);
+                        RemoveExtractingHelp(helpBookStatus.NameOfHelpBook);
+                        throw;
                     }
 
                 }
             }
+        }
+
+        private void AddExtractingHelp(string name)
+        {
+            lock (_extractingHelpLock)
+                _extractingHelpOngoing.Add(name);
+        }
+
+        private void RemoveExtractingHelp(string name)
+        {
+            lock (_extractingHelpLock)
+                _extractingHelpOngoing.Remove(name);
+        }
+
+        private bool IsExtractingHelpOngoing()
+        {
+            lock (_extractingHelpLock)
+                return _extractingHelpOngoing.Any();
         }
 
         private static string GetEntryTargetPath(string destinationRoot, string entryName)
