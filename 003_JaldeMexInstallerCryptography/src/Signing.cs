@@ -111,6 +111,10 @@ namespace JaldeMex.Installer.Cryptography {
 
             signedXml.LoadXml((XmlElement)nodeList[0]);
 
+            if (signedXml.SignedInfo.References.Count != 1 || ((Reference)signedXml.SignedInfo.References[0]).Uri != "") {
+                return false;
+            }
+
             return signedXml.CheckSignature(key);
         }
     }

@@ -421,6 +421,8 @@ namespace JaldeMex.Platform.DigitalSignatures
             SignedXml signedXml = new SignedXml(doc as XmlDocument);
             XmlNodeList nodeList = doc.GetElementsByTagName("Signature");
             signedXml.LoadXml((XmlElement)nodeList[0]);
+            if (signedXml.SignedInfo.References.Count != 1 || ((Reference)signedXml.SignedInfo.References[0]).Uri != "")
+                return false;
             return signedXml.CheckSignature(key);
         }
 
