@@ -1590,7 +1590,10 @@ namespace JaldeMex.Installer.Data
                 if (!CheckIfColumnExists("Products", "InstallationPath"))
                 {
                     // If the column doesnt exist add it.
-                    sqliteCommand.CommandText = "ALTER TABLE [Products] ADD COLUMN InstallationPath TEXT";
+                    using (var alterCommand = new SQLiteCommand("ALTER TABLE [Products] ADD COLUMN InstallationPath TEXT", _connection))
+                    {
+                        alterCommand.ExecuteNonQuery();
+                    }
                 }
                 if (!CheckIfColumnExists("Products", "ComponentsRequiredProductName"))
                 {

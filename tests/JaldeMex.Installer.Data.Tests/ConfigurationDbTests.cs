@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Data.SQLite;
 using System.Linq;
 using JaldeMex.Installer.Data.Structures;
 using JaldeMex.Installer.Manifest.CDSPackage;
@@ -49,14 +50,15 @@ namespace JaldeMex.Installer.Data.Tests
                 "<SecoFile file=\"" + label + ".seco\" size=\"2048\" sha256=\"AB12\" /></SecoPackage>");
         }
 
+        private static InstallerProductConfiguration Product() => new InstallerProductConfiguration
+        {
+            Id = "MachineExpert", Label = ProductLabel, Version = "2.1.0.0", Build = "21.3.4.5", State = "Released",
+            InstallationPath = "/opt/JaldeMex/MachineExpert", ComponentsRequiredProductName = string.Empty
+        };
+
         private void AddProduct(params ComponentInfo[] components)
         {
-            var product = new InstallerProductConfiguration
-            {
-                Id = "MachineExpert", Label = ProductLabel, Version = "2.1.0.0", Build = "21.3.4.5", State = "Released",
-                InstallationPath = "/opt/JaldeMex/MachineExpert", ComponentsRequiredProductName = string.Empty
-            };
-            _db.AddProductInfoToDb(product, ProductList);
+            _db.AddProductInfoToDb(Product(), ProductList);
             foreach (var component in components)
             {
                 _db.AddComponent(ProductLabel, component);
@@ -88,6 +90,30 @@ namespace JaldeMex.Installer.Data.Tests
 
             _db.InsertProductSpecificationFiles(ProductLabel);
             Assert.NotEmpty(_db.GetProductSpecificationFilesData(ProductLabel));
+        }
+
+        [Fact]
+        public void DatabaseOfAnEarlierInstallerGetsBothProductColumnsItLacks()
+        {
+            // an earlier installer's Products table, without InstallationPath and ComponentsRequiredProductName
+            var folder = Path.Combine(_folder, "earlier");
+            Directory.CreateDirectory(folder);
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "Configuration.db") + ";Version = 3"))
+            using (var command = new SQLiteCommand("CREATE TABLE [Products] ([Label] text NOT NULL, [Name] text NOT NULL, [State] text NOT NULL, " +
+                "[Major] integer NOT NULL, [Minor] integer NOT NULL, [ServicePack] integer NOT NULL, [Patch] integer NOT NULL, [Year] integer NOT NULL, " +
+                "[Month] integer NOT NULL, [Day] integer NOT NULL, [BuildOfDay] integer NOT NULL, [SecoPath] text NOT NULL, " +
+                "[InstallConfigurations] text NOT NULL, [InstalledLanguages] text NOT NULL, [IsInstalled] integer NOT NULL, PRIMARY KEY ([Label]))", connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+
+            using (var db = new ConfigurationDb(folder, "Configuration.db"))
+            {
+                db.AddProductInfoToDb(Product(), ProductList);
+
+                Assert.Equal("/opt/JaldeMex/MachineExpert", db.GetAvailableProducts().Single().InstallationPath);
+            }
         }
 
         [Fact]
