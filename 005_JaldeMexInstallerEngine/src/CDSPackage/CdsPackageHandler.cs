@@ -70,13 +70,13 @@ namespace JaldeMex.Installer.Engine.CDSPackage
                 package.Validate();
 
                 var coDeSysPackageManifest = new CDSPackageManifest(package, ZipHandler.GetUncompressedSize(packageFileInfo.FullName), packageLabel);
-                _databaseService.AddCdsPackage(coDeSysPackageManifest, productLabel);
                 SpecialFolders.CDSPackageRepositoryPath.Create();
                 packageFileInfo.CopyTo(packageFileName, true);
 
                 SetUpTemporaryDirectory(packageFileInfo, out var temporaryPath, out var temporaryDirectory);
 
                 CheckReleaseInformationAndEula(packagePath, packageLabel, temporaryPath, temporaryDirectory);
+                _databaseService.AddCdsPackage(coDeSysPackageManifest, productLabel);
 
                 return coDeSysPackageManifest;
             }
@@ -238,10 +238,15 @@ namespace JaldeMex.Installer.Engine.CDSPackage
 
         public void UninstallPackagesFromSelectedProduct(IReadOnlyCollection<string> cdsPackagesToUninstall, InstallerProductConfiguration productConfiguration)
         {
+            var failedPackages = new List<string>();
             foreach (var package in cdsPackagesToUninstall)
             {
-                UninstallPackage(package, productConfiguration.Name, new Version(productConfiguration.Version), productConfiguration.Label, productConfiguration.AvailableLanguages.Keys.ToList());
+                if (!UninstallPackage(package, productConfiguration.Name, new Version(productConfiguration.Version), productConfiguration.Label, productConfiguration.AvailableLanguages.Keys.ToList()))
+                    failedPackages.Add(package);
             }
+
+            if (failedPackages.Count > 0)
+                throw new ComponentServiceException($"{string.Join(", ", failedPackages)} could not be uninstalled.");
         }
 
         private string GetCustomInstallationFolderName(InstallerProductConfiguration productConfiguration)
