@@ -85,6 +85,8 @@ namespace JaldeMex.Installer.Engine.CDSPackage
 
                                     throw new Exception(Resources.FileNotFoundInCoDeSysPackage);
                                 }
+
+                                throw new Exception(Resources.FailureInstallingItem + item.UniqueId + " (" + item.TypeName + ")");
                             }                           
                         }
                         catch (FileNotFoundException e)
