@@ -366,9 +366,10 @@ namespace JaldeMex.Installer.Engine.Component
                                     {
                                         throw result.Exception;
                                     }
-                                    break;
+                                    throw new ComponentServiceException("Item not found in SECO.");
                                 }
 
+                            case RepositoryActionResult.UnanticipatedError:
                             case RepositoryActionResult.ConflictingItemFound:
                                 {
                                     if (result.Exception != null)
