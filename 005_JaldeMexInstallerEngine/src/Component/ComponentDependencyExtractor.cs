@@ -103,7 +103,7 @@ namespace JaldeMex.Installer.Engine.Component
                         break;
                     }
 
-                    if (component.Requirements[1].RequiresType == RequiresType.all)
+                    if (component.Requirements[1].RequiresType != RequiresType.all)
                         break;
                 }
             }
