@@ -244,9 +244,9 @@ namespace JaldeMex.Installer.Engine.Component
 
             if (selectedComponent.IsAddOn && !selectedComponent.IsContainerSeco)
             {
-                if (productConfiguration.Components.Count((ComponentInfo x) => x.ContainedComponents.Select((ComponentInfo y) => y.Label).Contains(selectedComponent.Label)) > 0)
+                if (productConfiguration.Components.Count((ComponentInfo x) => x.ContainedComponents != null && x.ContainedComponents.Select((ComponentInfo y) => y.Label).Contains(selectedComponent.Label)) > 0)
                 {
-                    ComponentInfo componentContainer = productConfiguration.Components.First(x => x.ContainedComponents.Select(y => y.Label).Contains(selectedComponent.Label));
+                    ComponentInfo componentContainer = productConfiguration.Components.First(x => x.ContainedComponents != null && x.ContainedComponents.Select(y => y.Label).Contains(selectedComponent.Label));
                     
                     if (!componentContainer.IsInstall)
                     {
@@ -463,7 +463,7 @@ namespace JaldeMex.Installer.Engine.Component
 
             UpdateComponentStatus(_versionHandler.SelectedVersion, component.Label, false, false);
             component.IsDependency = false;
-            foreach (ComponentInfo requiredComponent in component.RequiredComponents)
+            foreach (ComponentInfo requiredComponent in component.RequiredComponents ?? Enumerable.Empty<ComponentInfo>())
             {
                 requiredComponent.IsDependency = IsRequiredComponentRequiredByOtherComponents(requiredComponent);
             }
