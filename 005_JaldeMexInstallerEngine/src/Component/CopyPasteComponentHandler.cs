@@ -211,7 +211,7 @@ namespace JaldeMex.Installer.Engine.Component
                 {
                     // get one environment variable
                     string envvariable = System.Environment.Is64BitOperatingSystem ? System.Environment.GetEnvironmentVariable("ProgramW6432") : System.Environment.GetEnvironmentVariable("ProgramFiles");
-                    string environmentVariablePathwithinDriveLetter = Path.Combine(productConfiguration.InstallationDriveAdditionalComponents, envvariable);
+                    string environmentVariablePathwithinDriveLetter = Path.Combine(productConfiguration.InstallationDriveAdditionalComponents, envvariable.Substring(Path.GetPathRoot(envvariable).Length));
                     copyPasteTarget = copyPasteTarget.Replace("%ProgramFiles%", environmentVariablePathwithinDriveLetter);
                 }
             }
