@@ -121,6 +121,8 @@ namespace JaldeMex.Installer.Engine.DiskSpace
             if (string.IsNullOrEmpty(downloadPath))
                 downloadPath = Path.GetPathRoot(SpecialFolders.SystemPath.FullName);
 
+            downloadPath = downloadPath.ToUpper(CultureInfo.CurrentCulture);
+
             necessaryDiskSpacePerType.Add(DiscSpaceType.TempDownloadAndExtractionCache, requiredDiskSpace);
 
             // each drive will have all values added together of diskspace required on this drive
@@ -160,6 +162,8 @@ namespace JaldeMex.Installer.Engine.DiskSpace
 
                 if (string.IsNullOrEmpty(downloadHelpPath))
                     downloadHelpPath = systemDrive;
+
+                downloadHelpPath = downloadHelpPath.ToUpper(CultureInfo.CurrentCulture);
 
                 if (!necessaryDiskSpacePerDrive.Keys.Contains(downloadHelpPath))
                 {
