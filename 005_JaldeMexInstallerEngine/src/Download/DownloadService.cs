@@ -70,9 +70,10 @@ namespace JaldeMex.Installer.Engine.Download
         public DownloadFileResponseEventArgs StartDownload(Uri serverUri, Uri localRepositoryUri, string fileName = null)
         {
             var count = 0;
+            DownloadFileResponseEventArgs lastResponse = null;
             try
             {
-                while (!_cancelCurrentAction && !DownloadFile(serverUri, localRepositoryUri, fileName).IsFileReadyToUse)
+                while (!_cancelCurrentAction && !(lastResponse = DownloadFile(serverUri, localRepositoryUri, fileName)).IsFileReadyToUse)
                 {
                     Thread.Sleep(1000);
                     count++;
@@ -88,7 +89,7 @@ namespace JaldeMex.Installer.Engine.Download
                 _retryDownloadCount++;
                 if (_retryDownloadCount <= 2)
                 {
-                    StartDownload(serverUri, localRepositoryUri, fileName);
+                    return StartDownload(serverUri, localRepositoryUri, fileName);
                 }
                 else
                 {
@@ -98,7 +99,7 @@ namespace JaldeMex.Installer.Engine.Download
             }
 
             _retryDownloadCount = 0;
-            return new DownloadFileResponseEventArgs(_fileName, File.Exists(localRepositoryUri.LocalPath), _cancelCurrentAction);
+            return new DownloadFileResponseEventArgs(_fileName, lastResponse != null && lastResponse.IsFileReadyToUse, _cancelCurrentAction);
         }
 
         private DownloadFileResponseEventArgs DownloadFile(Uri serverUri, Uri localRepositoryUri, string fileName = null)
