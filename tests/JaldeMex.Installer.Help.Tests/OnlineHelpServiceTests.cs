@@ -125,6 +125,10 @@ namespace JaldeMex.Installer.Help.Tests
             Assert.All(InstalledFiles(folder, German), file => Assert.True(File.Exists(file), file));
             Assert.Equal(100, progress.Last());
             Assert.InRange(Facade.GetHelpFilesSizeForDownload(), 0.0001, 1);
+
+            // a language added later is counted alone, without taking off the size of the language already installed
+            Execute(new[] { English }, new string[0]);
+            Assert.InRange(Facade.GetHelpFilesSizeForDownload(), 0.0001, 1);
         }
 
         /// <summary>

@@ -365,7 +365,7 @@ namespace JaldeMex.Installer.Engine.OnlineHelp
 
                 List<string> installedHelpLanguages = GetInstalledHelpLanguages();
                 double expectedHelpSize = HsB.GetExpectedHelpSize(languages);
-                double installedHelpSize = HsB.GetExpectedHelpSize(installedHelpLanguages);
+                double installedHelpSize = HsB.GetExpectedHelpSize(installedHelpLanguages.FindAll(languages.Contains));
 
                 toBeDownloadedHelpSize = expectedHelpSize - installedHelpSize;
             }
