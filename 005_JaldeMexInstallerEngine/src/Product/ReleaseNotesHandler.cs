@@ -71,7 +71,7 @@ namespace JaldeMex.Installer.Engine.Product
                     var serverUri = new Uri(hostUri, Path.Combine(productFolderName, fileName));
 
                     _offlineReleaseNotesPath = Path.Combine(GetOfflineReleaseNotesPath(version, productName),
-                        Path.GetFileNameWithoutExtension(fileName));
+                        Path.GetFileName(fileName));
 
                     if (_downloadManager.GetServerResponse(serverUri))
                     {
