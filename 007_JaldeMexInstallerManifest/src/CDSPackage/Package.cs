@@ -102,7 +102,7 @@ namespace JaldeMex.Installer.Manifest.CDSPackage
         public string ResolveTargetDirectoryReference(string value)
         {
             if (string.IsNullOrEmpty(value)) return value;
-            return Regex.Replace(value, @"\$([0-9]*)", m =>
+            return Regex.Replace(value, @"\$([0-9]+)", m =>
              {
                  if (TargetDirectoryDefinitions != null)
                  {
