@@ -13,7 +13,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
         public Version Version { get; set; }
         public Version Build { get; set; }
 
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0}.{1}.{2}.{3}-{4}.{5}.{6}.{7}", Version.Major, Version.Minor, Version.Build, Version.Revision, Build.Major, Build.Minor, Build.Build, Build.Revision);
         }
