@@ -19,7 +19,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
           List<RequiresEntry> sl = new List<RequiresEntry>();
         foreach (Requires current in this)
         {
-          if (current.RequiresProduct.Count > 0)
+          if (current.RequiresProduct != null && current.RequiresProduct.Count > 0)
             sl.AddRange(current.RequiresProduct);
         }
         return sl;
@@ -34,7 +34,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
           List<RequiresEntry> sl = new List<RequiresEntry>();
         foreach (Requires requires in this)
         {
-          if (requires.RequiresSeco.Count > 0)
+          if (requires.RequiresSeco != null && requires.RequiresSeco.Count > 0)
             sl.AddRange(requires.RequiresSeco);
         }
         return sl;
@@ -49,7 +49,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
           List<RequiresEntry> sl = new List<RequiresEntry>();
         foreach (Requires requires in this)
         {
-          if (requires.RequiresSeco.Count > 0 && requires.RequiresType == RequiresType.all)
+          if (requires.RequiresSeco != null && requires.RequiresSeco.Count > 0 && requires.RequiresType == RequiresType.all)
             sl.AddRange(requires.RequiresSeco);
         }
         return sl;
@@ -64,7 +64,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
           List<RequiresEntry> sl = new List<RequiresEntry>();
         foreach (Requires requires in this)
         {
-          if (requires.RequiresSeco.Count > 0 && requires.RequiresType == RequiresType.any)
+          if (requires.RequiresSeco != null && requires.RequiresSeco.Count > 0 && requires.RequiresType == RequiresType.any)
             sl.AddRange(requires.RequiresSeco);
         }
         return sl;
