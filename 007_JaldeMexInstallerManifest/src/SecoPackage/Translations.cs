@@ -29,12 +29,13 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
           if (this._Translation == null)
           {
             this._Translation = new List<Translation>();
-            foreach (XmlElement element in this.XmlTranslation)
+            foreach (XmlElement element in this.XmlTranslation ?? new List<XmlElement>())
             {
               Translation t = new Translation();
               t.Key = element.Name;
-              foreach (XmlElement child in element.ChildNodes)
-                t.Translations[child.Name] = child.InnerText;
+              foreach (XmlNode child in element.ChildNodes)
+                if (child is XmlElement)
+                  t.Translations[child.Name] = child.InnerText;
               this._Translation.Add(t);
             }
           }
@@ -42,6 +43,7 @@ namespace JaldeMex.Installer.Manifest.SecoPackage
         }
         catch (Exception)
         {
+          this._Translation = null;
           return new List<Translation>();
         }
       }
