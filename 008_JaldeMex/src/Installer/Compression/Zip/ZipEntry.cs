@@ -48,7 +48,17 @@ namespace JaldeMex.Installer.Compression.Zip
 
         internal void Extract(string baseDirectory, ExtractExistingFileAction extractExistingFile, Action<long> bytesWritten)
         {
-            var target = Path.Combine(baseDirectory, FileName);
+            var root = Path.GetFullPath(baseDirectory);
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                root += Path.DirectorySeparatorChar;
+            }
+
+            var target = Path.GetFullPath(Path.Combine(root, FileName));
+            if (!target.StartsWith(root, StringComparison.Ordinal))
+            {
+                throw new IOException("The entry '" + FileName + "' would be extracted outside the target folder.");
+            }
             if (IsDirectory)
             {
                 Directory.CreateDirectory(target);
