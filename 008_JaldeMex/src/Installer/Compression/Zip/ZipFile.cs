@@ -137,7 +137,7 @@ namespace JaldeMex.Installer.Compression.Zip
             var root = Path.GetFullPath(directoryName);
             foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
             {
-                AddFile(file, CombineEntryName(directoryPathInArchive, Path.GetDirectoryName(file).Substring(root.Length)));
+                AddFile(file, CombineEntryName(directoryPathInArchive, Path.GetDirectoryName(file).Substring(root.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length)));
             }
         }
 
