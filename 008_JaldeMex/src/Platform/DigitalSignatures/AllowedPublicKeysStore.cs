@@ -137,7 +137,7 @@ namespace JaldeMex.Platform.DigitalSignatures
                 string subject;
 
                 // Filter certificates that are the same to our predefined hardcoded certificates
-                if (!publicKeys.TryGetValue(certificate.GetPublicKeyString(), out subject))
+                if (!publicKeys.TryGetValue(certificate.GetPublicKeyString(), out subject) && !revokedKeys.ContainsKey(certificate.GetPublicKeyString()))
                 {
                     publicKeys.Add(certificate.GetPublicKeyString(),certificate.Subject);
                 }
@@ -368,7 +368,7 @@ namespace JaldeMex.Platform.DigitalSignatures
                 {
                     var certificate = VerifySignedFile.GetX509Certificate(shellc.AssemblyFile);
                     string publicKey = certificate.GetPublicKeyString();
-                    if (publicKey != null)
+                    if (publicKey != null && !revokedKeys.ContainsKey(publicKey))
                         publicKeys[publicKey] = certificate.Subject;
                 }
             }
