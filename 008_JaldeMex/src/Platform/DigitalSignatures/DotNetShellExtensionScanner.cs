@@ -151,9 +151,9 @@ namespace JaldeMex.Platform.DigitalSignatures
 
         private IEnumerable<string> GetShellExtensionGuids()
         {
-            foreach (var aseq in PerUserASEP.Concat(SystemWideASEP))
+            foreach (var aseq in PerUserASEP.Select(p => new { Root = Registry.CurrentUser, Path = p }).Concat(SystemWideASEP.Select(p => new { Root = GetHKLMRoot(), Path = p })))
             {
-                var shellExtensions = GetHKLMRoot().OpenSubKey(aseq, false);
+                var shellExtensions = aseq.Root.OpenSubKey(aseq.Path, false);
                 if (shellExtensions is null)
                 {
                     continue;
