@@ -188,7 +188,7 @@ namespace JaldeMex.Platform.Templates.Installation
         {
             // remove attributes and nodes that are not required by the .templateinfo file
             xmlDoc.DocumentElement.Attributes.RemoveNamedItem("helpId");
-            foreach (XmlNode propSet in xmlDoc.DocumentElement.SelectNodes("propSet"))
+            foreach (XmlNode propSet in xmlDoc.DocumentElement.SelectNodes("propSet").Cast<XmlNode>().ToList())
                 xmlDoc.DocumentElement.RemoveChild(propSet);
             foreach (XmlNode template in xmlDoc.DocumentElement.SelectNodes("deviceTemplate | functionTemplate"))
             {
@@ -217,7 +217,7 @@ namespace JaldeMex.Platform.Templates.Installation
             // remove attributes and nodes that are not required by the .templateprop file
             foreach (XmlNode template in xmlDoc.DocumentElement.SelectNodes("deviceTemplate | functionTemplate"))
             {
-                foreach (XmlNode propSet in template.SelectNodes("*"))
+                foreach (XmlNode propSet in template.SelectNodes("*").Cast<XmlNode>().ToList())
                 {
                     if (propSet.Name != "propSet")
                         template.RemoveChild(propSet);
@@ -244,12 +244,12 @@ namespace JaldeMex.Platform.Templates.Installation
         {
             // remove attributes and nodes that are not required by the .templatelib file
             xmlDoc.DocumentElement.Attributes.RemoveNamedItem("helpId");
-            foreach (XmlNode propSet in xmlDoc.DocumentElement.SelectNodes("propSet"))
+            foreach (XmlNode propSet in xmlDoc.DocumentElement.SelectNodes("propSet").Cast<XmlNode>().ToList())
                 xmlDoc.DocumentElement.RemoveChild(propSet);
             foreach (XmlNode template in xmlDoc.DocumentElement.SelectNodes("deviceTemplate | functionTemplate"))
             {
                 template.Attributes.RemoveNamedItem("helpId");
-                foreach (XmlNode propNode in template.SelectNodes("propSet"))
+                foreach (XmlNode propNode in template.SelectNodes("propSet").Cast<XmlNode>().ToList())
                     template.RemoveChild(propNode);
             }
 
