@@ -93,7 +93,7 @@ namespace JaldeMex.RepositoryService.Client.InstallationItemHandlers
         {
             var firmwareRepositoryBasePath = GetFirmwareRepositoryBasePath();
             var firmwareFilePath = Path.Combine(firmwareRepositoryBasePath, this.installationItem.UniqueId);
-            if (_fileSystemManager.FileExists(firmwareFilePath))
+            if (IsPathInsideDirectory(firmwareFilePath, firmwareRepositoryBasePath) && _fileSystemManager.FileExists(firmwareFilePath))
             {
                 try
                 {
