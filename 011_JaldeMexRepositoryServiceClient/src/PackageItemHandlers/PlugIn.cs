@@ -77,6 +77,14 @@ namespace JaldeMex.RepositoryService.Client.PackageItemHandlers
                     {
                         // not an assembly
                     }
+                    catch (IOException)
+                    {
+                        // already loaded from another location, or a referenced assembly is not found
+                    }
+                    catch (TypeLoadException)
+                    {
+                        // an attribute type cannot be resolved
+                    }
                 }
             }
             return plugIns.GroupBy(p => p.Key).ToDictionary(g => g.Key, g => g.Select(p => p.Value).ToArray());
