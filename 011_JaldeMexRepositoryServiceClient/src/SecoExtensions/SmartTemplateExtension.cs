@@ -124,9 +124,9 @@ namespace JaldeMex.RepositoryService.Client.SecoExtensions
                 xr.ReadToFollowing("ModuleIdentification");
                 xr.ReadToDescendant("Title");
                 name = xr.ReadElementContentAsString();
-                xr.ReadToNextSibling("Version");
+                if (!xr.IsStartElement("Version")) xr.ReadToNextSibling("Version");
                 version = xr.ReadElementContentAsString();
-                xr.ReadToNextSibling("Vendor");
+                if (!xr.IsStartElement("Vendor")) xr.ReadToNextSibling("Vendor");
                 vendor = xr.ReadElementContentAsString();
             }
 
