@@ -300,39 +300,39 @@ namespace JaldeMex.RepositoryService.Client
 
         public void Fire_Error_Message(string stMessage)
         {
-            Error_Message_Event(stMessage);
+            Error_Message_Event?.Invoke(stMessage);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_Error_Message_MessageKey_MessageArguments(string stMessage, string stMessageKey, params object[] messageArguments)
         {
-            Error_Message_MessageKey_MessageArguments_Event(stMessage, stMessageKey, messageArguments);
+            Error_Message_MessageKey_MessageArguments_Event?.Invoke(stMessage, stMessageKey, messageArguments);
         }
         public void Fire_ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs)
         {
-            ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event(stMessage, detailsClickHandler, detailsClickArgs);
+            ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs, string stMessageKey, params object[] messageArguments)
         {
-            ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
+            ErrorWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
         }
         public void Fire_Information_Message(string stMessage)
         {
-            Information_Message_Event(stMessage);
+            Information_Message_Event?.Invoke(stMessage);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_Information_Message_MessageKey_MessageArguments(string stMessage, string stMessageKey, params object[] messageArguments)
         {
-            Information_Message_MessageKey_MessageArguments_Event(stMessage, stMessageKey, messageArguments);
+            Information_Message_MessageKey_MessageArguments_Event?.Invoke(stMessage, stMessageKey, messageArguments);
         }
         public void Fire_InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs)
         {
-            InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event(stMessage, detailsClickHandler, detailsClickArgs);
+            InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs, string stMessageKey, params object[] messageArguments)
         {
-            InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
+            InformationWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public int Fire_MultipleChoicePrompt_Message_Options_InitialSelection_Cancellable_MessageKey_MessageArguments(string stMessage, string[] options, int nInitialSelection, bool bCancellable, string stMessageKey, params object[] messageArguments)
@@ -346,25 +346,25 @@ namespace JaldeMex.RepositoryService.Client
         }
         public void Fire_ResetStoredResult_StoredResultKey(string stStoredResultKey)
         {
-            ResetStoredResult_StoredResultKey_Event(stStoredResultKey);
+            ResetStoredResult_StoredResultKey_Event?.Invoke(stStoredResultKey);
         }
         public void Fire_Warning_Message(string stMessage)
         {
-            Warning_Message_Event(stMessage);
+            Warning_Message_Event?.Invoke(stMessage);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_Warning_Message_MessageKey_MessageArguments(string stMessage, string stMessageKey, params object[] messageArguments)
         {
-            Warning_Message_MessageKey_MessageArguments_Event(stMessage, stMessageKey, messageArguments);
+            Warning_Message_MessageKey_MessageArguments_Event?.Invoke(stMessage, stMessageKey, messageArguments);
         }
         public void Fire_WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs)
         {
-            WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event(stMessage, detailsClickHandler, detailsClickArgs);
+            WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs);
         }
         // ReSharper disable once MethodOverloadWithOptionalParameter
         public void Fire_WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments(string stMessage, EventHandler detailsClickHandler, EventArgs detailsClickArgs, string stMessageKey, params object[] messageArguments)
         {
-            WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
+            WarningWithDetails_Message_DetailsClickHandler_DetailsClickArgs_MessageKey_MessageArguments_Event?.Invoke(stMessage, detailsClickHandler, detailsClickArgs, stMessageKey, messageArguments);
         }
         #endregion IInteractionHost events
 
