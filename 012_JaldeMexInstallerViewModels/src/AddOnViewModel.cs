@@ -948,7 +948,7 @@ namespace JaldeMex.Installer.ViewModels
         internal void ChangeEnableStatus(bool status)
         {
             EnableBackBtn = status;
-            EnableNextBtn = false;
+            EnableNextBtn = status && EnableNextBtn;
             EnableImportFromFileOption = status;
         }
         private void FromFile(object obj)
