@@ -630,6 +630,8 @@ namespace JaldeMex.Installer.ViewModels
             {
                 UpdateLog.Error(ex.Message + Environment.NewLine + ex.StackTrace);
                 _popUp.Error(InstallProductStrings.RepairFailed + " " + ex.Message, MessageBoxOption.Ok);
+                IsBusy = false;
+                EnableNextBtn = true;
             }
         }
 
@@ -665,6 +667,8 @@ namespace JaldeMex.Installer.ViewModels
                 {
                     UpdateLog.Error(ex.Message + Environment.NewLine + ex.StackTrace);
                     _popUp.Error(InstallProductStrings.UninstallationFailed + ex.Message, MessageBoxOption.Ok);
+                    IsBusy = false;
+                    EnableNextBtn = true;
                 }
             }
             else
