@@ -100,6 +100,7 @@ namespace JaldeMex.Installer.ViewModels
         private readonly IDispatcherWrapper _dispatcherWrapper;
         private readonly IDispatcherProcess _dispatcherProcess;
         private RelayCommand _hideAdvertisement;
+        private DispatcherTimer _installerTimer;
 
         /// <summary>
         /// The step translation
@@ -469,9 +470,10 @@ namespace JaldeMex.Installer.ViewModels
         /// </summary>
         private void StartInstallerTimer()
         {
-            var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
-            timer.Tick += UpdateRemainingTime;
-            timer.Start();
+            _installerTimer?.Stop();
+            _installerTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
+            _installerTimer.Tick += UpdateRemainingTime;
+            _installerTimer.Start();
         }
 
         /// <summary>
@@ -1405,6 +1407,7 @@ namespace JaldeMex.Installer.ViewModels
         {
             _facade.ResetCancellationStatus();
             _statusDurationTimer.Stop();
+            _installerTimer?.Stop();
         }
 
         #endregion Pause and Resume Time
@@ -1501,6 +1504,7 @@ namespace JaldeMex.Installer.ViewModels
         {
             UnSubscribeComponentServiceEvents();
             _statusDurationTimer.Dispose();
+            _installerTimer?.Stop();
         }
 
         /// <summary>
