@@ -354,6 +354,10 @@ namespace JaldeMex.Installer.Cli
                     _facade.InstallLatestComponents(selectedProductLabel, components, sortType);
                     _consoleManager.WriteLine(Resources.InstalllationCompleted);
                 }
+                else
+                {
+                    _environmentManager.Exit(-1);
+                }
             }
             catch (Exception e)
             {
@@ -1313,12 +1317,12 @@ namespace JaldeMex.Installer.Cli
 
             if (versionNumber == null)
             {
-                versionNumber = installedVersions.OrderBy(x => new Version(x.Version)).Last().Version;
+                versionNumber = installedVersions.Where(x => x.Id.Equals(selectedProduct.Id)).OrderBy(x => new Version(x.Version)).Last().Version;
             }
 
             if (buildNumber == null)
             {
-                buildNumber = installedVersions.Where(x => x.Version.Equals(versionNumber)).OrderBy(x => new Version(x.Build)).Last().Build;
+                buildNumber = installedVersions.Where(x => x.Version.Equals(versionNumber) && x.Id.Equals(selectedProduct.Id)).OrderBy(x => new Version(x.Build)).Last().Build;
             }
 
             return installedVersions.First(x => x.Version.Equals(versionNumber) && x.Build.Equals(buildNumber) && x.Id.Equals(selectedProduct.Id));
@@ -1396,6 +1400,10 @@ namespace JaldeMex.Installer.Cli
                     _facade.ImportComponentsFromJson(importJson.JsonPath, importJson.Build);
                     _facade.ExecuteComponents();
                     _consoleManager.WriteLine(Resources.InstalllationCompleted);
+                }
+                else
+                {
+                    _environmentManager.Exit(-1);
                 }
             }
             catch (Exception e)

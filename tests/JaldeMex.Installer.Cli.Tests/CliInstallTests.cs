@@ -239,6 +239,9 @@ namespace JaldeMex.Installer.Cli.Tests
             try
             {
                 Assert.Equal(-1, InstalledSample.Run(new[] { "Install-Product", "--source", ProductList }.Concat(Product).ToArray()).ExitCode);
+                // pending actions that fail again stop the next command with an error
+                Assert.Equal(-1, InstalledSample.Run(new[] { "Install-LatestComponents", "--components", "SampleTool" }.Concat(Product).ToArray()).ExitCode);
+                Assert.Equal(-1, InstalledSample.Run("Import-Json", "--jsonPath", Path.Combine(_server.Folder, "none.json")).ExitCode);
             }
             finally
             {
