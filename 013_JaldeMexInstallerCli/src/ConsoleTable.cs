@@ -35,6 +35,10 @@ namespace JaldeMex.Installer.Cli
                     {
                         item.Add(obj2.ToString());
                     }
+                    else
+                    {
+                        item.Add(string.Empty);
+                    }
                 }
                 this._rows.Add(item);
             }
