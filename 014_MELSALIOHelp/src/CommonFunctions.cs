@@ -245,6 +245,8 @@ namespace MELSALIO.Help
 
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
+        private static readonly object HelpSourcesLock = new object();
+
         internal enum SourceType
         {
             HelpBook,
@@ -253,22 +255,25 @@ namespace MELSALIO.Help
         
         internal static void LockHelpSources(ref bool isLocked)
         {
-            var timeElapsed = 0;
-            while (isLocked && timeElapsed <= 30)
+            lock (HelpSourcesLock)
             {
-                Thread.Sleep(1000);
-                timeElapsed++;
-                if (timeElapsed == 30)
+                var timeElapsed = 0;
+                while (Volatile.Read(ref isLocked) && timeElapsed <= 30)
                 {
-                    throw new TimeoutException(string.Format("LockHelpSources: Help Sources still locked after {0} seconds!", 30));
+                    Thread.Sleep(1000);
+                    timeElapsed++;
+                    if (timeElapsed == 30)
+                    {
+                        throw new TimeoutException(string.Format("LockHelpSources: Help Sources still locked after {0} seconds!", 30));
+                    }
                 }
+                Volatile.Write(ref isLocked, true);
             }
-            isLocked = true;
         }
         
         internal static void UnlockHelpSources(ref bool isLocked)
         {
-            isLocked = false;
+            Volatile.Write(ref isLocked, false);
         }
     }
 }
