@@ -84,7 +84,7 @@ namespace MELSALIO.Help
                         new Uri($"{_helpStandardization.ContentDeliveryServiceUrl}allCollections"),
                         contentPost).ConfigureAwait(false);
 
-                    if (response != null)
+                    if (response != null && response.IsSuccessStatusCode)
                     {
                         _helpStandardization.Logger.Info($"Received response: {response.StatusCode}");
                         _helpStandardization.Logger.Info("Starting receive data");
@@ -173,7 +173,7 @@ namespace MELSALIO.Help
                                 new Uri($"{_helpStandardization.ContentDeliveryServiceUrl}indices"),
                                 contentPost).ConfigureAwait(false);
 
-                            if (response != null)
+                            if (response != null && response.IsSuccessStatusCode)
                             {
                                 _helpStandardization.Logger.Info($"Received response: {response.StatusCode}");
                                 _helpStandardization.Logger.Info("Starting receive data");
@@ -618,7 +618,7 @@ namespace MELSALIO.Help
                 {
                     var getAllCollections = await _helpStandardization.Client
                         .GetAsync(new Uri(_helpStandardization.ContentDeliveryServiceUrl + "allCollections")).ConfigureAwait(false);
-                    if (getAllCollections == null)
+                    if (getAllCollections == null || !getAllCollections.IsSuccessStatusCode)
                     {
                         _helpStandardization.Logger.Error("UpdateAllCollectionsData: Failed to receive response from backend service!");
                     }
@@ -1332,8 +1332,8 @@ namespace MELSALIO.Help
                         return;
                     }
 
-                    contentLength = new FileInfo(requestUri.AbsolutePath).Length;
-                    dataStream = File.OpenRead(requestUri.AbsolutePath);
+                    contentLength = new FileInfo(requestUri.LocalPath).Length;
+                    dataStream = File.OpenRead(requestUri.LocalPath);
                 }
                 else
                 {
