@@ -289,6 +289,10 @@ namespace MELSALIO.Help
                 {
                     var parts = path.Split(new[] { '/' }, 3);
                     var file = Path.Combine(BaseFileUri.LocalPath, path);
+                    if (!IsInsideHelpFolder(file) || (parts.Length == 3 && !IsInsideHelpFolder(Path.Combine(BaseFileUri.LocalPath, "books", parts[1] + ".zip"))))
+                    {
+                        throw new UnauthorizedAccessException(path);
+                    }
                     var content = parts.Length == 3 && parts[0] == "books" ? ReadZipEntry(Path.Combine(BaseFileUri.LocalPath, "books", parts[1] + ".zip"), parts[2])
                         : File.Exists(file) ? File.ReadAllBytes(file) : ReadZipEntry(Path.Combine(BaseFileUri.LocalPath, Frontend), path);
                     context.Response.ContentType = MimeMapping.GetMimeMapping(path.Length == 0 || path.EndsWith("/") ? "index.htm" : path);
@@ -297,10 +301,24 @@ namespace MELSALIO.Help
                 catch (Exception e)
                 {
                     Logger.Warn($"Local help backend: {path} not found ({e.Message})");
-                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    try
+                    {
+                        context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        context.Response.Abort();
+                    }
                 }
                 context.Response.Close();
             }
+        }
+
+        private bool IsInsideHelpFolder(string file)
+        {
+            var root = Path.GetFullPath(BaseFileUri.LocalPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var full = Path.GetFullPath(file).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         private static byte[] ReadZipEntry(string zipFile, string entryName)
