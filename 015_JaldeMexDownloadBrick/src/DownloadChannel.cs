@@ -77,7 +77,7 @@ namespace JaldeMex.DownloadBrick
         /// <param name="destinationFolderPath">The local folder; it is created if missing.</param>
         public void StartDownload(Uri downloadUri, string destinationFolderPath)
         {
-            _worker?.Join();
+            if (_worker != null && _worker != Thread.CurrentThread) _worker.Join();
 
             DownloadUri = downloadUri;
             DestinationFilePath = Path.Combine(destinationFolderPath, Path.GetFileName(downloadUri.LocalPath));
@@ -132,7 +132,7 @@ namespace JaldeMex.DownloadBrick
             }
             finally
             {
-                _isBusy = false;
+                if (_worker == Thread.CurrentThread) _isBusy = false;
             }
         }
 
