@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using XmlTemp = System.Xml;
 
 namespace Evberen.XO.Seco
 {
     public class InstalledSecoMarkerFile : IEnumerable<InstalledSecoMarkerEntry>
     {
         private String filePath;
-        private XmlTemp.XmlDocument xmlDocument;
+        private XmlDocument xmlDocument;
 
         public InstalledSecoMarkerFile(String filePath)
 		{
@@ -20,7 +19,7 @@ namespace Evberen.XO.Seco
 
         private void LoadDocument()
         {
-            xmlDocument = new  XmlTemp.XmlDocument();
+            xmlDocument = new  XmlDocument();
             try
             {
                 xmlDocument.Load(filePath);
@@ -29,7 +28,7 @@ namespace Evberen.XO.Seco
             {
                 if (System.IO.File.Exists(filePath))
                     throw;
-                XmlTemp.XmlNode emptyRoot = xmlDocument.CreateNode(XmlNodeType.Element, "InstalledComponentPackages", null);
+                XmlNode emptyRoot = xmlDocument.CreateNode(XmlNodeType.Element, "InstalledComponentPackages", null);
                 xmlDocument.AppendChild(emptyRoot);
             }
         }
@@ -95,9 +94,9 @@ namespace Evberen.XO.Seco
             return addedTag;
         }
 
-        private XmlTemp.XmlAttribute AddAttribute(XmlNode tag, String attributeName, String attributeValue)
+        private XmlAttribute AddAttribute(XmlNode tag, String attributeName, String attributeValue)
         {
-            XmlTemp.XmlAttribute attribute = xmlDocument.CreateAttribute(attributeName);
+            XmlAttribute attribute = xmlDocument.CreateAttribute(attributeName);
             attribute.Value = attributeValue;
             tag.Attributes.Append(attribute);
             return attribute;
@@ -115,7 +114,7 @@ namespace Evberen.XO.Seco
 
             String installedByTool;
             Version installedByVersion;
-            XmlTemp.XmlNode installedByNode = node["InstalledBy"];
+            XmlNode installedByNode = node["InstalledBy"];
             if (installedByNode == null)
             {
                 installedByTool = "SoMM";
