@@ -29,11 +29,11 @@ namespace JaldeMex.Installer.Cli
             if (values != null)
             {
                 List<string> item = new List<string>();
-                foreach (object obj2 in values)
+                foreach (object value in values)
                 {
-                    if (obj2 != null)
+                    if (value != null)
                     {
-                        item.Add(obj2.ToString());
+                        item.Add(value.ToString());
                     }
                     else
                     {
@@ -55,7 +55,7 @@ namespace JaldeMex.Installer.Cli
                     length = (list[columnIndex].Length > length) ? list[columnIndex].Length : length;
                 }
             }
-            return (length + 3);
+            return (length + MARGIN_BETWEEN_COLUMNS);
         }
 
         private void CalculateColumnWidths()
@@ -69,11 +69,11 @@ namespace JaldeMex.Installer.Cli
         private void WriteDashes()
         {
             int totalLineLength = 0;
-            foreach (int num2 in this._columnWidths)
+            foreach (int columnWidth in this._columnWidths)
             {
-                totalLineLength += num2;
+                totalLineLength += columnWidth;
             }
-            Console.WriteLine("-".PadRight(totalLineLength - 3, '-'));
+            Console.WriteLine("-".PadRight(totalLineLength - MARGIN_BETWEEN_COLUMNS, '-'));
         }
 
         private void WriteHeaders()
