@@ -238,7 +238,7 @@ namespace JaldeMex.Installer.Engine.Component
         {
             var progressBar = new InstallerProgressBar();
             progressBar.PBM_SETRANGE32(0, component.InstallationItems.Count);
-            var smps = 0;
+            var steps = 0;
 
             IReadOnlyCollection<InstalledComponent> databaseItems = _databaseService.GetInstalledBasicComponentItems(component.Label);
 
@@ -308,9 +308,9 @@ namespace JaldeMex.Installer.Engine.Component
                     }
                 }
 
-                smps += 1;
+                steps += 1;
 
-                progressBar.PBM_SETPOS(smps);
+                progressBar.PBM_SETPOS(steps);
 
                 if (i == component.InstallationItems.Count - 1)
                 {
