@@ -418,7 +418,7 @@ namespace JaldeMex.Platform.DigitalSignatures
 
         private static bool VerifyXmlFile(XmlDocument doc, RSA key)
         {
-            SignedXml signedXml = new SignedXml(doc as XmlDocument);
+            SignedXml signedXml = new SignedXml(doc);
             XmlNodeList nodeList = doc.GetElementsByTagName("Signature");
             signedXml.LoadXml((XmlElement)nodeList[0]);
             if (signedXml.SignedInfo.References.Count != 1 || ((Reference)signedXml.SignedInfo.References[0]).Uri != "")
