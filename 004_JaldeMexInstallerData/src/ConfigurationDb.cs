@@ -38,19 +38,18 @@ namespace JaldeMex.Installer.Data
         /// <param name="databaseName"></param>
         public ConfigurationDb(string directoryPath, string databaseName)
         {
-            var dataBaseName = databaseName;
             _connection = new SQLiteConnection();
             if (Directory.Exists(directoryPath) == false)
             {
                 Directory.CreateDirectory(directoryPath);
             }
 
-            var connString = "Data Source=" + Path.Combine(directoryPath, dataBaseName) + ";Version = 3";
+            var connString = "Data Source=" + Path.Combine(directoryPath, databaseName) + ";Version = 3";
             _connection.ConnectionString = connString;
             Open();
-            if (File.Exists(Path.Combine(directoryPath, dataBaseName)) == false)
+            if (File.Exists(Path.Combine(directoryPath, databaseName)) == false)
             {
-                SQLiteConnection.CreateFile(Path.Combine(directoryPath, dataBaseName));
+                SQLiteConnection.CreateFile(Path.Combine(directoryPath, databaseName));
             }
 
             CreateTables();
