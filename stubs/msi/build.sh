@@ -1,6 +1,6 @@
 #!/bin/sh
 # Builds the Windows Installer stand-in (msi.c) into stubs/msi/bin/libmsistandin.so; the build of
-# 009_JaldeMexInstallerWindowsApi copies it beside JaldeMex.Installer.WindowsApi.dll.
+# JaldeMex.Installer.WindowsApi copies it beside JaldeMex.Installer.WindowsApi.dll.
 set -e
 cd "$(dirname "$0")"
 mkdir -p bin
