@@ -1,10 +1,12 @@
 using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IdentityModel;
 using System.IO;
-using System.Runtime.InteropServices;
+using JaldeMex.Platform.DigitalSignatures;
+using JaldeMex.Platform.DigitalSignatures.Common;
 using System.Security.Cryptography.X509Certificates;
 
 namespace MELSALIO.Help
@@ -60,7 +62,7 @@ namespace MELSALIO.Help
                         {
                             var certificate = new X509Certificate2(pathOfAppWithShellOpenCmd);
 
-                            if (!certificate.Verify() || !IsFileSignatureValid(pathOfAppWithShellOpenCmd))
+                            if (!certificate.Verify() || VerifySignedFile.Verify(pathOfAppWithShellOpenCmd, false, new List<string>()) != VerificationTrustResults.Success)
                             {
                                 throw new SignatureVerificationFailedException();
                             }
@@ -128,67 +130,6 @@ namespace MELSALIO.Help
             }
 
             return progId;
-        }
-
-        private static readonly Guid WintrustActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct WinTrustFileInfo
-        {
-            public uint cbStruct;
-            [MarshalAs(UnmanagedType.LPWStr)] public string pcwszFilePath;
-            public IntPtr hFile;
-            public IntPtr pgKnownSubject;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct WinTrustData
-        {
-            public uint cbStruct;
-            public IntPtr pPolicyCallbackData;
-            public IntPtr pSIPClientData;
-            public uint dwUIChoice;
-            public uint fdwRevocationChecks;
-            public uint dwUnionChoice;
-            public IntPtr pFile;
-            public uint dwStateAction;
-            public IntPtr hWVTStateData;
-            public IntPtr pwszURLReference;
-            public uint dwProvFlags;
-            public uint dwUIContext;
-        }
-
-        [DllImport("wintrust.dll", ExactSpelling = true, SetLastError = false)]
-        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
-
-        private static bool IsFileSignatureValid(string filePath)
-        {
-            var fileInfo = new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = filePath };
-            IntPtr pFileInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
-            try
-            {
-                Marshal.StructureToPtr(fileInfo, pFileInfo, false);
-                try
-                {
-                    var trustData = new WinTrustData
-                    {
-                        cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)),
-                        dwUIChoice = 2, // WTD_UI_NONE
-                        fdwRevocationChecks = 0, // WTD_REVOKE_NONE
-                        dwUnionChoice = 1, // WTD_CHOICE_FILE
-                        pFile = pFileInfo
-                    };
-                    return WinVerifyTrust(IntPtr.Zero, WintrustActionGenericVerifyV2, ref trustData) == 0;
-                }
-                finally
-                {
-                    Marshal.DestroyStructure(pFileInfo, typeof(WinTrustFileInfo));
-                }
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(pFileInfo);
-            }
         }
     }
 }
