@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using JaldeMex.Installer.Engine.Facade;
 using JaldeMex.Installer.Utilities;
 using JaldeMex.Installer.Tests;
@@ -125,6 +127,19 @@ namespace JaldeMex.Installer.Engine.Tests
             {
                 Assert.True(facade.IsProductMinRequirementFullFilled("0.0.0.1"));
                 Assert.False(facade.IsProductMinRequirementFullFilled("99.0.0.0"));
+            }
+        }
+
+        [Fact]
+        public async Task The_installer_updates_itself_only_from_a_validly_signed_setup()
+        {
+            // the server's setup is a copy of the engine: the installer's own file version, without a valid signature
+            File.Copy(typeof(Facade.Facade).Assembly.Location, Path.Combine(_server.CatalogueFolder, "offlineMedium", "JaldeMexSoftwareInstallerSetup.exe"), true);
+            File.Delete(Path.Combine(Path.GetTempPath(), "JaldeMexSoftwareInstallerSetup.exe"));
+            using (var facade = new Facade.Facade())
+            {
+                var refused = await Assert.ThrowsAsync<Exception>(() => facade.UpdateInstaller());
+                Assert.Equal("The update of the installer was not successful.", refused.Message);
             }
         }
     }

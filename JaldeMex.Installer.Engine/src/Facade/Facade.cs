@@ -27,6 +27,8 @@ using JaldeMex.Installer.Logging;
 using JaldeMex.Installer.Manifest.CDSPackage;
 using JaldeMex.Installer.Utilities;
 using JaldeMex.Installer.WindowsApi;
+using JaldeMex.Platform.DigitalSignatures;
+using JaldeMex.Platform.DigitalSignatures.Common;
 
 namespace JaldeMex.Installer.Engine.Facade
 {
@@ -242,6 +244,9 @@ namespace JaldeMex.Installer.Engine.Facade
                             UpdateLog.Error("No Server response for file: " + offlineMediumInstallerPath);
                             throw new Exception(Resources.UpdateWasNotSuccessful);
                         }
+
+                        if (VerifySignedFile.Verify(latestInstaller, false, new List<string>()) != VerificationTrustResults.Success)
+                            throw new Exception("The signature of " + latestInstaller + " is not valid");
 
                         onlineVersion = _fileSystemManager.GetFileVersion(latestInstaller);
                         currentVersion = new Version(GetMeiVersion());
