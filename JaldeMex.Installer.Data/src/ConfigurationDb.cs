@@ -78,11 +78,11 @@ namespace JaldeMex.Installer.Data
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Manifest", manifest));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Major", secoVersion.Major));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Minor", secoVersion.Minor));
-                        sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", secoVersion.MajorRevision));
+                        sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", secoVersion.Build));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Patch", secoVersion.MinorRevision));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Year", secoBuild.Major));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@Month", secoBuild.Minor));
-                        sqliteCommand.Parameters.Add(new SQLiteParameter("@Day", secoBuild.MajorRevision));
+                        sqliteCommand.Parameters.Add(new SQLiteParameter("@Day", secoBuild.Build));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@BuildOfDay", secoBuild.MinorRevision));
                         sqliteCommand.Parameters.Add(new SQLiteParameter("@UncompressedSize", componentFileManifest.UncompressedSize));
                         sqliteCommand.ExecuteNonQuery();
@@ -443,11 +443,11 @@ namespace JaldeMex.Installer.Data
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Manifest", manifest));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Major", secoVersion.Major));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Minor", secoVersion.Minor));
-                    sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", secoVersion.MajorRevision));
+                    sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", secoVersion.Build));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Patch", secoVersion.MinorRevision));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Year", secoBuild.Major));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Month", secoBuild.Minor));
-                    sqliteCommand.Parameters.Add(new SQLiteParameter("@Day", secoBuild.MajorRevision));
+                    sqliteCommand.Parameters.Add(new SQLiteParameter("@Day", secoBuild.Build));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@BuildOfDay", secoBuild.MinorRevision));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@UncompressedSize", componentInfo.UncompressedSize));
                     sqliteCommand.ExecuteNonQuery();
@@ -487,8 +487,8 @@ namespace JaldeMex.Installer.Data
                 maxVersionObject = new Version("99.99.99.99");
             }
 
-            var minVersionInt = (minVersionObject.Major << 24) + (minVersionObject.Minor << 16) + (minVersionObject.MajorRevision << 8) + minVersionObject.MinorRevision;
-            var maxVersionInt = (maxVersionObject.Major << 24) + (maxVersionObject.Minor << 16) + (maxVersionObject.MajorRevision << 8) + maxVersionObject.MinorRevision;
+            var minVersionInt = (minVersionObject.Major << 24) + (minVersionObject.Minor << 16) + (minVersionObject.Build << 8) + minVersionObject.MinorRevision;
+            var maxVersionInt = (maxVersionObject.Major << 24) + (maxVersionObject.Minor << 16) + (maxVersionObject.Build << 8) + maxVersionObject.MinorRevision;
 
             using (var sqliteCommand = new SQLiteCommand("INSERT OR IGNORE INTO SecoRequirements \r\n                            (\r\n                                [SecoLabel], [Product], [MinVersion], [MaxVersion]\r\n                            )\r\n                            VALUES\r\n                            (\r\n                                @SecoLabel, @Product, @MinVersion, @MaxVersion\r\n                            )",
             _connection))
@@ -675,7 +675,7 @@ namespace JaldeMex.Installer.Data
             }
 
             var productVersion = new Version(installerProductConfiguration.Version);
-            var intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.MajorRevision << 8) + productVersion.MinorRevision;
+            var intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.Build << 8) + productVersion.MinorRevision;
             var productSoftwareName = string.IsNullOrEmpty(installerProductConfiguration.ComponentsRequiredProductName) ? installerProductConfiguration.Name : installerProductConfiguration.ComponentsRequiredProductName;
             var packages = GetPackages(installerProductConfiguration.Label);
             components.AddRange(packages.Select(item => GetComponent(intProductVersion, productSoftwareName, item, installerProductConfiguration.Label)));
@@ -701,7 +701,7 @@ namespace JaldeMex.Installer.Data
             }
 
             var productVersion = new Version(installerProductConfiguration.Version);
-            var intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.MajorRevision << 8) + productVersion.MinorRevision;
+            var intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.Build << 8) + productVersion.MinorRevision;
             var productSoftwareName = string.IsNullOrEmpty(installerProductConfiguration.ComponentsRequiredProductName) ? installerProductConfiguration.Name : installerProductConfiguration.ComponentsRequiredProductName;
 
             foreach (var addOnlabel in addOnLabels)
@@ -735,7 +735,7 @@ namespace JaldeMex.Installer.Data
             }
 
             Version productVersion = new Version(installerProductConfiguration.Version);
-            int intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.MajorRevision << 8) + productVersion.MinorRevision;
+            int intProductVersion = (productVersion.Major << 24) + (productVersion.Minor << 16) + (productVersion.Build << 8) + productVersion.MinorRevision;
             string productSoftwareName = installerProductConfiguration.Name;
 
             using (SQLiteCommand sqliteCommand = new SQLiteCommand(
@@ -1886,7 +1886,7 @@ namespace JaldeMex.Installer.Data
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@LicenseRequired", cdsPackageManifest.LicenseRequired));
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@Major", version.Major));
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@Minor", version.Minor));
-                sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", version.MajorRevision));
+                sqliteCommand.Parameters.Add(new SQLiteParameter("@ServicePack", version.Build));
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@Patch", version.MinorRevision));
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@UncompressedSize", cdsPackageManifest.UncompressedSize));
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@ProductLabel", productLabel));

@@ -39,13 +39,13 @@ namespace JaldeMex.Installer.Data.Tests
             Directory.Delete(_folder, true);
         }
 
-        private static ComponentInfo Component(string name, string version, string build, string installMode = "Unlimited")
+        private static ComponentInfo Component(string name, string version, string build, string installMode = "Unlimited", string minVersion = "2.0.0.0")
         {
             var label = name + "_" + version + "_" + build;
             return ComponentInfo.ReadManifestFromString(
                 "<SecoPackage REV=\"4\"><Name>" + name + "</Name><Vendor>JaldeMex</Vendor><Version>" + version + "</Version><Build>" + build + "</Build>" +
                 "<Description>" + name + " component</Description><InstallMode>" + installMode + "</InstallMode>" +
-                "<Requirements><Requires type=\"all\"><Product Name=\"Machine Expert\" MinVersion=\"2.0.0.0\" MaxVersion=\"2.9.0.0\" /></Requires></Requirements>" +
+                "<Requirements><Requires type=\"all\"><Product Name=\"Machine Expert\" MinVersion=\"" + minVersion + "\" MaxVersion=\"2.9.0.0\" /></Requires></Requirements>" +
                 "<UpgradeCode>{AAAA0000-2222-4A5B-9C0D-0123456789AB}</UpgradeCode>" +
                 "<SecoFile file=\"" + label + ".seco\" size=\"2048\" sha256=\"AB12\" /></SecoPackage>");
         }
@@ -68,7 +68,9 @@ namespace JaldeMex.Installer.Data.Tests
         [Fact]
         public void StoredProductAndComponentsAreReadBack()
         {
-            AddProduct(Component("LogicBuilder", "5.0.0.0", "12.4.5.8", "MSI_MajorUpgrade"), Component("Vijeo", "5.2.0.0", "98.1.5.3"));
+            // Later requires the product from 2.1.1.0 on, after the product's 2.1.0.0
+            AddProduct(Component("LogicBuilder", "5.0.0.0", "12.4.5.8", "MSI_MajorUpgrade"), Component("Vijeo", "5.2.0.0", "98.1.5.3"),
+                Component("Later", "1.0.0.0", "1.1.1.1", minVersion: "2.1.1.0"));
             _db.UpdateProductStatus(ProductLabel, true);
 
             var product = _db.GetAvailableProducts().Single();
