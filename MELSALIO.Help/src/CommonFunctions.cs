@@ -217,7 +217,10 @@ namespace MELSALIO.Help
 
             using (var hashingAlgorithm = SHA256.Create())
             {
-                using (var deriveBytes = new Rfc2898DeriveBytes(fileName, Encoding.UTF8.GetBytes(fileName)))
+                // the salt is the file name, filled up with zero bytes to the eight bytes that Rfc2898DeriveBytes needs
+                var salt = Encoding.UTF8.GetBytes(fileName);
+                Array.Resize(ref salt, Math.Max(salt.Length, 8));
+                using (var deriveBytes = new Rfc2898DeriveBytes(fileName, salt))
                 {
                     hashingAlgorithm.TransformBlock(deriveBytes.GetBytes(EightKiloBytes), 0, EightKiloBytes, null, 0);
                 }

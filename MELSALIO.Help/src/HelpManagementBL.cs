@@ -1404,7 +1404,10 @@ namespace MELSALIO.Help
 
                     using (HashAlgorithm hashAlgorithm = SHA256.Create())
                     {
-                        using (var deriveBytes = new Rfc2898DeriveBytes(fileName, Encoding.UTF8.GetBytes(fileName)))
+                        // the salt is the file name, filled up with zero bytes to the eight bytes that Rfc2898DeriveBytes needs
+                        var salt = Encoding.UTF8.GetBytes(fileName);
+                        Array.Resize(ref salt, Math.Max(salt.Length, 8));
+                        using (var deriveBytes = new Rfc2898DeriveBytes(fileName, salt))
                         {
                             hashAlgorithm.TransformBlock(deriveBytes.GetBytes(8192), 0, 8192, null, 0);
                         }
