@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
+using JaldeMex.Platform.DigitalSignatures;
+using JaldeMex.Platform.DigitalSignatures.Common;
 
 namespace JaldeMex.DownloadBrick
 {
@@ -112,10 +115,16 @@ namespace JaldeMex.DownloadBrick
                 if ((fileExists && HowToReactOnExistingFile == ReactOnExistingFileMode.DoNotStartNewDownload) || Transfer(existingLength))
                 {
                     DownloadedFileSizeInBytes = TotalFileSizeInBytes = new FileInfo(DestinationFilePath).Length;
-                    if (MustCheckSignatureAfterDownload)
+                    var trustResult = MustCheckSignatureAfterDownload ? VerifySignedFile.Verify(DestinationFilePath, false, new List<string>()) : VerificationTrustResults.Success;
+                    if (trustResult == VerificationTrustResults.ProviderUnknown)
                     {
                         // No Authenticode verifier is at hand: the file is handed on as unverified, never as validly signed.
                         ExceptionCaughtDuringLastDownload = new NotSupportedException("The signature of " + DestinationFilePath + " cannot be verified on this system; the file is unverified.");
+                    }
+                    else if (trustResult != VerificationTrustResults.Success && trustResult != VerificationTrustResults.SubjectFormUnknown)
+                    {
+                        // a file of a kind that carries a signature (a program, a Windows Installer package) is used only validly signed
+                        throw new DownloadedFileHasWrongSignatureException("The signature of " + DestinationFilePath + " is not valid: " + trustResult);
                     }
 
                     _isLocalFileReadyToUse = true;
