@@ -45,10 +45,23 @@ namespace JaldeMex.Installer.Data.Tests
         [Fact]
         public void CreatesZipOfFolder()
         {
-            using (var zip = ZipFile.Read(CreateZip()))
+            var zipPath = CreateZip();
+            using (var zip = ZipFile.Read(zipPath))
             {
                 Assert.Equal(new[] { "content/a.txt", "content/sub/b.bin", "META-INF/manifest.xml" }, zip.Select(l => l.FileName).OrderBy(l => l));
                 Assert.Equal(200016, zip.Where(l => !l.IsDirectory).Sum(l => l.UncompressedSize));
+            }
+
+            // a file added to the existing archive joins its entries
+            using (var zip = new ZipFile(zipPath))
+            {
+                zip.AddFile(Path.Combine(folder, "manifest.xml"), "copy");
+                zip.Save();
+            }
+            using (var zip = ZipFile.Read(zipPath))
+            {
+                Assert.Equal(new[] { "content/a.txt", "content/sub/b.bin", "copy/manifest.xml", "META-INF/manifest.xml" }, zip.Select(l => l.FileName).OrderBy(l => l));
+                Assert.Equal(200027, zip.Sum(l => l.UncompressedSize));
             }
         }
 

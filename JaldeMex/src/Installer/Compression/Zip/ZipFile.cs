@@ -142,12 +142,22 @@ namespace JaldeMex.Installer.Compression.Zip
         }
 
         /// <summary>
-        /// Writes the added files to the archive file.
+        /// Writes the entries of the opened archive and the added files to the archive file.
         /// </summary>
         public void Save()
         {
-            using (var zip = new ZipArchive(File.Create(fileName), ZipArchiveMode.Create))
+            var tempFileName = fileName + ".tmp";
+            using (var zip = new ZipArchive(File.Create(tempFileName), ZipArchiveMode.Create))
             {
+                foreach (var entry in archive?.Entries ?? Enumerable.Empty<ZipArchiveEntry>())
+                {
+                    using (var output = zip.CreateEntry(entry.FullName).Open())
+                    using (var input = entry.Open())
+                    {
+                        input.CopyTo(output);
+                    }
+                }
+
                 foreach (var addedFile in addedFiles)
                 {
                     using (var output = zip.CreateEntry(addedFile.Key).Open())
@@ -157,6 +167,10 @@ namespace JaldeMex.Installer.Compression.Zip
                     }
                 }
             }
+
+            archive?.Dispose();
+            File.Delete(fileName);
+            File.Move(tempFileName, fileName);
         }
 
         public IEnumerator<ZipEntry> GetEnumerator()
